@@ -1,0 +1,170 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.IdentityModel.Tokens;
+using SignalBroker.Models;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Security.Claims;
+using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
+
+namespace SignalBroker.Controllers
+{
+    [Authorize(Roles = "sa, admin, user, engineer")]
+    [Route("svc/[controller]")]
+    [ApiController]
+    public class AccessGroupKioskController : ControllerBase
+    {
+        private readonly SignalDataContext _context;
+        private readonly AppSettings _options;
+
+        public AccessGroupKioskController(SignalDataContext context, IOptions<AppSettings> options)
+        {
+            _context = context;
+            _options = options.Value;
+        }
+
+        #region proses
+        [HttpGet]
+        public async Task<ActionResult<IEnumerable<ACCESS_GROUP_KIOSK>>> GetAllData()
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            var here = await _context.ACCESS_GROUP_KIOSKs.OrderBy(x => x.id).ToListAsync();
+            return here;
+        }
+
+        [HttpGet("GetDataById/{id}")]
+        public async Task<ActionResult<ACCESS_GROUP_KIOSK>> GetDataById(int id)
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            var here = await _context.ACCESS_GROUP_KIOSKs.FindAsync(id);
+
+            if (here == null)
+            {
+                return NotFound($"Access group kiosk with ID {id} not found.");
+            }
+
+            return Ok(here);
+        }
+
+        [HttpGet("GetDataByKdKiosk/{kd_kiosk}")]
+        public async Task<ActionResult<IEnumerable<ACCESS_GROUP_KIOSK>>> GetDataByKdKiosk(string kd_kiosk)
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            var here = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.kd_kiosk == kd_kiosk).OrderBy(x => x.id).ToListAsync();
+
+            if (here == null)
+            {
+                return NotFound("Access group kiosk with Kd Kiosk : " + kd_kiosk + " not found.");
+            }
+
+            return Ok(here);
+        }
+
+        [HttpGet("GetDataByUserId/{user_id}")]
+        public async Task<ActionResult<IEnumerable<ACCESS_GROUP_KIOSK>>> GetDataByUserId(string user_id)
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            var here = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.user_id == user_id).OrderBy(x => x.id).ToListAsync();
+
+            if (here == null)
+            {
+                return NotFound("Access group kiosk with user id : " + user_id + " not found.");
+            }
+
+            return Ok(here);
+        }
+
+        [HttpPost("PostData")]
+        public async Task<ActionResult<ACCESS_GROUP_KIOSK>> PostData(ACCESS_GROUP_KIOSK param)
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            int maxIds = 1;
+            int tmpId = await _context.ACCESS_GROUP_KIOSKs.OrderByDescending(x => x.id).Select(x => x.id).FirstOrDefaultAsync();
+
+            if (tmpId > 0)
+            {
+                maxIds = tmpId + 1;
+            }
+
+            param.id = maxIds;
+
+            _context.ACCESS_GROUP_KIOSKs.Add(param);
+            await _context.SaveChangesAsync();
+
+            return Ok(param);
+        }
+
+        [HttpPut("UpdateData")]
+        public async Task<ActionResult<ACCESS_GROUP_KIOSK>> UpdateData([FromBody] ACCESS_GROUP_KIOSK param)
+        {
+            if (param == null)
+            {
+                return BadRequest("param not null");
+            }
+
+            var existData = await _context.ACCESS_GROUP_KIOSKs.FirstOrDefaultAsync(x => x.id == param.id);
+            if (existData == null)
+            {
+                return NotFound("Data not found");
+            }
+
+            existData.kd_kiosk = param.kd_kiosk;
+            existData.user_id = param.user_id;
+
+            try
+            {
+                await _context.SaveChangesAsync();
+                return Ok(existData);
+            }
+            catch (Exception ex)
+            {
+                return BadRequest("Error updating data: " + ex.Message);
+            }
+        }
+
+        [HttpDelete("DeleteData/{id}")]
+        public async Task<ActionResult> DeletedData(int id)
+        {
+            if (_context.ACCESS_GROUP_KIOSKs == null)
+            {
+                return NotFound();
+            }
+
+            var here = await _context.ACCESS_GROUP_KIOSKs.FirstOrDefaultAsync(x => x.id == id);
+
+            if (here == null)
+            {
+                return NotFound($"Access group kiosk with ID {id} not found.");
+            }
+
+            _context.Remove(here);
+            await _context.SaveChangesAsync();
+
+            return Ok($"Access group kiosk with ID {id} has been deleted successfully.");
+        }
+        #endregion
+    }
+}
