@@ -88,6 +88,9 @@ namespace SignalBroker.Models
 		public virtual DbSet<ROLE_USER> ROLE_USERs { get; set; } = default!;
 		public virtual DbSet<STATUS_ULANG_CETAK> STATUS_ULANG_CETAKs { get; set; } = default!;
 		public virtual DbSet<LOG_ACCESS> LOG_ACCESSs { get; set; } = default!;
+		public virtual DbSet<V_PRINT> V_PRINTs { get; set; } = default!;
+		public virtual DbSet<V_VERIF> V_VERIFs { get; set; } = default!;
+		public virtual DbSet<V_Verification> V_Verifications { get; set; } = default!;
 
 		protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -95,6 +98,23 @@ namespace SignalBroker.Models
 			// identity columns. The database fills id on insert, so new entities should leave id
 			// at 0. Changing this alters the generated migrations for every table.
 			modelBuilder.UseSerialColumns();
+
+			// The V_ shapes are filled by raw SQL or read from views, never saved: keyless, so rows
+			// that repeat an id (one per kiosk per month) stay apart.
+			modelBuilder.Entity<V_TOT_TRANSACTION>().HasNoKey();
+			modelBuilder.Entity<V_LIST_TRANSACTION>().HasNoKey();
+			modelBuilder.Entity<V_PRINTER>().HasNoKey();
+			modelBuilder.Entity<V_CHANGE_PAPER>().HasNoKey();
+			modelBuilder.Entity<V_REFILL_TONER>().HasNoKey();
+			modelBuilder.Entity<V_TONER>().HasNoKey();
+			modelBuilder.Entity<V_PIC>().HasNoKey();
+			modelBuilder.Entity<V_VERIFICATION>().HasNoKey();
+			modelBuilder.Entity<V_TRANSACTION>().HasNoKey();
+			modelBuilder.Entity<V_FREQ_ERROR>().HasNoKey();
+			modelBuilder.Entity<V_LIST_DATA_TRANSACTION>().HasNoKey();
+			modelBuilder.Entity<V_Verification>().HasNoKey();
+			modelBuilder.Entity<V_PRINT>().HasNoKey().ToView("v_print");
+			modelBuilder.Entity<V_VERIF>().HasNoKey().ToView("v_verif");
         }
     }
 

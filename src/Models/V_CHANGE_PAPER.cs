@@ -27,7 +27,8 @@ namespace SignalBroker.Models
         public int? remaining_paper { get; set; } = 0;
         public int? amount_added { get; set; } = 0;
         public string pic { get; set; }
-        public string created_at_formatted { get; set; }
+        [NotMapped]
+        public string created_at_formatted => created_at?.ToString("dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
     }
 }

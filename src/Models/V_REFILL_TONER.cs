@@ -27,7 +27,8 @@ namespace SignalBroker.Models
         /// Preformatted text of created_at, filled by the query; it does not track changes to
         /// created_at.
         /// </summary>
-        public string created_at_formatted { get; set; }
+        [NotMapped]
+        public string created_at_formatted => created_at?.ToString("dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
     }
 }

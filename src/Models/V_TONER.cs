@@ -26,6 +26,7 @@ namespace SignalBroker.Models
         public DateTime? created_at { get; set; }
         public string created_by { get; set; }
         public int? jumlah_cetak { get; set; }
-        public string created_at_formatted { get; set; }
+        [NotMapped]
+        public string created_at_formatted => created_at?.ToString("dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
     }
 }

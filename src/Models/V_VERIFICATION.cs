@@ -20,4 +20,14 @@ namespace SignalBroker.Models
         public DateTime? created_at { get; set; }
 
     }
+
+    /// <summary>
+    /// Row of the v_verification view, read by raw SQL only.
+    /// </summary>
+    public class V_Verification
+    {
+        public string client_id { get; set; }
+        public string service_id { get; set; }
+        public string office_type { get; set; }
+    }
 }
