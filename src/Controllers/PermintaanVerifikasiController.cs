@@ -142,20 +142,20 @@ namespace SignalBroker.Controllers
                     kd_blangko = b.kd_blangko,
                     no_berkas = b.no_berkas,
                     tahun = b.tahun,
-                    locationKiosk = b.locationKiosk,
+                    locationKiosk = k.location,
                     status = b.status,
                     keterangan = b.keterangan,
                     pengajuan_at = b.pengajuan_at,
-                    pengajuan_at_text = b.pengajuan_at_text,
+                    pengajuan_at_text = b.pengajuan_at.HasValue ? b.pengajuan_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     pengajuan_by = b.pengajuan_by,
                     verifikator_at = b.verifikator_at,
-                    verifikator_at_text = b.verifikator_at_text,
+                    verifikator_at_text = b.verifikator_at.HasValue ? b.verifikator_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     verifikator_by = b.verifikator_by,
                     created_at = b.created_at,
-                    created_at_text = b.created_at_text,
+                    created_at_text = b.created_at.HasValue ? b.created_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     created_by = b.created_by,
                     updated_at = b.updated_at,
-                    updated_at_text = b.updated_at_text
+                    updated_at_text = b.updated_at.HasValue ? b.updated_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : ""
                 };
 
                 data = dataQuery.OrderByDescending(x => x.id).ToList();

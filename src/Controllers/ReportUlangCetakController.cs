@@ -99,7 +99,7 @@ namespace SignalBroker.Controllers
                             }
                             else
                             {
-                                var branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == userIds).FirstOrDefaultAsync();
+                                var branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
                                 if (branch.branch_type == 1)
                                 {
                                     userKiosks = await _context.KIOSKs.ToListAsync();
@@ -110,7 +110,7 @@ namespace SignalBroker.Controllers
                                 }
                                 else if (branch.branch_type == 3)
                                 {
-                                    userKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == userIds).ToListAsync();
+                                    userKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync();
                                 }
                             }
                         }
@@ -156,11 +156,12 @@ namespace SignalBroker.Controllers
                     keterangan = b.b.x.keterangan,
                     status_updated = b.b.x.status_updated,
                     tahun = b.b.x.tahun,
-                    pengajuan_at_text = b.b.x.pengajuan_at_text,
+                    status_updated_text = su?.status,
+                    pengajuan_at_text = b.b.x.pengajuan_at.HasValue ? b.b.x.pengajuan_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     updated_by = b.b.x.updated_by,
-                    verifikator_at_text = b.b.x.verifikator_at_text,
+                    verifikator_at_text = b.b.x.verifikator_at.HasValue ? b.b.x.verifikator_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     created_by = b.b.x.updated_by,
-                    updated_at_text = b.b.x.updated_at_text,
+                    updated_at_text = b.b.x.updated_at.HasValue ? b.b.x.updated_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                 }).OrderByDescending(x => x.id).ToList();
 
                 int recordsTotal = data.Count();

@@ -87,7 +87,7 @@ namespace SignalBroker.Controllers
                         }
                     }else
                     {
-                        var Branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == userIds).FirstOrDefaultAsync();
+                        var Branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
 
                         if(Branch.branch_type == 1){
                             ListKiosk = await _context.KIOSKs.ToListAsync();
@@ -99,7 +99,7 @@ namespace SignalBroker.Controllers
                             .Contains(k.branch_id))
                             .ToListAsync();  
                         }else if(Branch.branch_type == 3){  
-                            ListKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == userIds).ToListAsync(); 
+                            ListKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync(); 
                         }         
                     }
                 }
