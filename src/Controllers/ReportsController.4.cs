@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using SignalBroker.Models;
-using SignalBroker.Utility;
 using SignalBroker.ViewModels;
 using System.Data;
 

@@ -130,7 +130,7 @@ public partial class ReportsController : ControllerBase
         }
         // Kiosk codes are lowercased before an exact match, so kdkiosk only matches when it is
         // sent in lowercase. An empty kdkiosk keeps all kiosks.
-        if (param.kdkiosk != "") { vprint = vprint.Where(x => (x.kd_kiosk ?? "").ToLower().Equals(param.kdkiosk)).ToList(); };
+        if (!string.IsNullOrEmpty(param.kdkiosk)) { vprint = vprint.Where(x => (x.kd_kiosk ?? "").ToLower().Equals(param.kdkiosk)).ToList(); };
         // recordsTotal counts rows after the date and kiosk filters but before the text search.
         var recordsTotal = vprint.Count;
 
@@ -218,7 +218,7 @@ public partial class ReportsController : ControllerBase
            .ToList();
         }
         // kdkiosk must be lowercase to match, and an empty value keeps every kiosk.
-        if (param.kdkiosk != "") { vverif = vverif.Where(x => (x.kd_kiosk ?? "").ToLower().Equals(param.kdkiosk)).ToList(); };
+        if (!string.IsNullOrEmpty(param.kdkiosk)) { vverif = vverif.Where(x => (x.kd_kiosk ?? "").ToLower().Equals(param.kdkiosk)).ToList(); };
         var recordsTotal = vverif.Count;
 
         if (!String.IsNullOrEmpty(param.paging.searchValue) && param.paging.searchValue != "null")

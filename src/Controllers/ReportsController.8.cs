@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SignalBroker.IServices;
 using SignalBroker.Models;
 using SignalBroker.ViewModels;
 using System;
@@ -51,10 +50,10 @@ namespace SignalBroker.Controllers
                     return NotFound("No data found.");
                 }
 
-                if (param.start_date != null && param.end_date != null)
+                if (param.start_date != default && param.end_date != default)
                 {
-                    if (DateTime.TryParse(param.start_date, out DateTime startDate) &&
-                        DateTime.TryParse(param.end_date, out DateTime endDate))
+                    if (param.start_date is DateTime startDate &&
+                        param.end_date is DateTime endDate)
                     {
                         endDate = endDate.Date.AddDays(1).AddSeconds(-1);
                         results = [.. results.Where(x => x.created_at >= startDate.Date && x.created_at <= endDate)];
@@ -72,6 +71,7 @@ namespace SignalBroker.Controllers
                     decrypt_nama = Helper.Decrypt(x.cipher_text, key),
                     decrypt_nik = Helper.Decrypt(x.source, key),
                     created_at = x.created_at,
+                    created_at_formatted = x.created_at?.ToString("dd MMM yyyy HH:mm:ss"),
                 }));
 
                 var data = details.ToArray();

@@ -4,7 +4,6 @@ using SignalBroker.Models;
 using Microsoft.Extensions.Options;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
-using SignalBroker.Services;
 using SignalBroker.ViewModels;
 using Microsoft.AspNetCore.SignalR;
 
@@ -13,7 +12,7 @@ namespace SignalBroker.Controllers
     [Authorize(Roles = "sa, admin, user, engineer")]
     [Route("svc/[controller]")]
     [ApiController]
-    public class ReportsController : ControllerBase
+    public partial class ReportsController : ControllerBase
     {
         private readonly SignalDataContext _context;
         private readonly AppSettings _options;

@@ -21,5 +21,12 @@ namespace SignalBroker.ViewModels
         public Dictionary<string, string> filterSortDict { get; set; }
         public int page { get; set; }
         public int pageSize { get; set; }
+        public string searchValue { get; set; }
+        public string sortColumn { get; set; }
+        public string sortDirection { get; set; }
+        public bool? getAllData { get; set; }
+        public int start { get; set; }
+        public int length { get; set; }
+        public int draw { get; set; }
     }
 }

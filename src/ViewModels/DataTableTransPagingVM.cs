@@ -1,0 +1,23 @@
+using System;
+
+namespace SignalBroker.ViewModels
+{
+    /// <summary>
+    /// Transaction report request: period, kiosk, DataTables paging (nested or flat) and page.
+    /// </summary>
+    public class DataTableTransPagingVM
+    {
+        public DateTime start_date { get; set; }
+        public DateTime end_date { get; set; }
+        public string kdkiosk { get; set; }
+        public string kd_kiosk { get; set; }
+        public DataTablePagingViewModel paging { get; set; }
+        public string searchValue { get; set; }
+        public string sortColumn { get; set; }
+        public string sortDirection { get; set; }
+        public bool? getAllData { get; set; }
+        public int start { get; set; }
+        public int length { get; set; }
+        public int draw { get; set; }
+    }
+}

@@ -1,0 +1,205 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Newtonsoft.Json.Linq;
+using SignalBroker.Models;
+using Xunit;
+using static SignalBroker.Tests.AppFixture;
+
+namespace SignalBroker.Tests;
+
+[Collection("app")]
+public class ReportsTests(AppFixture app)
+{
+    /// <summary>
+    /// One kiosk with its branch and printer; in month m1 two prints of one blank and a deleted
+    /// print, a verification, a paper and a toner refill, an open tamper and a closed downtime; in
+    /// the month after, one print, one verification and an open maintenance downtime.
+    /// </summary>
+    async Task<(string code, USER user, DateTime m1)> Seed(DateTime m1)
+    {
+        var code = "R" + Guid.NewGuid().ToString("N")[..6];
+        var user = await app.AddUser($"{code}@kiosk.example", "secret", "admin");
+        var key = app.Services.GetRequiredService<IOptions<AppSettings>>().Value.HasKey.Trim();
+        await app.Db(async db =>
+        {
+            var m2 = m1.AddMonths(1);
+            db.BRANCHes.Add(new BRANCH { branch_id = "B" + code, branch_type = 3, branch_name = "Kantah " + code, created_at = m1 });
+            db.KIOSKs.Add(new KIOSK { kd_kiosk = code, client_id = "C" + code, branch_id = "B" + code, province = "Jawa Barat", location = "Bandung " + code, address = "Jl. Asia " + code, latitude = "-6.9", longitude = "107.6", status = 1, created_at = m1 });
+            db.PRINTERs.Add(new PRINTER { kd_kiosk = code, papers_qty = 40, toner_black = 80, toner_cyan = 70, toner_magenta = 60, toner_yellow = 50, sn_black = "SN" + code, created_at = m1 });
+            foreach (var (blank, at, deleted) in new[] { ("A" + code, m1, false), ("A" + code, m1.AddHours(1), false), ("X" + code, m1, true), ("Z" + code, m2, false) })
+                db.PRINTs.Add(new PRINT { transaction_id = "T" + blank + at.Hour, kd_kiosk = code, client_id = "C" + code, no_blangko = blank, no_certificate = "N" + blank, nama_pencetak = "BUDI", status_pencetak = "pemilik", sn_black = "SN" + code, created_at = at, is_deleted = deleted });
+            foreach (var at in new[] { m1, m2 })
+                db.VERIFICATIONs.Add(new VERIFICATION { transaction_id = "V" + code + at.Month, kd_kiosk = code, client_id = "C" + code, source = "KIOSK", pic = "siti", cipher_text = Encrypt("{\"nik\":\"3201\",\"nama\":\"SITI AMINAH\"}", key), status = 1, created_at = at });
+            db.PAPERs.Add(new PAPER { kd_kiosk = code, amount_added = 100, remaining_paper = 40, start_kd_blangko = "S1", end_kd_blangko = "S100", created_at = m1, created_by = user.user_id });
+            db.TONERs.Add(new TONER { kd_kiosk = code, color = "Black", serial_number_toner = "SN" + code, serial_number_before = "OLD", remaining_toner = 0, toner_percentage = 100, created_at = m1, created_by = user.user_id });
+            foreach (var (reason, status, at) in new[] { ("Tamper", "Start", m1), ("Paper Jam", "Closed", m1), ("Printer Error", "Maintenance", m2) })
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = code[1..] + status[0], kd_kiosk = code, client_id = "C" + code, downtime_reason = reason, status = status, created_date = DateOnly.FromDateTime(at), start_time = at, created_at = at });
+            return await db.SaveChangesAsync();
+        });
+        return (code, user, m1);
+    }
+
+    static string Encrypt(string text, string key)
+    {
+        using var aes = Aes.Create();
+        aes.Key = Encoding.UTF8.GetBytes(key);
+        aes.IV = new byte[16];
+        var plain = Encoding.UTF8.GetBytes(text);
+        return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+    }
+
+    static object Paging(string search = null) => new { searchValue = search, sortColumn = "kd_kiosk", sortDirection = "asc", start = 0, length = 10, draw = 3 };
+
+    static void Same(object expected, JToken actual) => Assert.Equal(JToken.FromObject(expected).ToString(Newtonsoft.Json.Formatting.None), actual.ToString(Newtonsoft.Json.Formatting.None));
+
+    static IEnumerable<JToken> Of(JToken rows, string code) => rows.Where(r => (string)r["kd_kiosk"] == code);
+
+    [Fact]
+    public async Task Error_log_splits_open_downtimes_and_counts_each_kiosk_month_on_its_own_row()
+    {
+        var (code, _, m1) = await Seed(new DateTime(2012, 3, 5));
+        var client = await app.ClientAs("engineer");
+
+        var log = await Read(await client.GetAsync("svc/Reports/ErrorLog"));
+        Assert.Equal("Tamper", (string)Of(log["tampers"], code).Single()["downtime_reason"]);
+        Assert.Equal("Jawa Barat", (string)Of(log["tampers"], code).Single()["province"]);
+        Assert.Equal("Printer Error", (string)Of(log["notifications"], code).Single()["downtime_reason"]);
+        var months = Of(log["freq_error"], code).ToDictionary(r => (string)r["bulan"], r => (int)r["total"]);
+        Assert.Equal(new Dictionary<string, int> { ["2012-03"] = 2, ["2012-04"] = 1 }, months);
+    }
+
+    [Fact]
+    public async Task Totals_charts_and_per_kiosk_list_count_distinct_blanks_and_verifications()
+    {
+        var (code, _, _) = await Seed(new DateTime(2013, 5, 10));
+        var client = await app.ClientAs("user");
+
+        var total = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Periode", start_date = "2013-05-01", end_date = "2013-06-30" })));
+        Same(new { id = 1, total = 4, cetak = 2, verif = 2 }, total["tot_transaction"]);
+        var single = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Periode", start_date = "2013-06-10", end_date = "2013-06-10" })));
+        Assert.Equal(2, (int)single["tot_transaction"]["total"]);
+        var all = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Semua" })));
+        Assert.True((int)all["tot_transaction"]["cetak"] >= 2);
+
+        var chart = await Read(await client.GetAsync("svc/Reports/ChartTransaction"));
+        var rows = Of(chart["list_transaction"], code).OrderBy(r => (string)r["bulan"]).ToList();
+        Assert.Equal(new[] { "2013-05", "2013-06" }, rows.Select(r => (string)r["bulan"]));
+        Assert.Equal(new[] { 2, 1 }, rows.Select(r => (int)r["cetak"]));
+        Assert.All(rows, r => Assert.Equal(2, (int)r["verif"]));
+
+        var list = await Read(await client.PostAsync("svc/Reports/ListTransactionGetDataPaging", Json(new { start_date = "2013-05-01", end_date = "2013-05-31", paging = Paging(code) })));
+        var row = Of(list["data"], code).Single();
+        Assert.Equal((1, 1, 2), ((int)row["cetak"], (int)row["verif"], (int)row["total"]));
+        Assert.Equal(3, (int)list["draw"]);
+    }
+
+    [Fact]
+    public async Task Print_and_verification_detail_lists_page_and_filter_by_kiosk_and_dates()
+    {
+        var (code, _, _) = await Seed(new DateTime(2014, 7, 1));
+        var client = await app.ClientAs("admin");
+
+        var prints = await Read(await client.PostAsync("svc/Reports/Prints", Json(new { str1 = "1", str3 = code, start_date = "2014-07-01", end_date = "2014-08-31", page_number = 2, page_size = 2 })));
+        Same(new { total_pages = 2, current_page = 2, total_count = 3, page_size = 2 }, prints["paginationMetadata"]);
+        Assert.Single(prints["prints"]);
+        Assert.Equal("Semua", (string)prints["kiosks"][0]["value"]);
+
+        var q = $"start_date=2014-07-01&end_date=2014-07-31&paging.sortColumn=created_at&paging.sortDirection=asc&paging.start=0&paging.length=10";
+        var cetak = await Read(await client.GetAsync($"svc/Reports/DetailCetakGetDataPaging?{q}&kdkiosk={code.ToLower()}"));
+        Assert.Equal(2, (int)cetak["recordsTotal"]);
+        Assert.Equal(new[] { "BUDI", "BUDI" }, cetak["data"].Select(r => (string)r["subject_dn"]));
+        Assert.Equal("A" + code, (string)cetak["data"][0]["no_blangko"]);
+        var anyKiosk = await Read(await client.GetAsync($"svc/Reports/DetailCetakGetDataPaging?{q}&kdkiosk=&paging.searchValue=na{code}"));
+        Assert.Equal(2, (int)anyKiosk["recordsFiltered"]);
+
+        var verif = await Read(await client.GetAsync($"svc/Reports/DetailVerifGetDataPaging?{q}&kdkiosk={code.ToLower()}"));
+        Assert.Equal("V" + code + "7", (string)verif["data"].Single()["req_number"]);
+    }
+
+    [Fact]
+    public async Task Verification_reports_scope_engineers_to_their_kiosks_and_decrypt_names()
+    {
+        var (code, _, _) = await Seed(new DateTime(2015, 2, 3));
+        var (other, _, _) = await Seed(new DateTime(2015, 2, 3));
+        var engineer = await app.AddUser($"eng{code}@kiosk.example", "secret", "engineer");
+        await app.Db(db => { db.ACCESS_GROUP_KIOSKs.Add(new ACCESS_GROUP_KIOSK { user_id = engineer.user_id, kd_kiosk = code }); return db.SaveChangesAsync(); });
+        var client = await app.ClientAs("admin");
+
+        var all = await Read(await client.PostAsync("svc/Reports/Verifications", Json(new { })));
+        Assert.Equal("Jawa Barat", (string)Of(all, code).First()["province"]);
+
+        var paged = await Read(await client.PostAsync("svc/Reports/VerificationGetDataPaging", Json(new { searchValue = "c" + code, sortColumn = "client_id", sortDirection = "desc", start = 0, length = 1, draw = 7 })));
+        Assert.Equal((7, 2, 1), ((int)paged["draw"], (int)paged["recordsFiltered"], paged["data"].Count()));
+        Assert.Equal("3", (string)paged["data"][0]["office_type"]);
+
+        var scoped = await Read(await client.PostAsync("svc/Reports/GetVerificationReport", Json(new { user_id = engineer.user_id, start_date = "2015-02-01", end_date = "2015-02-28", paging = Paging() })));
+        Assert.Equal(new[] { code }, scoped["data"].Select(r => (string)r["kd_kiosk"]));
+        Assert.Equal("03 Feb 2015 00:00:00", (string)scoped["data"][0]["created_at_formatted"]);
+        var kiosk = await Read(await client.PostAsync("svc/Reports/GetVerificationReport", Json(new { kd_kiosk = other, paging = Paging() })));
+        Assert.Equal(2, (int)kiosk["recordsFiltered"]);
+
+        var master = await Read(await client.PostAsync("svc/Reports/get_report_master", Json(new { kd_kiosk = code, start_date = "2015-03-01", end_date = "2015-03-31", searchValue = "mar 2015", start = 0, length = 10 })));
+        var row = master["data"].Single();
+        Assert.Contains("SITI AMINAH", (string)row["decrypt_nama"]);
+        Assert.Equal(code, (string)master["kiosk"]["kd_kiosk"]);
+        var none = await client.PostAsync("svc/Reports/get_report_master", Json(new { kd_kiosk = "NOKIOSK" }));
+        Assert.Equal(HttpStatusCode.NotFound, none.StatusCode);
+    }
+
+    [Fact]
+    public async Task Paper_and_toner_reports_list_levels_refills_and_prints_of_a_cartridge()
+    {
+        var (code, user, _) = await Seed(new DateTime(2016, 9, 9));
+        var client = await app.ClientAs("sa");
+        var dt = "getAllData=true&sortColumn=kd_kiosk&sortDirection=asc&draw=1";
+
+        var papers = await Read(await client.GetAsync("svc/Reports/Papers"));
+        Assert.Equal(40, (int)Of(papers["printers"], code).Single()["papers_qty"]);
+        var refill = Of(papers["change_papers"], code).Single();
+        Assert.Equal((user.username, "09 Sep 2016 00:00:00"), ((string)refill["pic"], (string)refill["created_at_formatted"]));
+        Assert.Equal(40, (int)Of((await Read(await client.GetAsync($"svc/Reports/RptSisaKertasDataPaging?{dt}")))["data"], code).Single()["papers_qty"]);
+        Assert.Equal(100, (int)Of((await Read(await client.GetAsync($"svc/Reports/RptAddPaperDataPaging?{dt}")))["data"], code).Single()["amount_added"]);
+
+        var toners = await Read(await client.GetAsync("svc/Reports/Toners"));
+        var toner = Of(toners["refill_toners"], code).Single();
+        Assert.Equal("09 Sep 2016 00:00:00", (string)toner["created_at_formatted"]);
+        Assert.Equal(80, (int)Of((await Read(await client.GetAsync($"svc/Reports/RptSisaTonerDataPaging?{dt}")))["data"], code).Single()["toner_black"]);
+        Assert.Equal("SN" + code, (string)Of((await Read(await client.GetAsync($"svc/Reports/RptRefillTonerDataPaging?{dt}")))["data"], code).Single()["serial_number_toner"]);
+
+        var printed = await Read(await client.GetAsync($"svc/Reports/DetailsToners/{(int)toner["id"]}"));
+        Assert.Equal(3, printed.Count());
+    }
+
+    [Fact]
+    public async Task Dashboard_marks_kiosks_counts_statuses_and_charts_months()
+    {
+        var (code, _, _) = await Seed(new DateTime(2017, 11, 20));
+        var client = await app.ClientAs("user");
+
+        var map = await Read(await client.GetAsync("svc/Dashboard"));
+        Assert.Equal(new[] { "Active", "Maintenance", "Start" }, Of(map["kiosks"], code).Select(m => (string)m["status"]).Order());
+        Assert.Equal(2, Of(map["downtimes"], code).Count());
+
+        var data = await Read(await client.GetAsync("svc/Dashboard/GetDataDashboard?tanggal_tiket_dari=2017-12-01&tanggal_tiket_sampai=2017-12-31"));
+        Assert.Equal("Maintenance", (string)Of(data["data_chart_kiosks"], code).Single()["status"]);
+        Assert.True((int)data["detail_kiosk"][1]["total"] >= 1);
+        var month = data["trans_cetak_verif_group"].Single(r => (string)r["bulan"] == "2017-11");
+        Assert.Equal((1, 1), ((int)month["total_cetak"], (int)month["total_verif"]));
+        Assert.True((int)data["total_kantah"] >= 1);
+    }
+
+    [Fact]
+    public async Task Reports_refuse_other_roles_and_answer_400_on_a_broken_table_request()
+    {
+        var verifikator = await app.ClientAs("verifikator");
+        Assert.Equal(HttpStatusCode.Forbidden, (await verifikator.GetAsync("svc/Reports/Papers")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await verifikator.GetAsync("svc/Dashboard")).StatusCode);
+
+        var client = await app.ClientAs("admin");
+        var broken = await client.GetAsync("svc/Reports/RptRefillTonerDataPaging?sortColumn=pic");
+        Assert.Equal(HttpStatusCode.BadRequest, broken.StatusCode);
+    }
+}
