@@ -21,10 +21,7 @@ namespace SignalBroker.Controllers
     /// Every endpoint here requires one of the listed roles. The role claim read in the download
     /// actions is recorded with each download.
     /// </summary>
-    [Authorize(Roles = "sa, admin, user, engineer")]
-    [Route("svc/[controller]")]
-    [ApiController]
-    public class ReportsController : ControllerBase
+    public partial class ReportsController : ControllerBase
     {
         [HttpPost, Route("verification")]
         public IActionResult LogVerificationDetails(ReportPagingViewModel param)
@@ -37,10 +34,10 @@ namespace SignalBroker.Controllers
                 // the page count and Skip/Take.
                 param.page_size = param.page_size == 0 ? 15 : param.page_size;
 
-                var StartDate = param.start_date.Date;
+                var StartDate = param.start_date.GetValueOrDefault().Date;
                 // Widens the end to the last second of its day, so a range ending at 00:00
                 // includes records up to 23:59:59 of that date.
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var getAllDataReportVerif = ReportService.ListVerificationDetails(db, StartDate, endDate);
                 if (!string.IsNullOrEmpty(param.key))
@@ -147,6 +144,7 @@ namespace SignalBroker.Controllers
         /// returns today's date and ignores startDate. A null startDate throws for the four
         /// supported periods, because .Value is read.
         /// </summary>
+        [NonAction]
         public DateTime GetNextDateBasedOnParams(string date, DateTime? startDate)
         {
             switch (date)
@@ -170,6 +168,7 @@ namespace SignalBroker.Controllers
         /// Upper-cases the first character and lower-cases the rest, so "aBC" becomes "Abc". Null
         /// or empty input is returned unchanged.
         /// </summary>
+        [NonAction]
         public string CapitalizeFirstLetter(string input)
         {
             if (string.IsNullOrEmpty(input))
@@ -185,8 +184,8 @@ namespace SignalBroker.Controllers
         {
             Result result = new Result();
 
-            var username = User.FindFirst(ClaimTypes.Name).Value;
-            var name = User.FindFirstValue(ClaimTypes.Name);
+            var username = User.FindFirst("username").Value;
+            var name = User.FindFirstValue("username");
             var role = User.FindFirstValue(ClaimTypes.Role);
             var path = "storages/reportkiosk";
             // DateTime.Today has no time part, so the HH:mm:ss portion of this stamp always reads
@@ -261,8 +260,8 @@ namespace SignalBroker.Controllers
 
                 param.page_size = param.page_size == 0 ? 15 : param.page_size;
 
-                var StartDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var StartDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 // The search key is passed to the service here. This endpoint does no extra
                 // filtering of its own, unlike the download endpoints.
@@ -295,7 +294,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet, Route("paper")]
-        public IActionResult LogPaperDetails(ReportPagingViewModel param)
+        public IActionResult LogPaperDetails([FromQuery] ReportPagingViewModel param)
         {
             Result result = new Result();
             using (var db = new PostgreDbContext())
@@ -303,8 +302,8 @@ namespace SignalBroker.Controllers
 
                 param.page_size = param.page_size == 0 ? 15 : param.page_size;
 
-                var StartDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var StartDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var filteredItems = ReportService.ListAddPaperDetails(db, StartDate, endDate, param.key);
                 var totalItems = filteredItems.Count();
@@ -333,7 +332,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet, Route("toner")]
-        public IActionResult LogTonerDetails(ReportPagingViewModel param)
+        public IActionResult LogTonerDetails([FromQuery] ReportPagingViewModel param)
         {
             Result result = new Result();
             using (var db = new PostgreDbContext())
@@ -341,8 +340,8 @@ namespace SignalBroker.Controllers
 
                 param.page_size = param.page_size == 0 ? 15 : param.page_size;
 
-                var startDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var startDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var filteredItems = ReportService.ListTonerDetails(db, startDate, endDate, param.key);
                 var totalItems = filteredItems.Count();
@@ -374,12 +373,12 @@ namespace SignalBroker.Controllers
         {
             Result result = new Result();
 
-            var username = User.FindFirst(ClaimTypes.Name).Value;
-            var name = User.FindFirstValue(ClaimTypes.Name);
+            var username = User.FindFirst("username").Value;
+            var name = User.FindFirstValue("username");
             var role = User.FindFirstValue(ClaimTypes.Role);
             var path = "storages/reportkiosk";
             var date = DateTime.Today.ToString("dd/MM/yyyy HH:mm:ss");
-            var documentPath = "REPORT PRINTER KIOSK_" + param.start_date.ToString("dd-MM-yyyy") + "_" + param.end_date.ToString("dd-MM-yyyy") + ".xlsx";
+            var documentPath = "REPORT PRINTER KIOSK_" + param.start_date.GetValueOrDefault().ToString("dd-MM-yyyy") + "_" + param.end_date.GetValueOrDefault().ToString("dd-MM-yyyy") + ".xlsx";
             var fullPath = "reportkiosk";
             string filePath = Path.Combine(path, documentPath);
             if (!Directory.Exists(fullPath))
@@ -390,8 +389,8 @@ namespace SignalBroker.Controllers
             using (var db = new PostgreDbContext())
             {
 
-                var startDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var startDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var filteredItems = ReportService.ListPrinterDetails(db, startDate, endDate, param.key);
 
@@ -421,7 +420,7 @@ namespace SignalBroker.Controllers
 
                     var reportDownloadData = filteredItems.Select(x => new ReportDownloadPrinter
                     {
-                        Created_At = param.start_date.Date.ToString("yyyy-MM-dd") + " - " + param.end_date.Date.ToString("yyyy-MM-dd"),
+                        Created_At = param.start_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd") + " - " + param.end_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd"),
                         Kd_Kiosk = x.kd_kiosk,
                         Province = x.province,
                         Location = x.location,
@@ -452,12 +451,12 @@ namespace SignalBroker.Controllers
         {
             Result result = new Result();
 
-            var username = User.FindFirst(ClaimTypes.Name).Value;
-            var name = User.FindFirstValue(ClaimTypes.Name);
+            var username = User.FindFirst("username").Value;
+            var name = User.FindFirstValue("username");
             var role = User.FindFirstValue(ClaimTypes.Role);
             var path = "storages/reportkiosk";
             var date = DateTime.Today.ToString("dd/MM/yyyy HH:mm:ss");
-            var documentPath = "REPORT ADD PAPER KIOSK_" + param.start_date.ToString("dd-MM-yyyy") + "_" + param.end_date.ToString("dd-MM-yyyy") + ".xlsx";
+            var documentPath = "REPORT ADD PAPER KIOSK_" + param.start_date.GetValueOrDefault().ToString("dd-MM-yyyy") + "_" + param.end_date.GetValueOrDefault().ToString("dd-MM-yyyy") + ".xlsx";
             var fullPath = "reportkiosk";
             string filePath = Path.Combine(path, documentPath);
             if (!Directory.Exists(fullPath))
@@ -468,8 +467,8 @@ namespace SignalBroker.Controllers
             using (var db = new PostgreDbContext())
             {
 
-                var startDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var startDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var filteredItems = ReportService.ListAddPaperDetails(db, startDate, endDate, param.key);
 
@@ -499,7 +498,7 @@ namespace SignalBroker.Controllers
 
                     var reportDownloadData = filteredItems.Select(x => new ReportDownloadAddPaper
                     {
-                        Created_At = param.start_date.Date.ToString("yyyy-MM-dd") + " - " + param.end_date.Date.ToString("yyyy-MM-dd"),
+                        Created_At = param.start_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd") + " - " + param.end_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd"),
                         Kd_Kiosk = x.kd_kiosk,
                         Province = x.province,
                         Location = x.location,
@@ -528,12 +527,12 @@ namespace SignalBroker.Controllers
         {
             Result result = new Result();
 
-            var username = User.FindFirst(ClaimTypes.Name).Value;
-            var name = User.FindFirstValue(ClaimTypes.Name);
+            var username = User.FindFirst("username").Value;
+            var name = User.FindFirstValue("username");
             var role = User.FindFirstValue(ClaimTypes.Role);
             var path = "storages/reportkiosk";
             var date = DateTime.Today.ToString("dd/MM/yyyy HH:mm:ss");
-            var documentPath = "REPORT REFILL TONER_" + param.start_date.ToString("dd-MM-yyyy") + "_" + param.end_date.ToString("dd-MM-yyyy") + ".xlsx";
+            var documentPath = "REPORT REFILL TONER_" + param.start_date.GetValueOrDefault().ToString("dd-MM-yyyy") + "_" + param.end_date.GetValueOrDefault().ToString("dd-MM-yyyy") + ".xlsx";
             var fullPath = "reportkiosk";
             string filePath = Path.Combine(path, documentPath);
             if (!Directory.Exists(fullPath))
@@ -544,8 +543,8 @@ namespace SignalBroker.Controllers
             using (var db = new PostgreDbContext())
             {
 
-                var startDate = param.start_date.Date;
-                var endDate = param.end_date.Date.AddDays(1).AddSeconds(-1);
+                var startDate = param.start_date.GetValueOrDefault().Date;
+                var endDate = param.end_date.GetValueOrDefault().Date.AddDays(1).AddSeconds(-1);
 
                 var filteredItems = ReportService.ListTonerDetails(db, startDate, endDate, param.key);
 
@@ -575,7 +574,7 @@ namespace SignalBroker.Controllers
 
                     var reportDownloadData = filteredItems.Select(x => new ReportDownloadToner
                     {
-                        Created_At = param.start_date.Date.ToString("yyyy-MM-dd") + " - " + param.end_date.Date.ToString("yyyy-MM-dd"),
+                        Created_At = param.start_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd") + " - " + param.end_date.GetValueOrDefault().Date.ToString("yyyy-MM-dd"),
                         Kd_Kiosk = x.kd_kiosk,
                         Province = x.province,
                         Location = x.location,

@@ -19,5 +19,9 @@ namespace SignalBroker.ViewModels
         public int start { get; set; }
         public int length { get; set; }
         public int draw { get; set; }
+        public int page { get; set; }
+        public int page_size { get; set; }
+        public string key { get; set; }
+        public string transaction_type { get; set; }
     }
 }

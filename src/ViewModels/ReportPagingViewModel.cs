@@ -28,5 +28,9 @@ namespace SignalBroker.ViewModels
         public int start { get; set; }
         public int length { get; set; }
         public int draw { get; set; }
+        public int page_size { get; set; }
+        public string key { get; set; }
+        public string roles { get; set; }
+        public string email { get; set; }
     }
 }

@@ -23,6 +23,7 @@ public class ReportsTests(AppFixture app)
         var code = "R" + Guid.NewGuid().ToString("N")[..6];
         var user = await app.AddUser($"{code}@kiosk.example", "secret", "admin");
         var key = app.Services.GetRequiredService<IOptions<AppSettings>>().Value.HasKey.Trim();
+        var cipher = Encrypt($"{{\"nik\":\"3201\",\"nama\":\"SITI AMINAH {code}\"}}", key);
         await app.Db(async db =>
         {
             var m2 = m1.AddMonths(1);
@@ -30,9 +31,9 @@ public class ReportsTests(AppFixture app)
             db.KIOSKs.Add(new KIOSK { kd_kiosk = code, client_id = "C" + code, branch_id = "B" + code, province = "Jawa Barat", location = "Bandung " + code, address = "Jl. Asia " + code, latitude = "-6.9", longitude = "107.6", status = 1, created_at = m1 });
             db.PRINTERs.Add(new PRINTER { kd_kiosk = code, papers_qty = 40, toner_black = 80, toner_cyan = 70, toner_magenta = 60, toner_yellow = 50, sn_black = "SN" + code, created_at = m1 });
             foreach (var (blank, at, deleted) in new[] { ("A" + code, m1, false), ("A" + code, m1.AddHours(1), false), ("X" + code, m1, true), ("Z" + code, m2, false) })
-                db.PRINTs.Add(new PRINT { transaction_id = "T" + blank + at.Hour, kd_kiosk = code, client_id = "C" + code, no_blangko = blank, no_certificate = "N" + blank, nama_pencetak = "BUDI", status_pencetak = "pemilik", sn_black = "SN" + code, created_at = at, is_deleted = deleted });
+                db.PRINTs.Add(new PRINT { transaction_id = "T" + blank + at.Hour, kd_kiosk = code, client_id = "C" + code, no_blangko = blank, no_certificate = "N" + blank, nama_pencetak = "BUDI", status_pencetak = "pemilik", sn_black = "SN" + code, cipher_text = cipher, created_at = at, is_deleted = deleted });
             foreach (var at in new[] { m1, m2 })
-                db.VERIFICATIONs.Add(new VERIFICATION { transaction_id = "V" + code + at.Month, kd_kiosk = code, client_id = "C" + code, source = "KIOSK", pic = "siti", cipher_text = Encrypt("{\"nik\":\"3201\",\"nama\":\"SITI AMINAH\"}", key), status = 1, created_at = at });
+                db.VERIFICATIONs.Add(new VERIFICATION { transaction_id = "V" + code + at.Month, kd_kiosk = code, client_id = "C" + code, source = "KIOSK", pic = "siti", cipher_text = cipher, status = 1, created_at = at });
             db.PAPERs.Add(new PAPER { kd_kiosk = code, amount_added = 100, remaining_paper = 40, start_kd_blangko = "S1", end_kd_blangko = "S100", created_at = m1, created_by = user.user_id });
             db.TONERs.Add(new TONER { kd_kiosk = code, color = "Black", serial_number_toner = "SN" + code, serial_number_before = "OLD", remaining_toner = 0, toner_percentage = 100, created_at = m1, created_by = user.user_id });
             foreach (var (reason, status, at) in new[] { ("Tamper", "Start", m1), ("Paper Jam", "Closed", m1), ("Printer Error", "Maintenance", m2) })
@@ -201,5 +202,80 @@ public class ReportsTests(AppFixture app)
         var client = await app.ClientAs("admin");
         var broken = await client.GetAsync("svc/Reports/RptRefillTonerDataPaging?sortColumn=pic");
         Assert.Equal(HttpStatusCode.BadRequest, broken.StatusCode);
+    }
+
+    [Fact]
+    public async Task Kiosk_reports_page_each_list_and_follow_a_blank_and_a_kiosk_timeline()
+    {
+        var (code, user, _) = await Seed(new DateTime(2018, 4, 2));
+        var client = await app.ClientAs("admin");
+        var period = "start_date=2018-04-01&end_date=2018-04-30";
+
+        var verif = await Read(await client.PostAsync("svc/Reports/verification", Json(new { start_date = "2018-04-01", end_date = "2018-05-31", key = code, page = 1, page_size = 1 })));
+        Assert.Equal("00", (string)verif["code"]);
+        Assert.Equal("V" + code + "5", (string)verif["data"].Single()["transaction_id"]);
+        Same(new { total_pages = 2.0m, total_items = 2, current_page = 1, page_size = 1 }, verif["metadata"]);
+
+        var printer = await Read(await client.PostAsync("svc/Reports/printer", Json(new { start_date = "2018-04-01", end_date = "2018-04-30", key = code })));
+        Assert.Equal(40, (int)printer["data"].Single()["papers_qty"]);
+        var paper = await Read(await client.GetAsync($"svc/Reports/paper?{period}&key={code}"));
+        Assert.Equal(user.username, (string)paper["data"].Single()["pic"]);
+        var toner = await Read(await client.GetAsync($"svc/Reports/toner?{period}&key={code}"));
+        Assert.Equal("100%", (string)toner["data"].Single()["toner_life_span_status"]);
+
+        var prints = await Read(await client.PostAsync("svc/Reports/transaction", Json(new { start_date = "2018-04-01", end_date = "2018-05-31", key = code, transaction_type = "print", page = 1 })));
+        Assert.Equal(3, (int)prints["metadata"]["total_items"]);
+        Assert.All(prints["data"], r => Assert.Equal("PRINT", (string)r["transaction_type"]));
+
+        var blank = await Read(await client.GetAsync($"svc/Reports/printer?no_blangko=A{code}&no_certificate=NA{code}"));
+        Assert.Equal(2, (int)blank["metadata"]["total_items"]);
+        var verified = await Read(await client.GetAsync($"svc/Reports/verifikasi?no_blangko=A{code}"));
+        Assert.Equal(new[] { "V" + code + "4", "V" + code + "5" }, verified["data"].Select(r => (string)r["transaction_id"]));
+
+        var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        var (now, _, _) = await Seed(month);
+        var kiosk = await app.Db(db => Task.FromResult(db.KIOSKs.Single(k => k.kd_kiosk == now).id));
+        using (var db = new PostgreDbContext())
+        {
+            db.REFERENCES.Add(new REFERENCE { code_group = "ANNUAL_KIOSK_START_DATE", value = month.AddMonths(-3).ToString("yyyy-MM-dd"), created_date = DateTime.Now });
+            db.SaveChanges();
+        }
+        var timeline = await Read(await client.PostAsync($"svc/Reports/verification/{kiosk}", null));
+        Assert.Equal("Add Paper", (string)timeline["data"][0]["transaction_type"]);
+        Assert.Equal(new[] { "Add Paper", "Print", "Refill Toner", "Verification" }, timeline["data"].Select(r => (string)r["transaction_type"]).Distinct().Order());
+    }
+
+    [Fact]
+    public async Task Kiosk_report_downloads_write_the_periods_rows_to_xlsx_and_record_the_download()
+    {
+        var (code, _, _) = await Seed(new DateTime(2019, 6, 3));
+        var email = $"dl{code}@kiosk.example";
+        await app.AddUser(email, "secret", "user");
+        var client = app.CreateClient();
+        var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email, password = "secret" })));
+        client.DefaultRequestHeaders.Authorization = new("Bearer", (string)login["token"]);
+        var body = new { start_date = "2019-06-01", end_date = "2019-06-30", key = code, roles = "user", email };
+
+        var verif = await Sheet(await client.GetAsync("svc/Reports/verification/download?start_date=2019-06-01&end_date=2019-06-30"));
+        Assert.Equal((code, "Siti"), (verif.Single()["Kd Kiosk"], verif.Single()["User"]));
+        Assert.Equal("40", (await Sheet(await client.PostAsync("svc/Reports/download/printer", Json(body)))).Single()["Papers Qty"]);
+        Assert.Equal("100", (await Sheet(await client.PostAsync("svc/Reports/download/paper", Json(body)))).Single()["Amount Added"]);
+        Assert.Equal("SN" + code, (await Sheet(await client.PostAsync("svc/Reports/download/toner", Json(body)))).Single()["Serial Number Toner"]);
+
+        var none = await Read(await client.PostAsync("svc/Reports/download/paper", Json(new { start_date = "2019-06-30", end_date = "2019-06-01" })));
+        Assert.Equal(("99", "Data Report Not Found"), ((string)none["code"], (string)none["message"]));
+        using var db = new PostgreDbContext();
+        Assert.Equal(4, db.DOWNLOAD_DETAILs.Count(d => d.username == $"dl{code}" && d.role == "user"));
+    }
+
+    /// <summary>The data rows of a downloaded xlsx by header, after checking its content type.</summary>
+    static async Task<List<Dictionary<string, string>>> Sheet(HttpResponseMessage response)
+    {
+        Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", response.Content.Headers.ContentType.MediaType);
+        using var book = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await response.Content.ReadAsByteArrayAsync()));
+        var sheet = book.Worksheet(1);
+        var header = sheet.Row(7).CellsUsed().Select(c => c.GetString()).ToList();
+        return sheet.RowsUsed().Where(r => r.RowNumber() > 7)
+            .Select(r => header.Select((h, i) => (h, v: r.Cell(i + 1).GetString())).ToDictionary(x => x.h, x => x.v)).ToList();
     }
 }
