@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using SignalBroker.Models;
-using SignalBroker.Queries;
 using SignalBroker.ViewModels;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -120,7 +119,7 @@ namespace SignalBroker.Controllers
             string cipherText = Convert.ToBase64String(array);
 
             VERIFICATION verification = new VERIFICATION();
-            verification.transaction_id = getNewId();
+            verification.transaction_id = qr.transaction_id;
             verification.branch_id = sid.branch_id;
             verification.client_id = sid.client_id;
             verification.pic = content.plain_text.nama.Trim();

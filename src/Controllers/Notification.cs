@@ -36,7 +36,7 @@ namespace SignalBroker.Controllers
         [HttpGet]
         public IActionResult SendRequest(string msg)
         {
-            _hubContext.Clients.All.SendAsync("ReceiveMessage", msg);
+            _hubContext.Clients.All.SendAsync("ReceiveMessage", "Notification", msg);
 
             return Ok();
         }
@@ -86,18 +86,6 @@ namespace SignalBroker.Controllers
             }
 
             return Ok();
-        }
-    }
-
-    public static class BitmapExtension
-    {
-        public static byte[] BitmapToByteArray(this Bitmap bitmap)
-        {
-            using(MemoryStream stream = new MemoryStream())
-            {
-                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-                return stream.ToArray(); 
-            }
         }
     }
 }

@@ -213,7 +213,7 @@ public class Messaging : Hub
         await Clients.All.SendAsync("ClientDisconnected",connectionId);
     }
 
-    public string EncryptString(string key, string plainText)
+    private string EncryptString(string key, string plainText)
     {
 
         byte[] iv = new byte[16];
