@@ -126,8 +126,8 @@ public class ReportsTests(AppFixture app)
         var (code, _, _) = await Seed(new DateTime(2015, 2, 3));
         var (other, _, _) = await Seed(new DateTime(2015, 2, 3));
         var engineer = await app.AddUser($"eng{code}@kiosk.example", "secret", "engineer");
-        await app.Db(db => { db.ACCESS_GROUP_KIOSKs.Add(new ACCESS_GROUP_KIOSK { user_id = engineer.user_id, kd_kiosk = code }); return db.SaveChangesAsync(); });
         var client = await app.ClientAs("admin");
+        await client.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { user_id = engineer.user_id, kd_kiosk = code }));
 
         var all = await Read(await client.PostAsync("svc/Reports/Verifications", Json(new { })));
         Assert.Equal("Jawa Barat", (string)Of(all, code).First()["province"]);
