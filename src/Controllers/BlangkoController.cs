@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using SignalBroker.Models;
-using SignalBroker.Services;
 using SignalBroker.ViewModels;
 using System.Net.Http.Headers;
 using Microsoft.Extensions.Hosting;
