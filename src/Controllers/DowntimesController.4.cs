@@ -47,7 +47,7 @@ namespace SignalBroker.Controllers
                 else
                 {
                     //ENGINEER
-                    var ids = user?.id.ToString();
+                    var ids = user?.user_id;
                     data = _context.DOWNTIMEs
                         .Join(_context.KIOSKs,
                         x => x.kd_kiosk,

@@ -538,7 +538,7 @@ namespace SignalBroker.Controllers
             var veldaviaPassword = _options.VeldaviaPassword;
             try
             {
-                var obj = new ResponseLoginVeldavia();
+                var obj = new RespLoginVeldavia();
                 var keyValuePairs = new Dictionary<string, string>
                 {
                     { "username", veldaviaUsername },
@@ -559,7 +559,7 @@ namespace SignalBroker.Controllers
                     if (response.IsSuccessStatusCode)
                     {
                         var responseString = response.Content.ReadAsStringAsync().Result;
-                        obj = JsonConvert.DeserializeObject<ResponseLoginVeldavia>(responseString);
+                        obj = JsonConvert.DeserializeObject<RespLoginVeldavia>(responseString);
                     }
                     else
                     {

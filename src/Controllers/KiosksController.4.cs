@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using SignalBroker.Models;
 using SignalBroker.ViewModels;
 using System.ComponentModel.DataAnnotations;
-using SignalBroker.ViewModels.ViewModel;
 using System.Security.Claims;
 using System.Text.Json; // built in JSON (C#)
 using Microsoft.AspNetCore.Cors;
@@ -108,56 +107,56 @@ namespace SignalBroker.Controllers
             //validate required param
             KIOSK[] dataKios = new KIOSK[] { };
            
-            USER dataUser = _context.USERs.Where(b => b.id == user_id).FirstOrDefaultAsync().Result;
+            USER dataUser = _context.USERs.Where(b => b.user_id == user_id).FirstOrDefaultAsync().Result;
            
             var dataQForKios =
                      from u in _context.KIOSKs
                      select u as KIOSK;
 
-            if (dataUser.user_role == "admin")
+            if (dataUser.role == "admin")
             {
-                List<string> branchIds = _context.USERs.Where(b => b.id == user_id).Select(a => a.branch_id).ToListAsync().Result;
+                List<string> branchIds = _context.USERs.Where(b => b.user_id == user_id).Select(a => a.branch_id).ToListAsync().Result;
                 dataQForKios = dataQForKios.Where(b => branchIds.Contains(b.branch_id));
                 
             } 
-            else if( dataUser.user_role == "user")
+            else if( dataUser.role == "user")
             {
 
-                List<string> userIds = _context.USERs.Where(d => d.Branch.id == dataUser.Branch.id).Select(c => c.id).ToListAsync().Result;
-                dataQForKios = dataQForKios.Where(b => userIds.Contains(b.id_user));
+                List<string> userIds = _context.USERs.Where(d => d.branch_id == dataUser.branch_id).Select(c => c.user_id).ToListAsync().Result;
+                dataQForKios = dataQForKios.Where(b => _context.ACCESS_GROUP_KIOSKs.Any(a => a.kd_kiosk == b.kd_kiosk && userIds.Contains(a.user_id)));
             } 
-            else if (dataUser.user_role == "sa")
+            else if (dataUser.role == "sa")
             {
                 List<string> userId =
                       (from us in _context.USERs
-                       where us.Branch.id == dataUser.Branch.id
-                       select us.id).ToListAsync().Result;
+                       where us.branch_id == dataUser.branch_id
+                       select us.user_id).ToListAsync().Result;
 
                 List<string> branchUser =
-                     (from ur in _context.USERBRANCHes
+                     (from ur in _context.USERs
                       where userId.Contains(ur.user_id)
                       select ur.branch_id).ToListAsync().Result;
 
-                List<string> userIds = _context.USERs.Where(d => branchUser.Contains(d.branch_id)).Select(c => c.id).ToListAsync().Result;
+                List<string> userIds = _context.USERs.Where(d => branchUser.Contains(d.branch_id)).Select(c => c.user_id).ToListAsync().Result;
 
-                dataQForKios = dataQForKios.Where(b => userIds.Contains(b.id_user));
+                dataQForKios = dataQForKios.Where(b => _context.ACCESS_GROUP_KIOSKs.Any(a => a.kd_kiosk == b.kd_kiosk && userIds.Contains(a.user_id)));
             }
 
-            else if (dataUser.user_role == "engineer")
+            else if (dataUser.role == "engineer")
             {
                 List<string> userId =
                       (from us in _context.USERs
-                       where us.Branch.id == dataUser.Branch.id
-                       select us.id).ToListAsync().Result;
+                       where us.branch_id == dataUser.branch_id
+                       select us.user_id).ToListAsync().Result;
 
                 List<string> branchUser =
-                     (from ur in _context.USERBRANCHes
+                     (from ur in _context.USERs
                       where userId.Contains(ur.user_id)
                       select ur.branch_id).ToListAsync().Result;
 
-                List<string> userIds = _context.USERs.Where(d => branchUser.Contains(d.branch_id)).Select(c => c.id).ToListAsync().Result;
+                List<string> userIds = _context.USERs.Where(d => branchUser.Contains(d.branch_id)).Select(c => c.user_id).ToListAsync().Result;
 
-                dataQForKios = dataQForKios.Where(b => userIds.Contains(b.id_user));
+                dataQForKios = dataQForKios.Where(b => _context.ACCESS_GROUP_KIOSKs.Any(a => a.kd_kiosk == b.kd_kiosk && userIds.Contains(a.user_id)));
             }
             
             dataKios = dataQForKios.ToArray();
@@ -174,7 +173,7 @@ namespace SignalBroker.Controllers
                 accessKios.branchIdKers = item.branch_id;
                 if (branchItem != null)
                 {
-                    accessKios.branchNameKers = branchItem.BranchName;
+                    accessKios.branchNameKers = branchItem.branch_name;
                 }
                 else
                 {
@@ -196,27 +195,27 @@ namespace SignalBroker.Controllers
 
             KIOSK[] dataKios = new KIOSK[] { };
 
-            USER dataUser = _context.USERs.Where(b => b.id == param.user_id).FirstOrDefaultAsync().Result;
+            USER dataUser = _context.USERs.Where(b => b.user_id == param.user_id).FirstOrDefaultAsync().Result;
 
             var dataQForKios =
                      from u in _context.KIOSKs
                      select u as KIOSK;
 
-            if (dataUser.user_role == "sa")
+            if (dataUser.role == "sa")
             {
                 
                 
             }
-            else if (dataUser.user_role == "admin")
+            else if (dataUser.role == "admin")
             {
-                List<string> branchIds = _context.USERs.Where(b => b.id == param.user_id).Select(a => a.branch_id).ToListAsync().Result;
+                List<string> branchIds = _context.USERs.Where(b => b.user_id == param.user_id).Select(a => a.branch_id).ToListAsync().Result;
                 dataQForKios = dataQForKios.Where(b => branchIds.Contains(b.branch_id));
 
             }
             else
             {
-                List<string> userIds = _context.USERs.Where(d => d.Branch.id == dataUser.Branch.id).Select(c => c.id).ToListAsync().Result;
-                dataQForKios = dataQForKios.Where(b => userIds.Contains(b.id_user));
+                List<string> userIds = _context.USERs.Where(d => d.branch_id == dataUser.branch_id).Select(c => c.user_id).ToListAsync().Result;
+                dataQForKios = dataQForKios.Where(b => _context.ACCESS_GROUP_KIOSKs.Any(a => a.kd_kiosk == b.kd_kiosk && userIds.Contains(a.user_id)));
             }
 
 

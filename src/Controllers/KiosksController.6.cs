@@ -10,9 +10,6 @@ using SignalBroker.ViewModels;
 
 namespace SignalBroker.Controllers
 {
-    [Authorize(Roles = "sa, admin, user, engineer")]
-    [Route("svc/[controller]")]
-    [ApiController]
     public partial class KiosksController : ControllerBase
     {
         [HttpGet("get-kiosk")]
@@ -61,23 +58,16 @@ namespace SignalBroker.Controllers
             }
             return null;
         }
-        [HttpGet]
-        public async Task<ActionResult<IEnumerable<KIOSK>>> GetKIOSKs()
-        {
-            var Kiosk_List = await _context.KIOSKs
-                        .OrderBy(m => m.id)
-                        .ToListAsync();
-            return Kiosk_List;
-        }
 
         [HttpGet("access_user")]
         public async Task<ActionResult<List<AccessKiosksVm>>> GetKIOSKsAccessByUser(string user_id)
         {
             var User_Detils = await _context.USERs
-                            .Where(x => x.ID.ToString() == user_id)
+                            .Where(x => x.id.ToString() == user_id)
                             .FirstOrDefaultAsync();
             var return_data = new List<AccessKiosksVm>();
-            if(User_Detils.Branch_ID == "SA" || User_Detils.Branch_Type == 1)
+            var User_Branch = await _context.BRANCHes.FirstOrDefaultAsync(b => b.branch_id == User_Detils.branch_id);
+            if(User_Detils.branch_id == "SA" || User_Branch?.branch_type == 1)
             {
                 var Data = await _context.KIOSKs.OrderBy(m => m.id).ToListAsync();
                 foreach(var data in Data)
@@ -91,10 +81,10 @@ namespace SignalBroker.Controllers
                 }
                 return return_data;
             }
-            else if(User_Detils.Branch_Type == 2)
+            else if(User_Branch?.branch_type == 2)
             {
                 var Branch_List = await _context.BRANCHes
-                            .Where(x => x.parent_id.ToUpper() == User_Detils.Branch_ID.ToUpper())
+                            .Where(x => x.parent_id.ToUpper() == User_Detils.branch_id.ToUpper())
                             .ToListAsync();
                 foreach(var branchItem in Branch_List)
                 {
@@ -114,10 +104,10 @@ namespace SignalBroker.Controllers
                 }
                 return return_data;
             }
-            else if(User_Detils.Branch_Type == 3)
+            else if(User_Branch?.branch_type == 3)
             {
                 var Data_List = await _context.KIOSKs
-                            .Where(x => x.branch_id.ToUpper() == User_Detils.Branch_ID.ToUpper())
+                            .Where(x => x.branch_id.ToUpper() == User_Detils.branch_id.ToUpper())
                             .OrderBy(m => m.id)
                             .ToListAsync();
 

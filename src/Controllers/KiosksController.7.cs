@@ -5,14 +5,12 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SignalBroker.Authentication;
 using SignalBroker.Models;
 using System.Data;
 using QRCoder;
 using SignalBroker.ViewModels;
 using Microsoft.AspNetCore.Authorization;
 using System.Net.Mail;
-using SignalBroker.Services;
 
 namespace SignalBroker.Controllers
 {

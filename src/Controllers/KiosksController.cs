@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using SignalBroker.Hubs;
 using SignalBroker.ViewModels;
-using SignalBroker.Helpers;
 using Microsoft.Extensions.Options;
 using Microsoft.AspNetCore.Http;
 
@@ -44,7 +43,7 @@ namespace SignalBroker.Controllers
         {
             // Lists only kiosks that are not soft-deleted for one branch and branch type, sorted
             // by location. Both route parts must match exactly.
-            return await _context.KIOSKs.Where(m=>m.branch_id == branch_id && m.branch_type== branch_type && m.deleted_flag==false).OrderBy(m=> m.location).ToListAsync();
+            return await _context.KIOSKs.Where(m=>m.branch_id == branch_id && _context.BRANCHes.Any(b => b.branch_id == m.branch_id && b.branch_type == branch_type) && m.deleted_flag==false).OrderBy(m=> m.location).ToListAsync();
         }
 
         [HttpGet]

@@ -299,7 +299,7 @@ namespace SignalBroker.Controllers
 
                 if(user?.role?.ToLower() == "engineer")
                 {
-                    var ids = user.id.ToString();
+                    var ids = user.user_id;
                     query = query
                      .Where(p => _context.ACCESS_GROUP_KIOSKs
                          .Where(x =>
@@ -478,7 +478,7 @@ namespace SignalBroker.Controllers
 
                 if (user?.role?.ToLower() == "engineer")
                 {
-                    var ids = user.id.ToString();
+                    var ids = user.user_id;
                     query = query
                      .Where(p => _context.ACCESS_GROUP_KIOSKs
                          .Where(x =>

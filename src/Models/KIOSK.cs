@@ -98,5 +98,11 @@ namespace SignalBroker.Models
         [Column("created_by")]
         [MaxLength(50)]
         public string? created_by { get; set; }
+
+        /// <summary>
+        /// Soft delete: a kiosk with the flag set is left out of the kiosk lists.
+        /// </summary>
+        [Column("deleted_flag")]
+        public bool deleted_flag { get; set; }
     }
 }
