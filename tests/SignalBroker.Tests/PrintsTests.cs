@@ -140,7 +140,7 @@ public class PrintsTests(AppFixture app)
         var engineer = await app.AddUser($"eng-{Guid.NewGuid():N}@kiosk.example", "secret", "Engineer");
         var (a, b) = (await Seed.Kiosk(admin), await Seed.Kiosk(admin));
         (await Seed.Upload(admin, "Print", new[] { a, b }.Select(kd => new { kd_kiosk = kd, no_blangko = "B1", created_at = DateTime.Now }))).EnsureSuccessStatusCode();
-        (await admin.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { engineer.user_id, kd_kiosk = a }))).EnsureSuccessStatusCode();
+        (await admin.PostAsync("svc/Engineers/AddKiosk", Json(new { engineer.user_id, kd_kiosk = a }))).EnsureSuccessStatusCode();
 
         foreach (var route in new[] { "svc/Prints/GetDataPaging", "svc/Prints/GetDataPagingByKdKiosk" })
         {

@@ -127,7 +127,7 @@ public class ReportsTests(AppFixture app)
         var (other, _, _) = await Seed(new DateTime(2015, 2, 3));
         var engineer = await app.AddUser($"eng{code}@kiosk.example", "secret", "engineer");
         var client = await app.ClientAs("admin");
-        await client.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { user_id = engineer.user_id, kd_kiosk = code }));
+        await client.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = engineer.user_id, kd_kiosk = code }));
 
         var all = await Read(await client.PostAsync("svc/Reports/Verifications", Json(new { })));
         Assert.Equal("Jawa Barat", (string)Of(all, code).First()["province"]);

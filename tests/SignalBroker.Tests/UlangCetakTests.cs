@@ -128,7 +128,7 @@ public class UlangCetakTests(AppFixture app)
         var user = await User("user", branch);
         Assert.Equal(new[] { k1 + "A" }, Codes(await List($"loginType=web&userId={user.user_id.ToLower()}&emailUser={user.email.ToUpper()}")));
         var engineer = await User("engineer", branch);
-        await (await app.ClientAs("admin")).PostAsync("svc/AccessGroupKiosk/PostData", Json(new { user_id = engineer.user_id, kd_kiosk = k2 }));
+        await app.CreateClient().PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = engineer.user_id, kd_kiosk = k2 }));
         Assert.Equal(new[] { k1 + "B" }, Codes(await List($"loginType=web&userId={engineer.user_id}&emailUser={engineer.email}")));
 
         var admin = await User("admin", branch);
