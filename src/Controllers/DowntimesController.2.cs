@@ -9,11 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 
 using SignalBroker.Models;
-using SignalBroker.Context;
-using SignalBroker.Services;
 using SignalBroker.ViewModels;
-using SignalBroker.Responses;
-using SignalBroker.Helper;
 using System.ComponentModel.Design;
 using Microsoft.AspNetCore.Authorization;
 using QRCoder;
@@ -71,7 +67,7 @@ namespace SignalBroker.Controllers
                 mail.Subject = "Maintenance Kiosk VELDAVIA #" + downtime.downtime_id;
                 mail.IsBodyHtml = true;
                 // Every field value is HTML-encoded because the body is sent as HTML, so markup in
-                // kd_kiosk or resolution shows as text.
+                // kd_kiosk or downtime_reason shows as text.
                 mail.Body = "<html><body>"+
                            "<p>Dear Teams</p>"+
                            "<p>Kami membutuhkan bantuan Anda untuk menangani tiket pekerjaan berikut:</p>"+
@@ -79,7 +75,7 @@ namespace SignalBroker.Controllers
                            "<strong> ID Tiket:</strong>" + WebUtility.HtmlEncode(Convert.ToString(downtime.downtime_id)) + "<br>"+
                            "<strong>Prioritas:</strong> Tinggi <br>"+
                            "<strong>Kiosk:</strong> "+ WebUtility.HtmlEncode(Convert.ToString(downtime.kd_kiosk)) + " <br>"+
-                           "<strong>Deskripsi Masalah:</strong>" + WebUtility.HtmlEncode(Convert.ToString(downtime.resolution)) + " "+
+                           "<strong>Deskripsi Masalah:</strong>" + WebUtility.HtmlEncode(Convert.ToString(downtime.downtime_reason)) + " "+
                            "</p>"+
                            "<p>Silahkan lakukan update status tiket melalui aplikasi Dashboard Maintenance.</p>"+
                            "<p>Email ini tidak untuk di balas.</p>"+

@@ -6,9 +6,6 @@ using SignalBroker.ViewModels;
 
 namespace SignalBroker.Controllers
 {
-    [Authorize(Roles = "sa,admin,user,engineer")]
-    [Route("svc/[controller]")]
-    [ApiController]
     public partial class DowntimesController : ControllerBase
     {
         [HttpPost("downtime_list/list")]
@@ -47,7 +44,7 @@ namespace SignalBroker.Controllers
                 else
                 {
                     //ENGINEER
-                    var ids = user?.id.ToString();
+                    var ids = user?.user_id;
                     data = _context.DOWNTIMEs
                         .Join(_context.KIOSKs,
                         x => x.kd_kiosk,

@@ -43,7 +43,7 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
-                    var ids = user?.id.ToString();
+                    var ids = user?.user_id;
 
                     data = from x in _context.DOWNTIMEs
                            join k in _context.KIOSKs on x.kd_kiosk equals k.kd_kiosk
@@ -96,7 +96,7 @@ namespace SignalBroker.Controllers
                     ).ToList();
                 }
 
-                var count = data.Count();
+                var count = dataList.Count();
 
                 bool orderIsAscendingOrder = param.paging.sortDirection.ToLower() == "asc";
                 switch (param.paging.sortColumn)

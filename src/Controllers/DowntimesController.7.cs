@@ -9,14 +9,11 @@ using SignalBroker.Models;
 
 namespace SignalBroker.Controllers
 {
-    [Route("svc/[controller]")]
-    [ApiController]
-    [Authorize(Roles = "sa,admin,user,engineer")]
     public partial class DowntimesController : ControllerBase
     {
-        // GET: svc/Downtimes/getDowntimesOpen/kd_kiosk
-        [HttpGet("getDowntimesOpen/{kd_kiosk}")]
-        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getDowntimesOpen(string kd_kiosk)
+        // GET: svc/Downtimes/getDowntimesClosed/kd_kiosk
+        [HttpGet("getDowntimesClosed/{kd_kiosk}")]
+        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getDowntimesClosed(string kd_kiosk)
         {
             try
             {
@@ -30,9 +27,9 @@ namespace SignalBroker.Controllers
             }
         }
 
-        // GET: svc/Downtimes/getDowntimesClosed/kd_kiosk
-        [HttpGet("getDowntimesClosed/{kd_kiosk}")]
-        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getDowntimesClosed(string kd_kiosk)
+        // GET: svc/Downtimes/getDowntimesOpen/kd_kiosk
+        [HttpGet("getDowntimesOpen/{kd_kiosk}")]
+        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getDowntimesOpen(string kd_kiosk)
         {
             try
             {
@@ -46,9 +43,9 @@ namespace SignalBroker.Controllers
             }
         }
 
-        // GET: svc/Downtimes/getOpenDowntimes/user_id
-        [HttpGet("getOpenDowntimes/{user_id}")]
-        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getOpenDowntimes(string user_id)
+        // GET: svc/Downtimes/getClosedDowntimes/user_id
+        [HttpGet("getClosedDowntimes/{user_id}")]
+        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getClosedDowntimes(string user_id)
         {
             if (this._context.DOWNTIMEs == null)
             {
@@ -79,9 +76,9 @@ namespace SignalBroker.Controllers
         }
 
 
-        // GET: svc/Downtimes/getClosedDowntimes/user_id
-        [HttpGet("getClosedDowntimes/{user_id}")]
-        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getClosedDowntimes(string user_id)
+        // GET: svc/Downtimes/getOpenDowntimes/user_id
+        [HttpGet("getOpenDowntimes/{user_id}")]
+        public async Task<ActionResult<IEnumerable<DOWNTIME>>> getOpenDowntimes(string user_id)
         {
             if (this._context.DOWNTIMEs == null)
             {

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SignalBroker.Data;
 using SignalBroker.Models;
 
 namespace SignalBroker.Controllers

@@ -31,13 +31,6 @@ namespace SignalBroker.Controllers
             _context = context;
             _config = config;
         }
-        // GET: svc/Downtimes
-        [HttpGet]
-        public async Task<ActionResult<IEnumerable<DOWNTIME>>> GetDOWNTIMEs()
-        {
-            return await _context.DOWNTIMEs.ToListAsync();
-        }
-
         // GET: svc/Downtimes/GetStatusOpen/user_id
         [HttpGet("GetStatusOpen/{user_id}")]
         public async Task<ActionResult<IEnumerable<DOWNTIME>>> GetStatusOpen(string user_id)
@@ -175,8 +168,8 @@ namespace SignalBroker.Controllers
                             if (param.filterSortDict.ContainsKey("start_date") && param.filterSortDict.ContainsKey("end_date"))
                             {
                                     string style = "0123456789 -:";
-                                    var fromTglStr = param.filterSortDict["start_date"].Trim(style.ToCharArray());
-                                    var endTglStr = param.filterSortDict["end_date"].Trim(style.ToCharArray());
+                                    var fromTglStr = param.filterSortDict["start_date"].Trim();
+                                    var endTglStr = param.filterSortDict["end_date"].Trim();
                                 try
                                 {
                                     var endTgl = DateTime.Parse(endTglStr);
@@ -288,7 +281,7 @@ namespace SignalBroker.Controllers
             }
 
             // Count all records
-            var recordsTotal = _context.DOWNTIMEs.AsNoTracking().AsQueryable();
+            var recordsTotal = _context.DOWNTIMEs.AsNoTracking().Where(m => m.status == "Closed");
 
             try
             {
@@ -344,8 +337,8 @@ namespace SignalBroker.Controllers
                         if (param.filterSortDict.ContainsKey("start_date") && param.filterSortDict.ContainsKey("end_date"))
                         {
                                 String style = "0123456789 -:";
-                                var fromTglStr = param.filterSortDict["start_date"].Trim(style.ToCharArray());
-                                var endTglStr = param.filterSortDict["end_date"].Trim(style.ToCharArray());
+                                var fromTglStr = param.filterSortDict["start_date"].Trim();
+                                var endTglStr = param.filterSortDict["end_date"].Trim();
                             try
                             {
 
@@ -464,7 +457,7 @@ namespace SignalBroker.Controllers
         public async Task<ActionResult> DetailsActivityDataPaging(string downtime_id, [FromQuery] DataTablePagingViewModel request)
         {
             var activity = from DTD in _context.DT_DOWNTIMEs
-                           join U in _context.Users
+                           join U in _context.USERs
                            on DTD.pic equals U.user_id
                            where DTD.downtime_id == downtime_id
                            orderby DTD.id

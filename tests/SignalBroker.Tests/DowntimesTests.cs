@@ -1,0 +1,193 @@
+using System.Collections.Concurrent;
+using System.IdentityModel.Tokens.Jwt;
+using System.Net;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
+using Newtonsoft.Json.Linq;
+using SignalBroker.Models;
+using Xunit;
+using static SignalBroker.Tests.AppFixture;
+
+namespace SignalBroker.Tests;
+
+[Collection("app")]
+public class DowntimesTests(AppFixture app)
+{
+    static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..(10 - prefix.Length)].ToUpper();
+
+    static string UserId(HttpClient client) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
+
+    Task<string> Kiosk(string location = "Bandung", params string[] users) => app.Db(async db =>
+    {
+        var kd = Code("DK");
+        db.KIOSKs.Add(new KIOSK { kd_kiosk = kd, client_id = "C" + kd, location = location });
+        foreach (var user in users) db.ACCESS_GROUP_KIOSKs.Add(new ACCESS_GROUP_KIOSK { user_id = user, kd_kiosk = kd });
+        await db.SaveChangesAsync();
+        return kd;
+    });
+
+    /// <summary>Opens a ticket through New, and closes it through Close when asked.</summary>
+    static async Task<string> Ticket(HttpClient client, string kd, string reason, bool close = false, string by = "US01")
+    {
+        var body = await Read(await client.PostAsync("svc/Downtimes/New", Json(new { client_id = "C" + kd, kd_kiosk = kd, downtime_reason = reason, system_impacted = "Yes", created_by = by })));
+        Assert.Equal(201, (int)body["code"]);
+        var id = (string)body["downtime_id"];
+        if (close) Assert.Equal(201, (int)(await Read(await client.PostAsync("svc/Downtimes/Close", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = by, remark = "done" }))))["code"]);
+        return id;
+    }
+
+    static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
+
+    [Fact]
+    public async Task A_ticket_opens_goes_to_maintenance_logs_activity_and_closes_telling_the_hub()
+    {
+        var client = await app.ClientAs("engineer");
+        var kd = await Kiosk();
+        var messages = new ConcurrentQueue<string>();
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(app.Server.BaseAddress, "messaging"), o =>
+        {
+            o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler();
+            o.Transports = HttpTransportType.LongPolling;
+        }).Build();
+        hub.On<string, string>("RefreshDashboard", (k, text) => { if (k == kd) messages.Enqueue(text); });
+        await hub.StartAsync();
+
+        var id = await Ticket(client, kd, "Printer macet");
+        Assert.InRange(id.Length, 1, 10);
+        var step = new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = "EN01", remark = "on the way" };
+        foreach (var action in new[] { "StartMaintenance", "Activity", "Close" })
+        {
+            var body = await Read(await client.PostAsync("svc/Downtimes/" + action, Json(step)));
+            Assert.Equal(201, (int)body["code"]);
+            Assert.Equal("Update Downtime success", (string)body["message"]);
+        }
+
+        var row = await app.Db(db => Task.FromResult(db.DOWNTIMEs.Single(d => d.downtime_id == id)));
+        Assert.Equal(("Closed", "EN01", "Printer macet"), (row.status, row.closed_by, row.downtime_reason));
+        Assert.NotNull(row.action_time);
+        Assert.NotNull(row.end_time);
+        var log = await app.Db(db => Task.FromResult(db.DT_DOWNTIMEs.Where(d => d.downtime_id == id).OrderBy(d => d.id).Select(d => d.status + ":" + d.pic).ToList()));
+        Assert.Equal(new[] { "Start:US01", "Maintenance:EN01", "Maintenance:EN01", "Closed:EN01" }, log);
+
+        for (var i = 0; i < 50 && messages.Count < 3; i++) await Task.Delay(100);
+        Assert.Equal(new[] { "Create Downtime success", "Start Maintenance", "Close Downtime" }, messages.ToArray());
+
+        // A closed ticket, an unknown ticket and an unknown kiosk get their 404 answers.
+        Assert.Equal("Downtime notfound", (string)(await Read(await client.PostAsync("svc/Downtimes/StartMaintenance", Json(step))))["message"]);
+        Assert.Equal(404, (int)(await Read(await client.PostAsync("svc/Downtimes/Close", Json(step with { downtime_id = "NOPE" }))))["code"]);
+        var unknown = await Read(await client.PostAsync("svc/Downtimes/New", Json(new { client_id = "C1", kd_kiosk = "NOKIOSK", downtime_reason = "x", created_by = "US01" })));
+        Assert.Equal((404, "Kiosk notfound", ""), ((int)unknown["code"], (string)unknown["message"], (string)unknown["downtime_id"]));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.CreateClient().PostAsync("svc/Downtimes/New", Json(new { kd_kiosk = kd }))).StatusCode);
+    }
+
+    [Fact]
+    public async Task Ticket_lists_split_open_and_closed_by_kiosk_and_by_the_users_access_group()
+    {
+        var admin = await app.ClientAs("admin");
+        var engineer = await app.ClientAs("engineer");
+        var kd = await Kiosk("Depok", UserId(engineer));
+        var other = await Kiosk();
+        var open = await Ticket(admin, kd, "open one");
+        var closed = await Ticket(admin, kd, "closed one", close: true);
+        var elsewhere = await Ticket(admin, other, "other kiosk");
+
+        // route → (has the open ticket, has the closed one, has the other kiosk's open ticket)
+        var expected = new Dictionary<string, (bool, bool, bool)>
+        {
+            ["svc/Downtimes"] = (true, true, true),
+            ["svc/Downtimes/Open"] = (true, false, true),
+            [$"svc/Downtimes/GetStatusOpen/{UserId(engineer)}"] = (true, false, false),
+            [$"svc/Downtimes/GetStatusClose/{UserId(engineer)}"] = (false, true, false),
+            [$"svc/Downtimes/KioskOpen/{kd}"] = (true, false, false),
+            [$"svc/Downtimes/KioskClosed/{kd}"] = (false, true, false),
+            [$"svc/Downtimes/getDowntimesOpen/{kd}"] = (true, false, false),
+            [$"svc/Downtimes/getDowntimesClosed/{kd}"] = (false, true, false),
+            [$"svc/Downtimes/getOpenDowntimes/{UserId(engineer)}"] = (true, false, false),
+            [$"svc/Downtimes/getClosedDowntimes/{UserId(engineer)}"] = (false, true, false),
+            [$"svc/Downtimes/getOpenDowntimes/{UserId(admin)}"] = (true, false, true),
+            [$"svc/Downtimes/getClosedDowntimes/{UserId(admin)}"] = (false, true, false),
+        };
+        foreach (var (route, want) in expected)
+        {
+            var ids = Ids(await Read(await admin.GetAsync(route)));
+            Assert.True(want == (ids.Contains(open), ids.Contains(closed), ids.Contains(elsewhere)), route);
+        }
+        var aktif = Ids(await Read(await admin.PostAsync("svc/Downtimes", Json(new { }))));
+        Assert.Contains(open, aktif);
+        Assert.DoesNotContain(closed, aktif);
+
+        var key = await app.Db(db => Task.FromResult(db.DOWNTIMEs.Single(d => d.downtime_id == closed).id));
+        Assert.Equal(closed, (string)(await Read(await admin.GetAsync($"svc/Downtimes/{key}")))["downtime_id"]);
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync("svc/Downtimes/999999")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Ticket_detail_and_its_activity_log_page_search_and_sort()
+    {
+        var admin = await app.ClientAs("admin");
+        var engineer = await app.ClientAs("engineer");
+        var kd = await Kiosk("Bogor");
+        var id = await Ticket(admin, kd, "Layar mati", by: UserId(admin));
+        foreach (var remark in new[] { "ganti kabel", "cek daya" })
+            await admin.PostAsync("svc/Downtimes/Activity", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = UserId(engineer), remark }));
+        await admin.PostAsync("svc/Downtimes/Activity", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = "NOT-A-USER", remark = "dropped by the join" }));
+
+        var details = await Read(await admin.GetAsync($"svc/Downtimes/Details/{id}"));
+        Assert.Equal((id, kd, "Bogor"), ((string)details["downtime"]["downtime_id"], (string)details["kiosk"]["kd_kiosk"], (string)details["kiosk"]["location"]));
+        Assert.Equal(new[] { "Layar mati", "ganti kabel", "cek daya", "dropped by the join" }, details["activities"].Select(a => (string)a["remark"]));
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync("svc/Downtimes/Details/NOPE")).StatusCode);
+
+        var paged = await Read(await admin.GetAsync($"svc/Downtimes/DetailsActivityDataPaging/{id}?searchValue=MAINT&sortColumn=remark&sortDirection=asc&start=0&length=1&draw=3"));
+        Assert.Equal((3, 3, 2), ((int)paged["draw"], (int)paged["recordsTotal"], (int)paged["recordsFiltered"]));
+        Assert.Equal("cek daya", (string)paged["data"].Single()["remark"]);
+
+        var data = await Read(await admin.PostAsync($"svc/Downtimes/Data?downtime_id={id}", Json(new { searchValue = "maintenance", sortColumn = "remark", sortDirection = "desc", start = 1, length = 5, draw = 7 })));
+        Assert.Equal((7, 3), ((int)data["draw"], (int)data["recordsFiltered"]));
+        Assert.Equal(new[] { "dropped by the join", "cek daya" }, data["data"].Select(a => (string)a["remark"]));
+    }
+
+    [Fact]
+    public async Task Ticket_grids_search_filter_sort_page_and_keep_the_engineer_to_his_kiosks()
+    {
+        var admin = await app.ClientAs("admin");
+        var engineer = await app.ClientAs("engineer");
+        var kd = await Kiosk("Cimahi", UserId(engineer));
+        var other = await Kiosk("Garut");
+        var tag = Code("G").ToLower();
+        var t1 = await Ticket(admin, kd, tag + " alpha");
+        var t2 = await Ticket(admin, kd, tag + " beta", close: true);
+        var t3 = await Ticket(admin, other, tag + " gamma");
+        var t4 = await Ticket(admin, other, "zeta", close: true);
+
+        async Task<JToken> Grid(string route, object body) => await Read(await admin.PostAsync("svc/Downtimes/" + route, Json(body)));
+        var page = await Grid("GetDataPaging", new { search = tag, sorts = "downtime_reason:desc", page = 0, pageSize = 2 });
+        Assert.Equal(new[] { t3, t2 }, Ids(page["data"]));
+        Assert.Equal((true, 3), ((bool)page["success"], (int)page["filterMacthCount"]));
+        var scoped = await Grid("GetDataPaging", new { search = tag, user_id = "x", filterSortDict = new { user_id = UserId(engineer), status = "Open" }, page = 0, pageSize = 10 });
+        Assert.Equal(new[] { t1 }, Ids(scoped["data"]));
+        var inPeriod = new { created_at = "custom", start_date = DateTime.Today.ToString("yyyy-MM-dd"), end_date = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd 00:00:00") };
+        Assert.Equal(3, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = inPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
+        var outOfPeriod = new { created_at = "custom", start_date = "2020-01-01", end_date = "2020-12-31" };
+        Assert.Equal(0, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = outOfPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
+        Assert.Empty(Ids((await Grid("GetDataPaging", new { search = tag, filterSortDict = new { system_impacted = "No", created_at = "7" }, page = 0, pageSize = 10 }))["data"]));
+        Assert.Equal(new[] { t2 }, Ids((await Grid("GetDataPagingStatusClosed", new { search = tag, page = 0, pageSize = 10 }))["data"]));
+
+        var paging = new { searchValue = tag, sortColumn = "downtime_reason", sortDirection = "desc", start = 0, length = 10, draw = 2 };
+        var open = await Grid("downtime_list/list", new { user_id = UserId(admin), start_date = DateTime.Today, end_date = DateTime.Today, paging });
+        Assert.Equal(new[] { t3, t1 }, Ids(open["data"]));
+        Assert.Equal((2, 2), ((int)open["draw"], (int)open["recordsFiltered"]));
+        Assert.Equal("Garut", (string)open["data"][0]["location"]);
+        Assert.Equal(new[] { t3 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = other, paging }))["data"]));
+        Assert.Equal(new[] { t1 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Empty(Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), start_date = "2020-01-01", end_date = "2020-01-02", paging }))["data"]));
+
+        var closed = await Grid("GetData", new { user_id = UserId(admin), paging });
+        Assert.Equal(new[] { t2 }, Ids(closed["data"]));
+        Assert.Equal(1, (int)closed["count"]);
+        Assert.True((int)closed["totalCount"] >= 2);
+        Assert.Equal(new[] { t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Contains(t4, Ids((await Grid("GetData", new { user_id = UserId(admin), paging = paging with { searchValue = "zeta" } }))["data"]));
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("svc/Downtimes/GetData", Json(new { user_id = UserId(admin) }))).StatusCode);
+    }
+}
