@@ -18,7 +18,7 @@ namespace SignalBroker.Controllers
 	public partial class DowntimesController : ControllerBase
 	{
 		[HttpPost("[action]")]
-		public async Task<ActionResult> BrowseClassification(ReportPagingViewModel param)
+		public async Task<ActionResult> BrowseClassification(ClassificationPagingViewModel param)
 		{
 			if (param == null)
 			{
@@ -33,6 +33,7 @@ namespace SignalBroker.Controllers
 
 			try
 			{
+				using var Db = new Db();
 				USER user = await User.USER(_USER);
 				// An operator without a context id is refused even when the role is "user" and the
 				// context is not used for scoping.
@@ -49,29 +50,20 @@ namespace SignalBroker.Controllers
 				// filter itself is never removed. A filter with a null value throws on Trim and
 				// ends in the 512 response.
 				param.filters = param.filters.Where(t => t.value.Trim() != "").ToList();
-				// Role scoping is appended as "and" filters, so it is combined with whatever the
-				// caller sent rather than replacing it. Roles other than user and engineer get no
-				// extra filter.
-				if (user.ROLE == "user")
+				// Role scoping: the "user" role gets its own rows through an "and" filter, combined with
+				// whatever the caller sent; the engineer is kept to its contexts after the includes below.
+				// Other roles get no extra filter.
+				if (user.role == "user")
 				{
 					param.filters.Add(new Parameter
 					{
 						property = "USER_ID",
-						value = user.ID_USER.Trim(),
-						conjunction = "and"
-					});
-				}
-				else if (user.ROLE == "engineer")
-				{
-					param.filters.Add(new Parameter
-					{
-						name = "DTC->CXT->LOC->USER_LOCs->USER->CXTID",
-						value = "=\"" + user.CXTID.Trim() + "\"",
+						value = user.user_id.Trim(),
 						conjunction = "and"
 					});
 				}
 
-				Expression xpr = Expression.Constant(Db.Downtime);
+				Expression xpr = Db.Downtime.AsQueryable().Expression;
 				ParameterExpression xEntity = Expression.Parameter(typeof(Downtime), "t");
 				LambdaExpression lambda;
 
@@ -97,21 +89,14 @@ namespace SignalBroker.Controllers
 							{
 								if (orPredXpr.Type.FullName == typeof(DateTime).FullName)
 								{
-									orXpr = Expression.Or(
-										orXpr,
-										Expression.Call(
-											Expression.PropertyOrField(orPredXpr, "Date"),
-											typeof(object).GetMethod("ToString", new Type[] { typeof(string) }),
-											Expression.Constant("dd/MM/yyyy")));
+									if (DateTime.TryParseExact(param.search, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out var sd)) orXpr = Expression.Or(orXpr, Expression.Equal(Expression.PropertyOrField(orPredXpr, "Date"), Expression.Constant(sd)));
 								}
 								else
 								{
 									orXpr = Expression.Or(
 										orXpr,
 										Expression.Equal(
-											Expression.Call(
-												Expression.PropertyOrField(orPredXpr, searchColumn.data),
-												typeof(object).GetMethod("ToString", new Type[] { })),
+											orPredXpr.Type == typeof(string) ? orPredXpr : Expression.Call(orPredXpr, typeof(object).GetMethod("ToString", Type.EmptyTypes)),
 											Expression.Constant(param.search)));
 								}
 							}
@@ -130,7 +115,7 @@ namespace SignalBroker.Controllers
 					lambda = Expression.Lambda(orXpr, xEntity);
 					xpr = Expression.Call(
 							typeof(Queryable),
-							"Any",
+							"Where",
 							new[] { typeof(Downtime) },
 							xpr,
 							lambda);
@@ -138,9 +123,9 @@ namespace SignalBroker.Controllers
 
 				if (param.filters.Count > 0)
 				{
-					// Both chains start from true, so the combined predicate is true until a
-					// filter term narrows it.
-					Expression firstWhereXpr = Expression.Constant(true);
+					// The "or" chain starts empty and the "and" chain from true; a row must match one
+					// "or" filter, if any was sent, and every "and" filter.
+					Expression firstWhereXpr = null;
 					Expression secondWhereXpr = Expression.Constant(true);
 					for (int i = 0; i < param.filters.Count; i++)
 					{
@@ -148,69 +133,12 @@ namespace SignalBroker.Controllers
 						var filterItem = param.filters[i];
 						if (filterItem.property != null)
 						{
-							// A dotted property is split into navigation steps and a final member.
-							// The steps are walked to reach the collection that the final member
-							// belongs to.
+							// A dotted property walks reference navigations down to the member that
+							// is compared with the value.
 							var prop = filterItem.property.Split(".");
 							if (prop.Length > 1)
 							{
-								string lastItem = prop[prop.Length - 1];
-								prop = prop[0..(prop.Length - 1)];
-								anyWhereXpr = prop.Aggregate((Expression)xEntity, Expression.PropertyOrField);
-								Expression anyWhereLambda = Expression.Equal(
-												Expression.Call(
-													Expression.PropertyOrField(xEntity, lastItem),
-													typeof(object).GetMethod("ToString", new Type[] { })),
-												Expression.Constant(filterItem.value));
-								ParameterExpression anyWhereParam = Expression.Parameter(typeof(Downtime), "anyWhereParam");
-								LambdaExpression anyWhereLambdaXpr = Expression.Lambda(anyWhereLambda, anyWhereParam);
-								Type lastType = typeof(Downtime);
-								PropertyInfo lastProp;
-								for (int p = 0; p < prop.Length; p++)
-								{
-									if (lastType.GenericTypeArguments.Length > 0)
-									{
-										Type _lastType = lastType.GenericTypeArguments[0];
-										lastProp = lastType.GetProperty(prop[p]);
-										anyWhereXpr = Expression.Call(
-															typeof(Enumerable),
-															"Any",
-															new[] { _lastType },
-															anyWhereXpr,
-															anyWhereLambdaXpr);
-										anyWhereLambda = Expression.Equal(
-											Expression.PropertyOrField(
-												Expression.Property(
-													anyWhereParam,
-													prop[p]
-												),
-												lastItem
-											),
-											Expression.Constant(filterItem.value)
-										);
-										anyWhereParam = Expression.Parameter(_lastType, "anyWhereParam" + p);
-									}
-									else
-									{
-										lastProp = lastType.GetProperty(prop[p]);
-										anyWhereXpr = Expression.Call(
-															typeof(Queryable),
-															"Any",
-															new[] { lastProp.PropertyType },
-															Expression.Property(
-																Expression.PropertyOrField(
-																	Expression.PropertyOrField(xEntity, prop[0]),
-																	prop[p + 1]
-																),
-																lastProp.Name
-															),
-															anyWhereLambdaXpr);
-										anyWhereParam = Expression.Parameter(lastProp.PropertyType);
-										break;
-									}
-									anyWhereLambdaXpr = Expression.Lambda(anyWhereLambda, anyWhereParam);
-									lastType = lastProp.PropertyType;
-								}
+								anyWhereXpr = Expression.Equal(prop.Aggregate((Expression)xEntity, Expression.PropertyOrField), Expression.Constant(filterItem.value));
 							}
 							else
 							{
@@ -241,16 +169,14 @@ namespace SignalBroker.Controllers
 							secondWhereXpr = secondWhereXpr == null
 								? anyWhereXpr
 								: Expression.AndAlso(secondWhereXpr, anyWhereXpr);
-
-							firstWhereXpr = Expression.OrElse(firstWhereXpr, secondWhereXpr);
 						}
 					}
-					firstWhereXpr = Expression.AndAlso(firstWhereXpr, secondWhereXpr);
+					firstWhereXpr = firstWhereXpr == null ? secondWhereXpr : Expression.AndAlso(firstWhereXpr, secondWhereXpr);
 
 					lambda = Expression.Lambda(firstWhereXpr, xEntity);
 					xpr = Expression.Call(
 							typeof(Queryable),
-							"Any",
+							"Where",
 							new[] { typeof(Downtime) },
 							xpr,
 							lambda);
@@ -279,96 +205,14 @@ namespace SignalBroker.Controllers
 							// end in the 512 response.
 							start_date = new DateTime(int.Parse(_start_date[0]), int.Parse(_start_date[1]), 1).Date;
 
-							if (tProp.PropertyType == typeof(DateTime))
-							{
-								xpr = Expression.Call(
-										typeof(Queryable),
-										"Any",
-										new[] { tType },
-										xpr,
-										lambda = Expression.Lambda(
-											Expression.GreaterThanOrEqual(
-												Expression.PropertyOrField(
-													Expression.PropertyOrField(
-														Expression.PropertyOrField(
-															prop,
-															"Date"
-														),
-														"Date"
-													),
-													"Date"
-												),
-												Expression.Constant(start_date)
-											),
-											xEntity
-										)
-								   );
-							}
-							else
-							{
-								tempXpr = Expression.Call(
-									typeof(Queryable),
-									"Select",
-									new[] { tType, typeof(Downtime) },
-									tempXpr,
-									Expression.Lambda(
-										Expression.PropertyOrField(
-											xEntity,
-											dateProp[i].Split(".")[0]
-										),
-										xEntity
-									)
-								);
-
-								if (param.start_date != null)
-								{
-									Type elementType = tempXpr.Type.GetGenericArguments().Single();
-									ParameterExpression elementParam = Expression.Parameter(elementType, "t");
-									tempXpr = Expression.Call(
-										typeof(Queryable),
-										"Any",
-										new[] { elementType },
-										tempXpr,
-										Expression.Lambda(
-											Expression.GreaterThanOrEqual(
-												Expression.PropertyOrField(
-													Expression.PropertyOrField(
-														Expression.PropertyOrField(
-															Expression.PropertyOrField(
-																elementParam,
-																"Date"
-															),
-															"Date"
-														),
-														"Date"
-													),
-													"Date"
-												),
-												Expression.Constant(start_date)
-											),
-											elementParam
-										)
-									);
-								}
-
-								xpr = Expression.Call(
-									typeof(Queryable),
-									"Any",
-									new[] { tType },
-									xpr,
-									Expression.Lambda(tempXpr, xEntity)
-								);
-
-								tempXpr = Expression.Constant(xpr);
-							}
+							xpr = Expression.Call(typeof(Queryable), "Where", new[] { tType }, xpr, Expression.Lambda(Expression.GreaterThanOrEqual(prop, Expression.Constant((DateTime?)start_date, typeof(DateTime?))), xEntity));
 						}
 					}
 				}
 
 				// The includes load the related reason, user, area, location and process key data
 				// that the projection below reads.
-				var query = Db.Downtime.
-					Where(Expression.Lambda<Func<Downtime, bool>>(xpr, xEntity))
+				var query = Db.Downtime.AsQueryable().Provider.CreateQuery<Downtime>(xpr)
 					.Include(a => a.PARETO)
 					.Include(a => a.REASON_1)
 					.Include(a => a.REASON_2)
@@ -383,6 +227,7 @@ namespace SignalBroker.Controllers
 					.ThenInclude(a => a.USER)
 					.Include(a => a.PROCKEY)
 					.AsQueryable();
+				if (user.role == "engineer") query = query.Where(t => t.DTC.CXT.LOC.USER_LOCs.Any(l => l.USER.CXTID == user.CXTID));
 
 				// Integer division snaps the offset down to a whole page. For example, start 50
 				// with length 25 gives page 2 and skips 50 rows, but start 60 also skips 50. A

@@ -679,6 +679,14 @@ namespace SignalBroker.Models
 		[MaxLength(50)]
 		public string created_by { get; set; } = default!;
 
+		/// <summary>
+		/// The classification context (Entity.CXT) the user works in; added by the migration
+		/// classificationModel.
+		/// </summary>
+		[Column("cxtid")]
+		[MaxLength(50)]
+		public string CXTID { get; set; }
+
 	}
 
 }
