@@ -3,7 +3,7 @@ using System;
 namespace SignalBroker.ViewModels
 {
     /// <summary>
-    /// A downtime ticket with its kiosk's place, as grids, reports and the dashboard list it.
+    /// A downtime ticket with its kiosk's place.
     /// </summary>
     public class DowntimeViewModel
     {
@@ -19,14 +19,14 @@ namespace SignalBroker.ViewModels
         public string resolution { get; set; }
         public string responsible_team { get; set; }
         public string status { get; set; }
-        public string created_by { get; set; }
-        public string enginer { get; set; }
-        public string closed_by { get; set; }
         public DateTime? start_time { get; set; }
         public DateTime? end_time { get; set; }
         public DateTime? created_at { get; set; }
+        public string created_by { get; set; }
         public DateTime? action_time { get; set; }
+        public string enginer { get; set; }
         public DateTime? closed_at { get; set; }
+        public string closed_by { get; set; }
         public string created_at_formatted { get; set; }
     }
 }
