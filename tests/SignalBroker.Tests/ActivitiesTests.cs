@@ -1,5 +1,4 @@
 using System.Net;
-using SignalBroker.Models;
 using Xunit;
 using static SignalBroker.Tests.AppFixture;
 
@@ -12,7 +11,7 @@ public class ActivitiesTests(AppFixture app)
     public async Task A_kiosk_session_opens_takes_steps_and_closes_without_a_login()
     {
         var kd = "AK" + Guid.NewGuid().ToString("N")[..8].ToUpper();
-        await app.Db(db => { db.KIOSKs.Add(new KIOSK { kd_kiosk = kd }); return db.SaveChangesAsync(); });
+        await (await app.ClientAs("admin")).PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd }));
         var client = app.CreateClient();
 
         var unknown = await Read(await client.PostAsync("svc/Activities/New", Json(new { client_id = "C1", kd_kiosk = "NOKIOSK" })));

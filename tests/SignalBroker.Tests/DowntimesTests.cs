@@ -3,6 +3,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using SignalBroker.Models;
 using Xunit;
@@ -18,14 +19,15 @@ public class DowntimesTests(AppFixture app)
     static string UserId(HttpClient client) =>
         new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
 
-    Task<string> Kiosk(string location = "Bandung", params string[] users) => app.Db(async db =>
+    /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/AccessGroupKiosk/PostData.</summary>
+    async Task<string> Kiosk(string location = "Bandung", params string[] users)
     {
+        var admin = await app.ClientAs("admin");
         var kd = Code("DK");
-        db.KIOSKs.Add(new KIOSK { kd_kiosk = kd, client_id = "C" + kd, location = location });
-        foreach (var user in users) db.ACCESS_GROUP_KIOSKs.Add(new ACCESS_GROUP_KIOSK { user_id = user, kd_kiosk = kd });
-        await db.SaveChangesAsync();
+        Assert.Equal(201, (int)(await Read(await admin.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, client_id = "C" + kd, location }))))["code"]);
+        foreach (var user in users) (await admin.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
         return kd;
-    });
+    }
 
     /// <summary>Opens a ticket through New, and closes it through Close when asked.</summary>
     static async Task<string> Ticket(HttpClient client, string kd, string reason, bool close = false, string by = "US01")
@@ -37,17 +39,26 @@ public class DowntimesTests(AppFixture app)
         return id;
     }
 
+    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
+    const string Maildir = "/tmp/signalbroker-maildir/new";
+
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
     [Fact]
     public async Task A_ticket_opens_goes_to_maintenance_logs_activity_and_closes_telling_the_hub()
     {
-        var client = await app.ClientAs("engineer");
-        var kd = await Kiosk();
+        // With MailSettings:send_email "True", New mails the ticket to the kiosk's PICs through the SMTP stand-in.
+        await using var mailing = app.WithWebHostBuilder(b => b.UseSetting("MailSettings:send_email", "True"));
+        var engineer = await app.ClientAs("engineer");
+        var pic = await app.ClientAs("user");
+        var client = mailing.CreateClient();
+        client.DefaultRequestHeaders.Authorization = engineer.DefaultRequestHeaders.Authorization;
+        var kd = await Kiosk("Bandung", UserId(engineer), UserId(pic));
+        var maildir = Directory.GetFiles(Maildir).ToHashSet();
         var messages = new ConcurrentQueue<string>();
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(app.Server.BaseAddress, "messaging"), o =>
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(mailing.Server.BaseAddress, "messaging"), o =>
         {
-            o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler();
+            o.HttpMessageHandlerFactory = _ => mailing.Server.CreateHandler();
             o.Transports = HttpTransportType.LongPolling;
         }).Build();
         hub.On<string, string>("RefreshDashboard", (k, text) => { if (k == kd) messages.Enqueue(text); });
@@ -72,6 +83,15 @@ public class DowntimesTests(AppFixture app)
 
         for (var i = 0; i < 50 && messages.Count < 3; i++) await Task.Delay(100);
         Assert.Equal(new[] { "Create Downtime success", "Start Maintenance", "Close Downtime" }, messages.ToArray());
+
+        // The body is quoted-printable: join its soft line breaks.
+        var mail = Directory.GetFiles(Maildir).Where(f => !maildir.Contains(f)).Select(f => File.ReadAllText(f).Replace("=\n", ""))
+            .Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
+        var pics = new[] { UserId(engineer), UserId(pic) };
+        var recipients = mail.Split('\n').First(l => l.StartsWith("X-RcptTo:"));
+        foreach (var email in await app.Db(db => db.USERs.Where(u => pics.Contains(u.user_id)).Select(u => u.email).ToListAsync()))
+            Assert.Contains(email, recipients);
+        Assert.Contains($"<strong>Kiosk:</strong> {kd} <br><strong>Deskripsi Masalah:</strong>Printer macet", mail);
 
         // A closed ticket, an unknown ticket and an unknown kiosk get their 404 answers.
         Assert.Equal("Downtime notfound", (string)(await Read(await client.PostAsync("svc/Downtimes/StartMaintenance", Json(step))))["message"]);
@@ -158,7 +178,7 @@ public class DowntimesTests(AppFixture app)
         var t1 = await Ticket(admin, kd, tag + " alpha");
         var t2 = await Ticket(admin, kd, tag + " beta", close: true);
         var t3 = await Ticket(admin, other, tag + " gamma");
-        var t4 = await Ticket(admin, other, "zeta", close: true);
+        await Ticket(admin, other, "zeta", close: true);
 
         async Task<JToken> Grid(string route, object body) => await Read(await admin.PostAsync("svc/Downtimes/" + route, Json(body)));
         var page = await Grid("GetDataPaging", new { search = tag, sorts = "downtime_reason:desc", page = 0, pageSize = 2 });
@@ -173,21 +193,23 @@ public class DowntimesTests(AppFixture app)
         Assert.Empty(Ids((await Grid("GetDataPaging", new { search = tag, filterSortDict = new { system_impacted = "No", created_at = "7" }, page = 0, pageSize = 10 }))["data"]));
         Assert.Equal(new[] { t2 }, Ids((await Grid("GetDataPagingStatusClosed", new { search = tag, page = 0, pageSize = 10 }))["data"]));
 
+        // The DataTables grids search in memory: keep them to this test's kiosks (rows of other tests may hold nulls).
+        var t5 = await Ticket(admin, kd, tag + " delta");
+        var t6 = await Ticket(admin, kd, "zeta", close: true);
         var paging = new { searchValue = tag, sortColumn = "downtime_reason", sortDirection = "desc", start = 0, length = 10, draw = 2 };
-        var open = await Grid("downtime_list/list", new { user_id = UserId(admin), start_date = DateTime.Today, end_date = DateTime.Today, paging });
-        Assert.Equal(new[] { t3, t1 }, Ids(open["data"]));
+        var open = await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = kd, start_date = DateTime.Today, end_date = DateTime.Today, paging });
+        Assert.Equal(new[] { t5, t1 }, Ids(open["data"]));
         Assert.Equal((2, 2), ((int)open["draw"], (int)open["recordsFiltered"]));
-        Assert.Equal("Garut", (string)open["data"][0]["location"]);
+        Assert.Equal("Cimahi", (string)open["data"][0]["location"]);
         Assert.Equal(new[] { t3 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = other, paging }))["data"]));
-        Assert.Equal(new[] { t1 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
-        Assert.Empty(Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), start_date = "2020-01-01", end_date = "2020-01-02", paging }))["data"]));
+        Assert.Equal(new[] { t5, t1 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Empty(Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = kd, start_date = "2020-01-01", end_date = "2020-01-02", paging }))["data"]));
 
-        var closed = await Grid("GetData", new { user_id = UserId(admin), paging });
+        var closed = await Grid("GetData", new { user_id = UserId(admin), kd_kiosk = kd, paging });
         Assert.Equal(new[] { t2 }, Ids(closed["data"]));
         Assert.Equal(1, (int)closed["count"]);
-        Assert.True((int)closed["totalCount"] >= 2);
-        Assert.Equal(new[] { t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
-        Assert.Contains(t4, Ids((await Grid("GetData", new { user_id = UserId(admin), paging = paging with { searchValue = "zeta" } }))["data"]));
+        Assert.True((int)closed["totalCount"] >= 3);
+        Assert.Equal(new[] { t6, t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("svc/Downtimes/GetData", Json(new { user_id = UserId(admin) }))).StatusCode);
     }
 }
