@@ -6,9 +6,6 @@ using SignalBroker.ViewModels;
 
 namespace SignalBroker.Controllers
 {
-    [Authorize(Roles = "sa,admin,user,engineer")]
-    [Route("svc/[controller]")]
-    [ApiController]
     public partial class DowntimesController : ControllerBase
     {
         [HttpPost("downtime_list/list")]

@@ -96,7 +96,7 @@ namespace SignalBroker.Controllers
                     ).ToList();
                 }
 
-                var count = data.Count();
+                var count = dataList.Count();
 
                 bool orderIsAscendingOrder = param.paging.sortDirection.ToLower() == "asc";
                 switch (param.paging.sortColumn)
