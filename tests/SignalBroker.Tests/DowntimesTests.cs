@@ -19,13 +19,13 @@ public class DowntimesTests(AppFixture app)
     static string UserId(HttpClient client) =>
         new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
 
-    /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/AccessGroupKiosk/PostData.</summary>
+    /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/Engineers/AddKiosk.</summary>
     async Task<string> Kiosk(string location = "Bandung", params string[] users)
     {
         var admin = await app.ClientAs("admin");
         var kd = Code("DK");
         Assert.Equal(201, (int)(await Read(await admin.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, client_id = "C" + kd, location }))))["code"]);
-        foreach (var user in users) (await admin.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
+        foreach (var user in users) (await admin.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
         return kd;
     }
 
