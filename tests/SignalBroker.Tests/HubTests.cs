@@ -59,14 +59,21 @@ public static class Hub
     {
         Assert.StartsWith("data:image/png;base64,", dataUri);
         using var png = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(dataUri[22..])));
-        using var small = new System.Drawing.Bitmap(png, png.Width / 10, png.Height / 10);
+        // 60 px a module: every tenth pixel keeps each module 6 px wide and sharp.
+        using var small = new System.Drawing.Bitmap(png.Width / 10, png.Height / 10);
+        using (var g = System.Drawing.Graphics.FromImage(small))
+        {
+            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+            g.DrawImage(png, 0, 0, small.Width, small.Height);
+        }
         var rect = new System.Drawing.Rectangle(0, 0, small.Width, small.Height);
         var bits = small.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
         var pixels = new byte[bits.Stride * bits.Height];
         System.Runtime.InteropServices.Marshal.Copy(bits.Scan0, pixels, 0, pixels.Length);
         small.UnlockBits(bits);
         var source = new ZXing.RGBLuminanceSource(pixels, small.Width, small.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
-        return new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source))).Text;
+        var pure = new Dictionary<ZXing.DecodeHintType, object> { [ZXing.DecodeHintType.PURE_BARCODE] = true };
+        return new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(source)), pure).Text;
     }
 }
 
