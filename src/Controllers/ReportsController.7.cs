@@ -1,12 +1,9 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using SignalBroker.Entities;
 using SignalBroker.Hubs;
-using SignalBroker.Mapper;
 using SignalBroker.Models;
 using SignalBroker.Repositories;
-using SignalBroker.Services;
 using SignalBroker.ViewModels;
 using System;
 using System.ComponentModel.Design;
@@ -21,9 +18,6 @@ using System.Threading.Tasks;
 
 namespace SignalBroker.Controllers
 {
-    [Authorize(Roles = "sa, admin, user, engineer")]
-    [Route("svc/[controller]")]
-    [ApiController]
     public partial class ReportsController : ControllerBase
     {
         [HttpPost]
@@ -33,7 +27,7 @@ namespace SignalBroker.Controllers
             if (param == null)
                 return BadRequest(new CommonResponse(false, "Please send param"));
 
-            string key = "<AES-256-KEY-PLACEHOLDER>";
+            string key = _options.HasKey.Trim();
 
             var data = await _unitOfWork.TrCetak.GetDataPrint(param.start_date, param.end_date, param.jenis_print, param.kd_kiosk);
 
@@ -114,10 +108,10 @@ namespace SignalBroker.Controllers
 
             var list = (await Task.WhenAll(tasks)).OrderByDescending(o => o.created_at).ToList();
 
-            if (!string.IsNullOrWhiteSpace(param.start_date) && !string.IsNullOrWhiteSpace(param.end_date))
+            if (param.start_date != default && param.end_date != default)
             {
-                DateTime startDate = DateTime.Parse(param.start_date);
-                DateTime endDate = DateTime.Parse(param.end_date).AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
+                DateTime startDate = param.start_date;
+                DateTime endDate = param.end_date.Date.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
 
                 list = list.Where(x => x.created_at >= startDate.Date && x.created_at <= endDate).ToList();
             }
@@ -160,7 +154,7 @@ namespace SignalBroker.Controllers
             if (param == null)
                 return BadRequest(new CommonResponse(false, "Please send param"));
 
-            string key = "<AES-256-KEY-PLACEHOLDER>";
+            string key = _options.HasKey.Trim();
 
             var data = await _unitOfWork.TrVerif.GetDataVerif(param.start_date, param.end_date, param.jenis_print, param.kd_kiosk);
 
@@ -238,10 +232,10 @@ namespace SignalBroker.Controllers
 
             var list = (await Task.WhenAll(tasks)).OrderByDescending(o => o.created_at).ToList();
 
-            if (!string.IsNullOrWhiteSpace(param.start_date) && !string.IsNullOrWhiteSpace(param.end_date))
+            if (param.start_date != default && param.end_date != default)
             {
-                DateTime startDate = DateTime.Parse(param.start_date);
-                DateTime endDate = DateTime.Parse(param.end_date).AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
+                DateTime startDate = param.start_date;
+                DateTime endDate = param.end_date.Date.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
 
                 list = list.Where(x => x.created_at >= startDate.Date && x.created_at <= endDate).ToList();
             }

@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using SignalBroker.ViewModels;
 using Microsoft.AspNetCore.SignalR;
+using SignalBroker.Repositories;
 
 namespace SignalBroker.Controllers
 {
@@ -16,11 +17,13 @@ namespace SignalBroker.Controllers
     {
         private readonly SignalDataContext _context;
         private readonly AppSettings _options;
+        private readonly UnitOfWork _unitOfWork;
 
-        public ReportsController(SignalDataContext context, IOptions<AppSettings> options)
+        public ReportsController(SignalDataContext context, IOptions<AppSettings> options, UnitOfWork unitOfWork)
         {
             _context = context;
             _options = options.Value;
+            _unitOfWork = unitOfWork;
         }
 
         #region REPORT ERROR

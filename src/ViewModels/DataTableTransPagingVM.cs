@@ -11,6 +11,8 @@ namespace SignalBroker.ViewModels
         public DateTime end_date { get; set; }
         public string kdkiosk { get; set; }
         public string kd_kiosk { get; set; }
+        public string jenis_print { get; set; }
+        public string search { get; set; }
         public DataTablePagingViewModel paging { get; set; }
         public string searchValue { get; set; }
         public string sortColumn { get; set; }

@@ -13,6 +13,9 @@ namespace SignalBroker.ViewModels
         public string cipher_text { get; set; }
         public string decrypt_nama { get; set; }
         public string decrypt_nik { get; set; }
+        public string decrypt_jenis_kelamin { get; set; }
+        public string decrypt_tempat_lahir { get; set; }
+        public string decrypt_tanggal_lahir { get; set; }
         public DateTime? created_at { get; set; }
         public string created_at_formatted { get; set; }
     }
