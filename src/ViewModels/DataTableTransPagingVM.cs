@@ -5,7 +5,7 @@ namespace SignalBroker.ViewModels
     /// <summary>
     /// Transaction report request: period, kiosk, DataTables paging (nested or flat) and page.
     /// </summary>
-    public class DataTableTransPagingVM
+    public class DataTableTransPagingVM : DataTablePagingViewModel
     {
         public DateTime start_date { get; set; }
         public DateTime end_date { get; set; }
@@ -14,13 +14,6 @@ namespace SignalBroker.ViewModels
         public string jenis_print { get; set; }
         public string search { get; set; }
         public DataTablePagingViewModel paging { get; set; }
-        public string searchValue { get; set; }
-        public string sortColumn { get; set; }
-        public string sortDirection { get; set; }
-        public bool? getAllData { get; set; }
-        public int start { get; set; }
-        public int length { get; set; }
-        public int draw { get; set; }
         public int page { get; set; }
         public int page_size { get; set; }
         public string key { get; set; }

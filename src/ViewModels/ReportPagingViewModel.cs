@@ -4,10 +4,10 @@ using System.Collections.Generic;
 namespace SignalBroker.ViewModels
 {
     /// <summary>
-    /// Report request: period, kiosk and user scope, the DataTables paging, and the grid's sorts
+    /// Report request: period, kiosk and user scope, the DataTables paging (nested or flat), and the grid's sorts
     /// and filters.
     /// </summary>
-    public class ReportPagingViewModel
+    public class ReportPagingViewModel : DataTablePagingViewModel
     {
         public string user_id { get; set; }
         public string kd_kiosk { get; set; }
@@ -21,13 +21,6 @@ namespace SignalBroker.ViewModels
         public Dictionary<string, string> filterSortDict { get; set; }
         public int page { get; set; }
         public int pageSize { get; set; }
-        public string searchValue { get; set; }
-        public string sortColumn { get; set; }
-        public string sortDirection { get; set; }
-        public bool? getAllData { get; set; }
-        public int start { get; set; }
-        public int length { get; set; }
-        public int draw { get; set; }
         public int page_size { get; set; }
         public string key { get; set; }
         public string roles { get; set; }
