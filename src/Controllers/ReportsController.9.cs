@@ -7,9 +7,6 @@ using SignalBroker.ViewModels;
 
 namespace SignalBroker.Controllers;
 
-[Authorize(Roles = "sa, admin, user, engineer")]
-[Route("svc/[controller]")]
-[ApiController]
 public partial class ReportsController : ControllerBase
 {
     [HttpPost("check-availability")]
@@ -297,14 +294,14 @@ public partial class ReportsController : ControllerBase
 
         var toRet = db.NamedReportRequests
             .Where(r=>r.RequestedByUID == IdentityReverseMap.GetCurrentUser())
-            .Select(r=>PopulateReportViewModel(r))
-            .OrderByDescending(r=>r.createdAt).AsQueryable();
+            .OrderByDescending(r=>r.CreatedAt)
+            .Select(r=>PopulateReportViewModel(r)).AsQueryable();
             
         if (user.ACCESSLEVEL == "sa")
         {
             toRet = db.NamedReportRequests
-                .Select(r=>PopulateReportViewModel(r))
-                .OrderByDescending(r=>r.createdAt).AsQueryable();
+                .OrderByDescending(r=>r.CreatedAt)
+                .Select(r=>PopulateReportViewModel(r)).AsQueryable();
         }
 
         totalRecordsCount = await toRet.CountAsync();
@@ -359,4 +356,53 @@ public partial class ReportsController : ControllerBase
             return result;
         }
     }
+
+    private static async Task<ReportUser> GetRequestUserAsync()
+    {
+        await using var db = new DB();
+        return await db.Users.FirstOrDefaultAsync(u => u.ID == IdentityReverseMap.GetCurrentUser());
+    }
+
+    // Multi-record run: every record's report, then the named report of all of them. Records that
+    // could be made count as confirmed, the others as unconfirmed.
+    private static void RunReport(ReportCreateViewModel request, int taskID)
+    {
+        using var db = new DB();
+        var reportRequest = db.ReportRequests.First(r => r.TaskID == taskID);
+        var namedRequest = new NamedReportRequest
+        {
+            TaskIDList = JsonSerializer.Serialize(new List<int> { taskID }),
+            RequestedByUID = reportRequest.RequestedByUID,
+            RequestCount = request.multiRecordRequests.Count,
+        };
+        var running = new CurrentRunningTask { TaskID = taskID, RequestedByUid = reportRequest.RequestedByUID };
+        db.AddRange(namedRequest, running);
+        db.SaveChanges();
+
+        foreach (var record in request.multiRecordRequests)
+        {
+            if (record.MakeSingleRequest(taskID).Result)
+                namedRequest.ConfirmedAreacodedRecordsCount++;
+            else
+                namedRequest.UnconfirmedAreacodedRecordsCount++;
+            namedRequest.NoOfRequestsStatus++;
+            db.SaveChanges();
+        }
+
+        var exportTool = new ExportReportTool(reportRequest);
+        var lines = db.SingleRecords.Where(r => r.TaskID == taskID).OrderBy(r => r.ID).AsEnumerable().Select(exportTool.Line).ToList();
+        namedRequest.FileName = ExportReportTool.Write($"named_report_{namedRequest.ID}.csv", lines);
+        db.NamedReports.Add(new NamedReport { TaskID = taskID });
+        db.CurrentRunningTasks.Remove(running);
+        db.SaveChanges();
+    }
+
+    private static ReportViewModel PopulateReportViewModel(NamedReportRequest r) => new()
+    {
+        id = r.ID,
+        fileName = r.FileName,
+        requestCount = r.RequestCount,
+        noOfRequestsStatus = r.NoOfRequestsStatus,
+        createdAt = r.CreatedAt,
+    };
 }

@@ -20,6 +20,7 @@ namespace SignalBroker.ViewModels
         public filters<string> filters { get; set; }
         public Dictionary<string, string> filterSortDict { get; set; }
         public int page { get; set; }
+        public int pageNo { get; set; }
         public int pageSize { get; set; }
         public int page_size { get; set; }
         public string key { get; set; }

@@ -1,0 +1,7 @@
+namespace SignalBroker.ViewModels
+{
+    public class ReportDownloadRequestViewModel
+    {
+        public long signalID { get; set; }
+    }
+}
