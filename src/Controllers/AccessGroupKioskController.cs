@@ -101,15 +101,8 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            int maxIds = 1;
-            int tmpId = await _context.ACCESS_GROUP_KIOSKs.OrderByDescending(x => x.id).Select(x => x.id).FirstOrDefaultAsync();
-
-            if (tmpId > 0)
-            {
-                maxIds = tmpId + 1;
-            }
-
-            param.id = maxIds;
+            // auto ids: numbered by the database
+            param.id = 0;
 
             _context.ACCESS_GROUP_KIOSKs.Add(param);
             await _context.SaveChangesAsync();

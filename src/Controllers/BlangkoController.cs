@@ -571,13 +571,8 @@ namespace SignalBroker.Controllers
                 return BadRequest("param not null");
             }
 
-            var maxIds = 1;        
-            var getMaxId = await _context.BLANGKOs.OrderByDescending(x => x.id).Select(x => x.id).FirstOrDefaultAsync();
-            if (getMaxId > 0)
-            {
-                maxIds = getMaxId + 1;
-            }
-            param.id = maxIds;
+            // auto ids: numbered by the database
+            param.id = 0;
             await _context.BLANGKOs.AddAsync(param);
 
             try

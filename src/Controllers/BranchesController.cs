@@ -247,14 +247,8 @@ namespace SignalBroker.Controllers
                 return BadRequest("param not null");
             }
 
-            // auto ids
-            int maxIds = 1;
-            var maxData = await _context.BRANCHes.OrderByDescending(x => x.id).Select(x => x.id).FirstOrDefaultAsync();
-            if (maxData > 0)
-            {
-                maxIds = maxData + 1;
-            }
-            param.id = maxIds;
+            // auto ids: numbered by the database
+            param.id = 0;
 
             await _context.BRANCHes.AddAsync(param);
 

@@ -353,7 +353,7 @@ namespace SignalBroker.Controllers
                         await _context.SaveChangesAsync();
                     }
 
-                    _check_printer.papers_qty = qty;
+                    _check_printer.papers_qty = qty + 1;
                     _check_printer.created_at = _check_printer.created_at;
                     _check_printer.last_updated_at = _check_printer.updated_at;
                     _check_printer.updated_at = DateTime.Now;

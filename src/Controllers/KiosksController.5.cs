@@ -41,7 +41,7 @@ public partial class KiosksController : ControllerBase
                 if(user is not null)
                 {
                     string role = user?.role.ToLower() ?? "";
-                    string branchUser = user?.branch_id.ToUpper() ?? "";
+                    string branchUser = user?.branch_id?.ToUpper() ?? "";
                     
                     if(role == "admin" || role == "verifikator" || role == "sa")
                     {
@@ -67,7 +67,7 @@ public partial class KiosksController : ControllerBase
                     }
                     else
                     {
-                        var branch = await _context.BRANCHes.Where(m=>m.branch_id.ToUpper()==userIds).FirstOrDefaultAsync();
+                        var branch = await _context.BRANCHes.Where(m=>m.branch_id.ToUpper()==branchUser).FirstOrDefaultAsync();
                     if(branch is not null)
                     {
                         if(branch.branch_type == 1)
@@ -80,7 +80,7 @@ public partial class KiosksController : ControllerBase
                         }
                         else if(branch.branch_type == 3)
                         {
-                            dataKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == userIds).ToListAsync();
+                            dataKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync();
                         }
                     }
                     }

@@ -724,17 +724,8 @@ namespace SignalBroker.Controllers
                 return BadRequest("param not null");
             }
 
-            int maxIds = 1;
-            int maxIdProd = await _context.PRINTs
-                    .OrderByDescending(x => x.id)
-                    .Select(x => x.id)
-                    .FirstOrDefaultAsync();
-            if (maxIdProd > 0)
-            {
-                maxIds = maxIdProd + 1; // Incrementing the highest value
-            }
-
-            param.id = maxIds;
+            // auto ids: numbered by the database
+            param.id = 0;
 
 
             await _context.PRINTs.AddAsync(param);

@@ -67,7 +67,7 @@ namespace SignalBroker.Controllers
                         if (user != null)
                         {
                             var role = user?.role.ToLower() ?? "";
-                            var branchUser = user?.branch_id.ToUpper() ?? "";
+                            var branchUser = user?.branch_id?.ToUpper() ?? "";
                             if (role == "admin" || role == "verifikator" || role == "sa")
                             {
                                 userKiosks = await _context.KIOSKs.ToListAsync();

@@ -98,9 +98,12 @@ namespace SignalBroker.Controllers
                         kioskItem.Add(new KioskItem { value = kiosk.kd_kiosk, text = kiosk.location });
                     }
 
-                    // This query applies neither the branch nor the date range. Only the kiosk
-                    // pick list above is limited to the branch.
+                    // This query applies neither the branch nor the date range, so its rows are
+                    // kept to the branch's kiosks and to the period (whole yyyy-MM-dd days, as in case "1").
                     List<V_TRANSACTION>? list3 = await _context.V_TRANSACTIONs.FromSql($"select p.id,p.transaction_id,p.kd_kiosk,p.client_id,k.province,k.location,k.address, p.print_id,p.no_certificate,p.no_blangko,p.nama_pencetak ,p.source_print,p.created_at from print p inner join kiosk k on p.kd_kiosk = k.kd_kiosk where p.is_deleted = false").ToListAsync();
+                    list3 = list3.Where(p => kiosks1.Any(k => k.kd_kiosk == p.kd_kiosk)
+                        && string.CompareOrdinal(p.created_at?.ToString("yyyy-MM-dd"), content.start_date) >= 0
+                        && string.CompareOrdinal(p.created_at?.ToString("yyyy-MM-dd"), content.end_date) <= 0).ToList();
                     int count1 = list3.Count();
                     int totalPages1 = (int)Math.Ceiling(count1 / (double)content.page_size);
                     int currentPage1 = content.page_number;

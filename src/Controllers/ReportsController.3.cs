@@ -35,7 +35,8 @@ namespace SignalBroker.Controllers
                     // Numeric fields are matched on their plain ToString text, so "7" also matches
                     // 70 or 17.
                     var search = param.searchValue.ToLower();
-                    // Any field here that is null in a row throws inside ToLower. The catch below
+                    // The refill codes are null on single refills and then simply don't match. Any
+                    // other field here that is null in a row throws inside ToLower; the catch below
                     // then turns that into a 400 response with the exception message.
                     data = data.Where(d =>
                     d.kd_kiosk.ToLower().Contains(search) ||
@@ -47,8 +48,8 @@ namespace SignalBroker.Controllers
                     d.gramation.ToString().Contains(search) ||
                     d.remaining_paper.ToString().Contains(search) ||
                     d.amount_added.ToString().Contains(search) ||
-                    d.start_kd_blangko.ToLower().Contains(search) ||
-                    d.end_kd_blangko.ToLower().Contains(search) ||
+                    (d.start_kd_blangko ?? "").ToLower().Contains(search) ||
+                    (d.end_kd_blangko ?? "").ToLower().Contains(search) ||
                     d.pic.ToLower().Contains(search)).ToList();
                 }
                 var recordsFiltered = data.Count();

@@ -95,22 +95,22 @@ namespace SignalBroker.Controllers
                 // are ordered by created_date descending before the first value is taken.
                 var param = db.REFERENCES.Where(a => a.code_group == "ANNUAL_KIOSK_START_DATE").OrderByDescending(x => x.created_date).Select(x => x.value).FirstOrDefault();
                 var StartDate = Convert.ToDateTime(param);
-                var endDate = DateTime.Today;
+                var endDate = DateTime.Now;
                 // Convert.ToDateTime returns DateTime.MinValue for a null value, so when no
                 // ANNUAL_KIOSK_START_DATE reference exists the window falls back to the six months
-                // before today.
+                // before now.
                 if (StartDate == DateTime.MinValue)
                 {
                     StartDate = endDate.AddMonths(-6);
                 }
 
                 // The window advances one calendar month per pass and the loop ends once StartDate
-                // passes today. result.data is reassigned on every pass, so the response carries
+                // passes now. result.data is reassigned on every pass, so the response carries
                 // the list built on the last pass.
                 while (StartDate <= endDate)
                 {
                     var filteredData = new List<DetailVerificationViewModel>();
-                    // Each pass queries from the current StartDate through today, so later passes
+                    // Each pass queries from the current StartDate through now, so later passes
                     // cover a shorter range than earlier ones.
                     var getVerifDetailById = ReportService.ListData_VerificationDetails(db, StartDate, endDate).Where(x => x.id == id).ToList();
                     if (getVerifDetailById != null)
@@ -128,8 +128,8 @@ namespace SignalBroker.Controllers
                             filteredData.Add(item);
                         }
                     }
-                    // An unrecognised period name here would return today, which ends the loop
-                    // after the next comparison.
+                    // An unrecognised period name here would return today, which never passes
+                    // now, so the loop would not end.
                     StartDate = GetNextDateBasedOnParams("monthly", StartDate.Date);
                     result.data = filteredData;
                 }

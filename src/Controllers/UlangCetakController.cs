@@ -62,7 +62,7 @@ namespace SignalBroker.Controllers
                     string userIds = param.userId.ToUpper();
                     var user = await _context.USERs.Where(m => m.user_id.ToUpper() == userIds && m.email.ToLower() == param.emailUser.ToLower()).FirstOrDefaultAsync();
                     string userRole = user?.role.ToLower() ?? "";
-                    string branchUser = user?.branch_id.ToUpper() ?? "";
+                    string branchUser = user?.branch_id?.ToUpper() ?? "";
                     if(userRole == "admin" || userRole == "verifikator" || userRole == "sa")
                     {
                         ListKiosk = await _context.KIOSKs.ToListAsync();

@@ -130,7 +130,8 @@ namespace SignalBroker.Controllers
                 toner_magenta = u.toner_magenta,
                 toner_cyan = u.toner_cyan,
                 toner_yellow = u.toner_yellow,
-                transaction_id = u.transaction_id
+                transaction_id = u.transaction_id,
+                is_deleted = u.is_deleted
             }).ToList();
 
             await _context.PRINTs.AddRangeAsync(printsList);
@@ -397,7 +398,8 @@ namespace SignalBroker.Controllers
                 role = u.role,
                 telepon = u.telepon,
                 username = u.username,
-                user_id = u.user_id
+                user_id = u.user_id,
+                CXTID = u.CXTID
             }).ToList();
 
             await _context.USERs.AddRangeAsync(dataList);

@@ -123,13 +123,8 @@ namespace SignalBroker.Controllers
             {
                 return BadRequest("param not null");
             }
-            int maxIds = 1;
-            int newId = await _context.VERIFICATIONs.OrderByDescending(x => x.id).Select(x => x.id).FirstOrDefaultAsync();
-            if (newId > 0)
-            {
-                maxIds = newId + 1;
-            }
-            param.id = maxIds;
+            // auto ids: numbered by the database
+            param.id = 0;
             await _context.VERIFICATIONs.AddAsync(param);
             try
             {

@@ -168,11 +168,11 @@ namespace SignalBroker.Models
             r.DateStart.ToString("yyyy-MM-dd HH:mm:ss"), r.DateEnd.ToString("yyyy-MM-dd HH:mm:ss"),
             _request.MinConfidenceScore, _request.MaxConfidenceScore, _request.MaxNoToBeVerified, _request.MaxNoToBeVerifiedForRepeat);
 
-        /// <summary>Writes the report of the record signalID under this request and stores its Reports row; false when there is no such record.</summary>
+        /// <summary>Writes the report of the request's record signalID and stores its Reports row; false when the request has no such record.</summary>
         public bool RunExportSingle(long signalID)
         {
             using var db = new DB();
-            var record = db.SingleRecords.FirstOrDefault(r => r.ID == signalID);
+            var record = db.SingleRecords.FirstOrDefault(r => r.TaskID == _request.TaskID && r.ID == signalID);
             if (record == null)
                 return false;
 
