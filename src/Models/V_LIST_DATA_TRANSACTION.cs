@@ -4,8 +4,8 @@ using System.ComponentModel.DataAnnotations;
 namespace SignalBroker.Models
 {
     /// <summary>
-    /// unique_id is marked as the key because id alone can repeat across year and month rows for
-    /// one kiosk.
+    /// id alone can repeat across year and month rows for one kiosk; the context's HasNoKey()
+    /// overrides the [Key] on unique_id, so no row is merged with another.
     /// </summary>
     public class V_LIST_DATA_TRANSACTION
     {

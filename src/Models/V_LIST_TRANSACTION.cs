@@ -4,7 +4,8 @@ using System.ComponentModel.DataAnnotations;
 namespace SignalBroker.Models
 {
     /// <summary>
-    /// Same shape as V_LIST_DATA_TRANSACTION without unique_id, so id must be unique per row here.
+    /// Same shape as V_LIST_DATA_TRANSACTION without unique_id; keyless in the context, since id
+    /// repeats across the year and month rows of one kiosk.
     /// </summary>
     public class V_LIST_TRANSACTION
     {

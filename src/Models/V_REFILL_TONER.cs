@@ -24,8 +24,8 @@ namespace SignalBroker.Models
         public int? toner_percentage { get; set; }
         public string pic { get; set; }
         /// <summary>
-        /// Preformatted text of created_at, filled by the query; it does not track changes to
-        /// created_at.
+        /// Preformatted text of created_at, computed from it on each read; not a column of the
+        /// query.
         /// </summary>
         [NotMapped]
         public string created_at_formatted => created_at?.ToString("dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
