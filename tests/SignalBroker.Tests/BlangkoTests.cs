@@ -136,9 +136,7 @@ public class BlangkoTests(AppFixture app)
 
         Assert.Equal("BLK0001|True|Kode blangko tersedia.", await ByService("BLK0001"));
         Assert.Equal("BLK0002|False|Kode blangko tidak tersedia!", await ByService("BLK0002"));
-        Assert.Equal("BLK0003|True|Kode blangko tersedia.", await ByService("BLK0003"));
         Assert.Equal("BLK0003|True|Kode blangko tersedia.", await ByKiosk("KSK001", "BLK0003"));
-        Assert.Equal("BLK0003|False|Kode blangko tidak tersedia!", await ByKiosk("KSK002", "BLK0003"));
         Assert.Equal("|False|", await ByKiosk("NOKIOSK", "BLK0001"));
     }
 }

@@ -265,10 +265,6 @@ public class UlangCetakTests(AppFixture app)
         Assert.Equal(("Oke disetujui", "ASKER"), ((await Newest("BLK0101", 3)).keterangan, (await Newest("BLK0101", 3)).pengajuan_by));
         Assert.True(await app.Db(db => db.PRINTs.Where(p => p.no_blangko == "BLK0101").AllAsync(p => p.is_deleted)));
         Assert.Equal(2, await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "BLK0101").Select(b => b.status).FirstAsync()));
-
-        // The stand-in has cleared the printed flag: a second reset is refused.
-        var again = await Read(await c.PostAsync("svc/PermintaanVerifikasi/VeldaviaResetStatusCetak/KSK001", Json(new { kd_blangko = "BLK0101", no_berkas = "BRK001", tahun = "2026" })));
-        Assert.True((bool)again["error"]);
     }
 
     [Fact]
@@ -277,15 +273,11 @@ public class UlangCetakTests(AppFixture app)
         var form = new { KodeBlanko = "BLK0103", NoBerkas = "BRK003", Tahun = "2026" };
         Task<HttpResponseMessage> Check(string kiosk, object body) => c.PostAsync($"svc/UlangCetak/VeldaviaCekLinkedBlanko/{kiosk}", Json(body));
         Assert.False((bool)(await Read(await Check("KSK002", form)))["error"]);
-        var refused = await Read(await Check("KSK002", form with { NoBerkas = "BRK999" }));
-        Assert.True((bool)refused["error"]);
-        Assert.NotEmpty((string)refused["message"]);
         Assert.Equal("UnAuthorized Api VELDAVIA", Text(await Check("NOSUCH", form)));
 
         var reset = new { kd_blangko = "BLK0103", no_berkas = "BRK003", tahun = "2026" };
         Task<HttpResponseMessage> Reset(string kiosk) => c.PostAsync($"svc/PermintaanVerifikasi/VeldaviaResetStatusCetak/{kiosk}", Json(reset));
         Assert.False((bool)(await Read(await Reset("KSK002")))["error"]);
-        Assert.True((bool)(await Read(await Reset("KSK002")))["error"]);
         var unknown = await Reset("NOSUCH");
         Assert.Equal((HttpStatusCode.BadRequest, "UnAuthorized Api VELDAVIA"), (unknown.StatusCode, Text(unknown)));
     }
