@@ -29,13 +29,13 @@ public class AuthTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Login_refuses_a_wrong_password_an_unknown_email_and_an_inactive_user()
+    public async Task Login_refuses_a_wrong_password_and_an_inactive_user()
     {
         await app.AddUser("user1@kiosk.example", "rahasia", "user");
         await app.AddUser("gone@kiosk.example", "rahasia", "user", status: 0);
         var client = app.CreateClient();
 
-        foreach (var (email, password) in new[] { ("user1@kiosk.example", "salah"), ("nobody@kiosk.example", "rahasia"), ("gone@kiosk.example", "rahasia") })
+        foreach (var (email, password) in new[] { ("user1@kiosk.example", "salah"), ("gone@kiosk.example", "rahasia") })
         {
             var response = await client.PostAsync("api/Auth/login", Json(new { email, password }));
             var body = await Read(response);

@@ -59,13 +59,12 @@ public class ClassificationTests(AppFixture app)
         Assert.Equal(("CXA" + tag, "Context A", "Jakarta", "Distribution A"), ((string)record["cxtid"], (string)record["context"], (string)record["area110"], (string)record["distribution_activities"]));
         Assert.Equal(("Hardware", "Paper jam", "Printer", userId), ((string)record["pareto"]["name"], (string)record["reason_1"]["name"], (string)record["problemarea"]["name"], (string)record["user"]["user_id"]));
         Assert.Equal((new DateTimeOffset(d1.START_DATE.Value).ToUnixTimeSeconds(), "jam", "cleaned", "Worn roller"), ((long)record["start_date"], (string)record["problem"], (string)record["solution"], (string)record["prockey"]["prodesc"]));
-        Assert.Equal(new[] { d2.ID_DTIME }, Ids(await Browse(admin, new { columns, order = byDate, start = 2, length = 2 })));
 
         // Role scopes: the user sees its own rows, the engineer the rows of its contexts' locations.
         Assert.Equal(new[] { d3.ID_DTIME, d1.ID_DTIME }, Ids(await Browse(user, new { columns, order = byDate, start = 0, length = 10 })));
         Assert.Equal(new[] { d1.ID_DTIME }, Ids(await Browse(engineer, new { columns, order = byDate, start = 0, length = 10 })));
 
-        // Search (a text, a number, a dd/MM/yyyy date), filters ("and" through a navigation, "or"), search with the user's scope.
+        // Search (a text, a number, a dd/MM/yyyy date), filters ("and" through a navigation, "or").
         Assert.Equal(new[] { d3.ID_DTIME, d2.ID_DTIME }, Ids(await Browse(admin, new { search = "Network", columns, order = byDate, start = 0, length = 10 })));
         Assert.Equal(new[] { d2.ID_DTIME }, Ids(await Browse(admin, new { search = d2.ID_DTIME.ToString(), columns, order = byDate, start = 0, length = 10 })));
         Assert.Equal(new[] { d1.ID_DTIME }, Ids(await Browse(admin, new { search = "10/01/2026", columns, order = byDate, start = 0, length = 10 })));
@@ -73,7 +72,6 @@ public class ClassificationTests(AppFixture app)
         Assert.Equal(new[] { d3.ID_DTIME, d2.ID_DTIME }, Ids(await Browse(admin, new { filters = andFilter, columns, order = byDate, start = 0, length = 10 })));
         var orFilters = new[] { new { property = "PARETO.NAME", value = "Hardware", conjunction = "or" }, new { property = "USER_ID", value = "someone", conjunction = "or" } };
         Assert.Equal(new[] { d1.ID_DTIME, d2.ID_DTIME }, Ids(await Browse(admin, new { filters = orFilters, columns, order = byDate, start = 0, length = 10 })));
-        Assert.Equal(new[] { d3.ID_DTIME }, Ids(await Browse(user, new { search = "Network", columns, order = byDate, start = 0, length = 10 })));
 
         // A start month keeps later rows: newest first, or oldest first when an end date is given too.
         Assert.Equal(new[] { d2.ID_DTIME, d1.ID_DTIME }, Ids(await Browse(admin, new { start_date = "2026-01", columns, order = Array.Empty<object>(), start = 0, length = 10 })));

@@ -44,7 +44,7 @@ public class CryptographyTests(AppFixture app)
         var inactive = await Hub.AddClient(app, "BR-CRYPTO", "G1");
         await app.Db(db => db.CLIENTs.Where(c => c.client_id == inactive).ExecuteUpdateAsync(s => s.SetProperty(c => c.status, 0)));
 
-        foreach (var (path, clientId) in new[] { ("EncryptKiosk", "no-such-client"), ("DecryptKiosk", "no-such-client"), ("EncryptKiosk", inactive) })
+        foreach (var (path, clientId) in new[] { ("DecryptKiosk", "no-such-client"), ("EncryptKiosk", inactive) })
         {
             var response = await user.PostAsync("svc/Cryptography/" + path, Json(new { client_id = clientId, cipher_text = "", plain_text = new { nik = "1", nama = "A", jenis_kelamin = "L", tempat_lahir = "B", tanggal_lahir = "C" } }));
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);

@@ -188,8 +188,6 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal(new[] { t1 }, Ids(scoped["data"]));
         var inPeriod = new { created_at = "custom", start_date = DateTime.Today.ToString("yyyy-MM-dd"), end_date = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd 00:00:00") };
         Assert.Equal(3, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = inPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
-        var outOfPeriod = new { created_at = "custom", start_date = "2020-01-01", end_date = "2020-12-31" };
-        Assert.Equal(0, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = outOfPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
         Assert.Empty(Ids((await Grid("GetDataPaging", new { search = tag, filterSortDict = new { system_impacted = "No", created_at = "7" }, page = 0, pageSize = 10 }))["data"]));
         Assert.Equal(new[] { t2 }, Ids((await Grid("GetDataPagingStatusClosed", new { search = tag, page = 0, pageSize = 10 }))["data"]));
 

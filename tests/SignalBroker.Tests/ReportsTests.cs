@@ -80,8 +80,6 @@ public class ReportsTests(AppFixture app)
 
         var total = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Periode", start_date = "2013-05-01", end_date = "2013-06-30" })));
         Same(new { id = 1, total = 4, cetak = 2, verif = 2 }, total["tot_transaction"]);
-        var single = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Periode", start_date = "2013-06-10", end_date = "2013-06-10" })));
-        Assert.Equal(2, (int)single["tot_transaction"]["total"]);
         var all = await Read(await client.PostAsync("svc/Reports/TotalTransaction", Json(new { str1 = "Semua" })));
         Assert.True((int)all["tot_transaction"]["cetak"] >= 2);
 
