@@ -1,5 +1,7 @@
 using System.Net.Http.Headers;
+using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -72,6 +74,13 @@ public class AppFixture : WebApplicationFactory<Program>
 
     public static async Task<JToken> Read(HttpResponseMessage response) =>
         JToken.Parse(await response.Content.ReadAsStringAsync());
+
+    /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
+    public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>
+    {
+        o.HttpMessageHandlerFactory = _ => host.Server.CreateHandler();
+        o.Transports = HttpTransportType.LongPolling;
+    }).Build();
 
     public override async ValueTask DisposeAsync()
     {

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -56,11 +55,7 @@ public class DowntimesTests(AppFixture app)
         var kd = await Kiosk("Bandung", UserId(engineer), UserId(pic));
         var maildir = Directory.GetFiles(Maildir).ToHashSet();
         var messages = new ConcurrentQueue<string>();
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(mailing.Server.BaseAddress, "messaging"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => mailing.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        await using var hub = HubClient(mailing);
         hub.On<string, string>("RefreshDashboard", (k, text) => { if (k == kd) messages.Enqueue(text); });
         await hub.StartAsync();
 

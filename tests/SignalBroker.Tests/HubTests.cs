@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -13,11 +12,7 @@ public static class Hub
 {
     public static async Task<(HubConnection hub, string id)> Connect(AppFixture app, string clientKey = null)
     {
-        var hub = new HubConnectionBuilder().WithUrl(new Uri(app.Server.BaseAddress, "messaging"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        var hub = HubClient(app);
         var myId = Next(hub, "MyConnectionId");
         await hub.StartAsync();
         var id = (string)(await myId)[0];

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -67,11 +66,7 @@ public class KiosksTests(AppFixture app)
         var kd = await NewKiosk(c);
         var id = (int)(await Get(c, "svc/Kiosks")).Single(k => (string)k["kd_kiosk"] == kd)["id"];
         var pushed = new BlockingCollection<string>();
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(app.Server.BaseAddress, "messaging"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => app.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        await using var hub = HubClient(app);
         hub.On<string, string>("RefreshDashboard", (a, b) => pushed.Add(a + "|" + b));
         await hub.StartAsync();
         string Next() => pushed.TryTake(out var m, 10000) ? m : null;
