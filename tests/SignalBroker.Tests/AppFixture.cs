@@ -75,6 +75,8 @@ public class AppFixture : WebApplicationFactory<Program>
     public static async Task<JToken> Read(HttpResponseMessage response) =>
         JToken.Parse(await response.Content.ReadAsStringAsync());
 
+    public static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6].ToUpper();
+
     /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
     public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>
     {

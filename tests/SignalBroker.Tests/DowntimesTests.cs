@@ -13,8 +13,6 @@ namespace SignalBroker.Tests;
 [Collection("app")]
 public class DowntimesTests(AppFixture app)
 {
-    static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..(10 - prefix.Length)].ToUpper();
-
     static string UserId(HttpClient client) =>
         new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
 

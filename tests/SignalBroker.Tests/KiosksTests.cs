@@ -12,7 +12,6 @@ namespace SignalBroker.Tests;
 [Collection("app")]
 public class KiosksTests(AppFixture app)
 {
-    internal static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6].ToUpper();
     internal static async Task<JToken> Get(HttpClient c, string url) => await Read(await c.GetAsync(url));
     internal static async Task<JToken> Post(HttpClient c, string url, object body) => await Read(await c.PostAsync(url, Json(body)));
     static string[] Codes(JToken list, string field = "kd_kiosk") => list.Select(k => (string)((JObject)k).GetValue(field, StringComparison.OrdinalIgnoreCase)).Where(k => k != null).OrderBy(k => k).ToArray();

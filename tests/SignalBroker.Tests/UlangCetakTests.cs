@@ -13,8 +13,6 @@ public class UlangCetakTests(AppFixture app)
 {
     readonly HttpClient c = app.CreateClient();
 
-    static string Id() => "T" + Guid.NewGuid().ToString("N")[..8].ToUpper();
-
     /// <summary>Status texts 1-4 through the master, once per run.</summary>
     async Task Statuses()
     {
@@ -27,7 +25,7 @@ public class UlangCetakTests(AppFixture app)
     async Task<(string parent, string branch, string k1, string k2)> Branches()
     {
         await Statuses();
-        var (p, b, o, k1, k2) = (Id(), Id(), Id(), Id(), Id());
+        var (p, b, o, k1, k2) = (Code("T"), Code("T"), Code("T"), Code("T"), Code("T"));
         await app.Db(db =>
         {
             db.BRANCHes.AddRange(new BRANCH { branch_id = p, branch_type = 2 }, new BRANCH { branch_id = b, parent_id = p, branch_type = 3 }, new BRANCH { branch_id = o, branch_type = 3 });
@@ -164,7 +162,7 @@ public class UlangCetakTests(AppFixture app)
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{parent}"))["count"]);
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{branch.ToLower()}"))["count"]);
         Assert.Equal("Branch tidak ditemukan", Text(await c.GetAsync("svc/PermintaanVerifikasi/HasPendingData/NOPE")));
-        var odd = Id();
+        var odd = Code("T");
         await app.Db(db => { db.BRANCHes.Add(new BRANCH { branch_id = odd, branch_type = 4 }); return db.SaveChangesAsync(); });
         Assert.Equal("Tipe branch tidak valid", Text(await c.GetAsync($"svc/PermintaanVerifikasi/HasPendingData/{odd}")));
 
@@ -205,7 +203,7 @@ public class UlangCetakTests(AppFixture app)
         await Row(k1, refused, 2, 2);
         Assert.Equal("Data berhasil disimpan. Pengajuan berhasil ditolak.", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(body with { kd_blangko = refused, status = 4, status_updated = 4 }))));
         Assert.Equal(4, (await Newest(refused, 2)).status_updated);
-        Assert.Equal("Data tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Id() }))));
+        Assert.Equal("Data tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Code("T") }))));
     }
 
     [Fact]
@@ -236,7 +234,7 @@ public class UlangCetakTests(AppFixture app)
     [Fact]
     public async Task Submitting_and_approving_a_request_goes_through_veldavia()
     {
-        var (branch, empty) = (Id(), Id());
+        var (branch, empty) = (Code("T"), Code("T"));
         await app.Db(db =>
         {
             db.BRANCHes.AddRange(new BRANCH { branch_id = branch, branch_type = 3 }, new BRANCH { branch_id = empty, branch_type = 3 });
