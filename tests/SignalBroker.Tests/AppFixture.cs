@@ -1,3 +1,4 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Headers;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -76,6 +77,9 @@ public class AppFixture : WebApplicationFactory<Program>
         JToken.Parse(await response.Content.ReadAsStringAsync());
 
     public static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6].ToUpper();
+
+    public static string UserId(HttpClient client) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
 
     /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
     public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>

@@ -1,4 +1,3 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -14,7 +13,7 @@ public class ClassificationTests(AppFixture app)
     async Task<(HttpClient client, string user_id)> Operator(string role, string cxtid)
     {
         var client = await app.ClientAs(role);
-        var user_id = new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
+        var user_id = UserId(client);
         await app.Db(db => db.USERs.Where(u => u.user_id == user_id).ExecuteUpdateAsync(s => s.SetProperty(u => u.CXTID, cxtid)));
         return (client, user_id);
     }

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
@@ -13,9 +12,6 @@ namespace SignalBroker.Tests;
 [Collection("app")]
 public class DowntimesTests(AppFixture app)
 {
-    static string UserId(HttpClient client) =>
-        new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
-
     /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/Engineers/AddKiosk.</summary>
     async Task<string> Kiosk(string location = "Bandung", params string[] users)
     {
