@@ -88,6 +88,13 @@ public class AppFixture : WebApplicationFactory<Program>
         o.Transports = HttpTransportType.LongPolling;
     }).Build();
 
+    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
+    public const string Maildir = "/tmp/signalbroker-maildir/new";
+
+    /// <summary>The mails delivered since the files of before. The body is quoted-printable: its soft line breaks are joined.</summary>
+    public static IEnumerable<string> Mails(HashSet<string> before) =>
+        Directory.GetFiles(Maildir).Where(f => !before.Contains(f)).Select(f => File.ReadAllText(f).Replace("=\n", ""));
+
     public override async ValueTask DisposeAsync()
     {
         await base.DisposeAsync();

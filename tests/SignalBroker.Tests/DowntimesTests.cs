@@ -32,9 +32,6 @@ public class DowntimesTests(AppFixture app)
         return id;
     }
 
-    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
-    const string Maildir = "/tmp/signalbroker-maildir/new";
-
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
     [Fact]
@@ -73,9 +70,7 @@ public class DowntimesTests(AppFixture app)
         for (var i = 0; i < 50 && messages.Count < 3; i++) await Task.Delay(100);
         Assert.Equal(new[] { "Create Downtime success", "Start Maintenance", "Close Downtime" }, messages.ToArray());
 
-        // The body is quoted-printable: join its soft line breaks.
-        var mail = Directory.GetFiles(Maildir).Where(f => !maildir.Contains(f)).Select(f => File.ReadAllText(f).Replace("=\n", ""))
-            .Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
+        var mail = Mails(maildir).Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
         var pics = new[] { UserId(engineer), UserId(pic) };
         var recipients = mail.Split('\n').First(l => l.StartsWith("X-RcptTo:"));
         foreach (var email in await app.Db(db => db.USERs.Where(u => pics.Contains(u.user_id)).Select(u => u.email).ToListAsync()))

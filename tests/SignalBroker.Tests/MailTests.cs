@@ -1,14 +1,12 @@
 using System.Net;
 using Xunit;
+using static SignalBroker.Tests.AppFixture;
 
 namespace SignalBroker.Tests;
 
 [Collection("app")]
 public class MailTests(AppFixture app)
 {
-    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
-    const string Maildir = "/tmp/signalbroker-maildir/new";
-
     [Fact]
     public async Task Test_mail_is_delivered_over_starttls_to_the_recipient()
     {
@@ -18,10 +16,7 @@ public class MailTests(AppFixture app)
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("", await response.Content.ReadAsStringAsync());
 
-        // The body is quoted-printable: join its soft line breaks.
-        var mail = Directory.GetFiles(Maildir).Where(f => !before.Contains(f))
-            .Select(f => File.ReadAllText(f).Replace("=\n", ""))
-            .First(m => m.Contains("Subject: Test Mail Kiosk"));
+        var mail = Mails(before).First(m => m.Contains("Subject: Test Mail Kiosk"));
         Assert.Contains("X-RcptTo: recipient@mail-recipient.example", mail);
         Assert.Contains("Content-Type: text/html", mail);
         Assert.Contains("<h1>User Registered</h1><br /><p>Thank you For Registering account</p>", mail);
