@@ -81,6 +81,17 @@ public class AppFixture : WebApplicationFactory<Program>
     public static string UserId(HttpClient client) =>
         new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
 
+    /// <summary>A kiosk through svc/Kiosks, with access rows through svc/Engineers/AddKiosk and, unless papers is null, its printer holding that many sheets.</summary>
+    public static async Task<string> Kiosk(HttpClient c, string branch = null, int? papers = null, string location = null, params string[] users)
+    {
+        var kd = Code("K");
+        Assert.Equal(201, (int)(await Read(await c.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, branch_id = branch, location = location ?? "Lobby " + kd, address = "Jl. " + kd, province = "Jawa Barat" }))))["code"]);
+        foreach (var user in users) (await c.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
+        if (papers != null)
+            (await c.PostAsync("svc/Printers", Json(new { kd_kiosk = kd, printer_name = "EPSON L1800", papers_qty = papers }))).EnsureSuccessStatusCode();
+        return kd;
+    }
+
     /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
     public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>
     {

@@ -23,9 +23,9 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task A_kiosk_lists_its_available_forms_in_queue_order_and_checks_each_status()
     {
-        var client = app.CreateClient();
-        var kd = await Seed.Kiosk(client, papers: 3);
-        var (noPrinter, empty) = (await Seed.Kiosk(client, papers: null), await Seed.Kiosk(client, papers: 0));
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client, papers: 3);
+        var (noPrinter, empty) = (await Kiosk(client, papers: null), await Kiosk(client, papers: 0));
         await Seed.Forms(client, kd, ("B" + kd, 2), ("C" + kd, 1), ("D" + kd, 3), ("E" + kd, 4), ("A" + kd, 2));
 
         Assert.Equal($"B{kd},A{kd}", Codes(await Read(await client.GetAsync($"svc/Blangko/GetList/{kd}"))));
@@ -43,8 +43,8 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task Cancelling_a_form_moves_the_queue_up_and_takes_a_sheet()
     {
-        var client = app.CreateClient();
-        var kd = await Seed.Kiosk(client, papers: 5);
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client, papers: 5);
         await Seed.Forms(client, kd, ("A" + kd, 2), ("B" + kd, 2), ("C" + kd, 2));
         var id = await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "A" + kd).Select(b => b.id).SingleAsync());
 
@@ -61,8 +61,8 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task Updating_a_form_moves_the_queue_up_and_the_queue_can_be_reordered()
     {
-        var client = app.CreateClient();
-        var kd = await Seed.Kiosk(client);
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client);
         await Seed.Forms(client, kd, ("A" + kd, 2), ("B" + kd, 2), ("C" + kd, 2));
 
         var update = new { kd_kiosk = kd, status = 3, description = "Terpakai", used_by = kd, updated_by = "op1" };
@@ -79,8 +79,8 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task The_form_table_of_a_kiosk_is_searched_sorted_and_paged()
     {
-        var client = app.CreateClient();
-        var kd = await Seed.Kiosk(client);
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client);
         await Seed.Forms(client, kd, ("A" + kd, 1), ("B" + kd, 2), ("C" + kd, 3), ("D" + kd, 4));
 
         var page = await Read(await client.GetAsync($"svc/Blangko/GetDataPaging/{kd}?draw=4&start=1&length=2&searchValue=null&sortColumn=kd_blangko&sortDirection=desc"));
@@ -121,8 +121,8 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task A_new_form_code_is_refused_when_stored_else_Veldavia_says_whether_it_is_available()
     {
-        var client = app.CreateClient();
-        var kd = await Seed.Kiosk(client);
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client);
         await Seed.Forms(client, kd, ("S" + kd, 1));
         await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko.StartsWith("BLK000")).ExecuteDeleteAsync());
 

@@ -12,16 +12,6 @@ namespace SignalBroker.Tests;
 [Collection("app")]
 public class DowntimesTests(AppFixture app)
 {
-    /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/Engineers/AddKiosk.</summary>
-    async Task<string> Kiosk(string location = "Bandung", params string[] users)
-    {
-        var admin = await app.ClientAs("admin");
-        var kd = Code("DK");
-        Assert.Equal(201, (int)(await Read(await admin.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, client_id = "C" + kd, location }))))["code"]);
-        foreach (var user in users) (await admin.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
-        return kd;
-    }
-
     /// <summary>Opens a ticket through New, and closes it through Close when asked.</summary>
     static async Task<string> Ticket(HttpClient client, string kd, string reason, bool close = false, string by = "US01")
     {
@@ -43,7 +33,7 @@ public class DowntimesTests(AppFixture app)
         var pic = await app.ClientAs("user");
         var client = mailing.CreateClient();
         client.DefaultRequestHeaders.Authorization = engineer.DefaultRequestHeaders.Authorization;
-        var kd = await Kiosk("Bandung", UserId(engineer), UserId(pic));
+        var kd = await Kiosk(engineer, location: "Bandung", users: [UserId(engineer), UserId(pic)]);
         var maildir = Directory.GetFiles(Maildir).ToHashSet();
         var messages = new ConcurrentQueue<string>();
         await using var hub = HubClient(mailing);
@@ -90,8 +80,8 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Depok", UserId(engineer));
-        var other = await Kiosk();
+        var kd = await Kiosk(admin, location: "Depok", users: [UserId(engineer)]);
+        var other = await Kiosk(admin);
         var open = await Ticket(admin, kd, "open one");
         var closed = await Ticket(admin, kd, "closed one", close: true);
         var elsewhere = await Ticket(admin, other, "other kiosk");
@@ -131,7 +121,7 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Bogor");
+        var kd = await Kiosk(admin, location: "Bogor");
         var id = await Ticket(admin, kd, "Layar mati", by: UserId(admin));
         foreach (var remark in new[] { "ganti kabel", "cek daya" })
             await admin.PostAsync("svc/Downtimes/Activity", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = UserId(engineer), remark }));
@@ -156,8 +146,8 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Cimahi", UserId(engineer));
-        var other = await Kiosk("Garut");
+        var kd = await Kiosk(admin, location: "Cimahi", users: [UserId(engineer)]);
+        var other = await Kiosk(admin, location: "Garut");
         var tag = Code("G").ToLower();
         var t1 = await Ticket(admin, kd, tag + " alpha");
         var t2 = await Ticket(admin, kd, tag + " beta", close: true);

@@ -78,7 +78,7 @@ public class KioskMasterDataTests(AppFixture app)
     public async Task Printers_are_created_edited_and_reset_and_paper_replacements_need_kiosk_and_printer()
     {
         var c = await app.ClientAs("admin");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         Assert.Equal((201, "Create Printer success"), await Msg(c, "svc/Printers", new { kd_kiosk = kd, printer_name = "P1" }));
         Assert.Equal((200, "Printer already exist"), await Msg(c, "svc/Printers", new { kd_kiosk = kd }));
         var id = (int)Find(await Get(c, "svc/Printers"), "kd_kiosk", kd)["id"];
@@ -100,7 +100,7 @@ public class KioskMasterDataTests(AppFixture app)
         var replace = new { kd_kiosk = kd, gramation = 80, remaining_paper = 5, amount_added = 100, start_kd_blangko = "A1" + kd, end_kd_blangko = "A100", created_by = "tech" };
         Assert.Equal((200, "Replace Papers success"), await Msg(c, "svc/Papers/Replacement", replace));
         Assert.Equal((404, "Paper notfound"), await Msg(c, "svc/Papers/Replacement", replace with { kd_kiosk = "NOPE" }));
-        Assert.Equal((404, "Printer notfound"), await Msg(c, "svc/Papers/Replacement", replace with { kd_kiosk = await NewKiosk(c) }));
+        Assert.Equal((404, "Printer notfound"), await Msg(c, "svc/Papers/Replacement", replace with { kd_kiosk = await Kiosk(c) }));
         Assert.Equal("P2", (string)Find(await Get(c, "svc/Papers"), "start_kd_blangko", "A1" + kd)["printer_name"]);
         var grid = await Get(c, $"svc/Papers/GetDataPaging/{kd}?searchValue=a100&sortColumn=gramation&sortDirection=asc&length=10");
         Assert.Equal((1, 1, 100, 5), ((int)grid["recordsTotal"], (int)grid["recordsFiltered"], (int)grid["data"][0]["amount_added"], (int)grid["data"][0]["remaining_paper"]));

@@ -16,13 +16,6 @@ public class KiosksTests(AppFixture app)
     internal static async Task<JToken> Post(HttpClient c, string url, object body) => await Read(await c.PostAsync(url, Json(body)));
     static string[] Codes(JToken list, string field = "kd_kiosk") => list.Select(k => (string)((JObject)k).GetValue(field, StringComparison.OrdinalIgnoreCase)).Where(k => k != null).OrderBy(k => k).ToArray();
 
-    internal static async Task<string> NewKiosk(HttpClient c, string branch = null)
-    {
-        var kd = Code("K");
-        Assert.Equal(201, (int)(await Post(c, "svc/Kiosks", new { kd_kiosk = kd, branch_id = branch, location = "Lobby " + kd, address = "Jl. " + kd, province = "Jawa" }))["code"]);
-        return kd;
-    }
-
     /// <summary>A branch through svc/Branches, its type set through AutoBranch.</summary>
     internal static async Task Branch(HttpClient c, string id, int type, string parent = null)
     {
@@ -36,7 +29,7 @@ public class KiosksTests(AppFixture app)
         var c = await app.ClientAs("admin");
         var branch = Code("B");
         await Branch(c, branch, 3);
-        var kd = await NewKiosk(c, branch);
+        var kd = await Kiosk(c, branch);
         var again = await Post(c, "svc/Kiosks", new { kd_kiosk = kd });
         Assert.Equal((200, false, "KD Kiosk already exist"), ((int)again["code"], (bool)again["status"], (string)again["message"]));
 
@@ -62,7 +55,7 @@ public class KiosksTests(AppFixture app)
     public async Task Edit_and_status_changes_are_stored_and_pushed_to_the_dashboard()
     {
         var c = await app.ClientAs("sa");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         var id = (int)(await Get(c, "svc/Kiosks")).Single(k => (string)k["kd_kiosk"] == kd)["id"];
         var pushed = new BlockingCollection<string>();
         await using var hub = HubClient(app);
@@ -97,7 +90,7 @@ public class KiosksTests(AppFixture app)
     public async Task Hardware_rows_are_created_once_then_updated_and_health_updates_need_a_row()
     {
         var c = await app.ClientAs("engineer");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         var steps = new (string path, string create, string update, object first, object second)[]
         {
             ("Printer", "Create Printer success", "Update printer success", new { kd_kiosk = kd, printer_name = "P1" }, new { kd_kiosk = kd, printer_name = "P2", papers_qty = 7 }),
@@ -128,7 +121,7 @@ public class KiosksTests(AppFixture app)
     public async Task Refills_record_toner_paper_and_blank_forms_for_the_kiosks_printer()
     {
         var c = await app.ClientAs("admin");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         var by = "t" + kd;
         await Post(c, "svc/Kiosks/Printer", new { kd_kiosk = kd, printer_name = "P1" });
         await Post(c, "svc/Kiosks/Printer", new { kd_kiosk = kd, printer_name = "P1", sn_black = "OLD", toner_black = 12 });
@@ -158,7 +151,7 @@ public class KiosksTests(AppFixture app)
     public async Task Detail_bundles_carry_prints_toner_counts_forms_and_the_kiosks_staff()
     {
         var c = await app.ClientAs("user");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         await Post(c, "svc/Kiosks/Printer", new { kd_kiosk = kd, printer_name = "P1" });
         await Post(c, "svc/Kiosks/RefillToner", new { kd_kiosk = kd, color = "Black", serial_number_toner = "T" + kd, toner_percentage = 90 });
         await Post(c, "svc/Kiosks/RefillPaperSingle", new { kd_kiosk = kd, start_number = "D" + kd });
@@ -200,8 +193,8 @@ public class KiosksTests(AppFixture app)
         await Branch(c, region, 2);
         await Branch(c, office, 3, region);
         await Branch(c, other, 3);
-        var k1 = await NewKiosk(c, office);
-        var k2 = await NewKiosk(c, other);
+        var k1 = await Kiosk(c, office);
+        var k2 = await Kiosk(c, other);
         Task<USER> U(string role, string branch = null) => app.AddUser($"{role}-{Guid.NewGuid():N}@kiosk.example", "x", role, branch_id: branch ?? office);
         var (admin, user, engineer, verifikator, sa) = (await U("admin"), await U("user"), await U("engineer"), await U("verifikator"), await U("sa"));
         var regional = await U("user", region);
@@ -247,8 +240,8 @@ public class KiosksTests(AppFixture app)
         await Branch(c, head, 1);
         await Branch(c, region, 2);
         await Branch(c, office, 3, region);
-        var k1 = await NewKiosk(c, office);
-        var k2 = await NewKiosk(c, Code("X"));
+        var k1 = await Kiosk(c, office);
+        var k2 = await Kiosk(c, Code("X"));
         Task<USER> U(string role) => app.AddUser($"{role}-{Guid.NewGuid():N}@kiosk.example", "x", role, branch_id: office);
         var (admin, user, engineer, sa) = (await U("admin"), await U("user"), await U("engineer"), await U("sa"));
         await Post(c, "svc/Engineers/AddKiosk", new { kd_kiosk = k2, user_id = engineer.user_id });
@@ -281,7 +274,7 @@ public class KiosksTests(AppFixture app)
     public async Task Access_rows_are_kept_by_user_id_through_both_controllers()
     {
         var c = await app.ClientAs("admin");
-        var kd = await NewKiosk(c);
+        var kd = await Kiosk(c);
         var engineer = await app.AddUser($"eng-{kd}@kiosk.example", "x", "engineer");
 
         var row = await Read(await c.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { kd_kiosk = kd, user_id = engineer.user_id })));

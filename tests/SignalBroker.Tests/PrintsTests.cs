@@ -31,7 +31,7 @@ public class PrintsTests(AppFixture app)
     public async Task Recording_a_print_encrypts_the_person_takes_a_sheet_and_uses_the_form_once()
     {
         var admin = await app.ClientAs("admin");
-        var kd = await Seed.Kiosk(admin, papers: 5);
+        var kd = await Kiosk(admin, papers: 5);
         await Seed.Forms(admin, kd, ("F" + kd, 2));
 
         Assert.Equal("200 Creaate Cetak Sertifikat success", await Message(await admin.PostAsync("svc/Prints", Json(Print(kd, "F" + kd)))));
@@ -54,8 +54,8 @@ public class PrintsTests(AppFixture app)
     public async Task Recording_a_print_refuses_an_unknown_kiosk_printer_or_form_and_other_roles()
     {
         var admin = await app.ClientAs("sa");
-        var noPrinter = await Seed.Kiosk(admin, papers: null);
-        var kd = await Seed.Kiosk(admin, papers: 5);
+        var noPrinter = await Kiosk(admin, papers: null);
+        var kd = await Kiosk(admin, papers: 5);
         await Seed.Forms(admin, kd, ("N" + kd, 1));
 
         Assert.Equal("404 Kiosk not found", await Message(await admin.PostAsync("svc/Prints", Json(Print("NOKIOSK", "X")))));
@@ -107,7 +107,7 @@ public class PrintsTests(AppFixture app)
     public async Task Print_report_shows_the_latest_print_per_form_filtered_searched_sorted_and_paged()
     {
         var admin = await app.ClientAs("admin");
-        var (a, b) = (await Seed.Kiosk(admin), await Seed.Kiosk(admin));
+        var (a, b) = (await Kiosk(admin), await Kiosk(admin));
         (await Seed.Upload(admin, "Print", new[]
         {
             new { kd_kiosk = a, no_blangko = "B1", no_certificate = "old", created_at = new DateTime(2026, 3, 1, 10, 0, 0), jenis_cetak = "Baru" },
@@ -138,7 +138,7 @@ public class PrintsTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.AddUser($"eng-{Guid.NewGuid():N}@kiosk.example", "secret", "Engineer");
-        var (a, b) = (await Seed.Kiosk(admin), await Seed.Kiosk(admin));
+        var (a, b) = (await Kiosk(admin), await Kiosk(admin));
         (await Seed.Upload(admin, "Print", new[] { a, b }.Select(kd => new { kd_kiosk = kd, no_blangko = "B1", created_at = DateTime.Now }))).EnsureSuccessStatusCode();
         (await admin.PostAsync("svc/Engineers/AddKiosk", Json(new { engineer.user_id, kd_kiosk = a }))).EnsureSuccessStatusCode();
 

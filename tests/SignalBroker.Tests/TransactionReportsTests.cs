@@ -10,8 +10,8 @@ public class TransactionReportsTests(AppFixture app)
     public async Task Print_and_verification_rows_come_back_with_the_person_decrypted_and_the_nik_masked()
     {
         var admin = await app.ClientAs("admin");
-        var kd = await Seed.Kiosk(admin, papers: 5);
-        var other = await Seed.Kiosk(admin, papers: 5);
+        var kd = await Kiosk(admin, papers: 5);
+        var other = await Kiosk(admin, papers: 5);
         await Seed.Forms(admin, kd, ("F" + kd, 2));
         await Seed.Forms(admin, other, ("F" + other, 2));
         var person = new { nik = "3273010101900001", nama = "Budi Santoso", jenis_kelamin = "laki-laki", tempat_lahir = "bandung", tanggal_lahir = "1990-01-01", print_id = "P1", source_print = "KIOSK", jenis_cetak = "1" };

@@ -5,7 +5,7 @@ using static SignalBroker.Tests.AppFixture;
 
 namespace SignalBroker.Tests;
 
-/// <summary>Kiosks, printers and blank forms made through the program's endpoints for the tests.</summary>
+/// <summary>Rows and blank forms uploaded through the program's endpoints for the tests.</summary>
 public static class Seed
 {
     /// <summary>Posts rows (or raw text) as the JSON file of svc/UploadData/UploadJson{what}.</summary>
@@ -14,16 +14,6 @@ public static class Seed
         var form = new MultipartFormDataContent();
         form.Add(new StringContent(rows as string ?? JsonConvert.SerializeObject(rows)), "file", "data.json");
         return client.PostAsync("svc/UploadData/UploadJson" + what, form);
-    }
-
-    /// <summary>A new kiosk and, unless papers is null, its printer holding that many sheets.</summary>
-    public static async Task<string> Kiosk(HttpClient client, int? papers = 10)
-    {
-        var kd = "K" + Guid.NewGuid().ToString("N")[..7].ToUpper();
-        (await Upload(client, "Kiosk", new[] { new { kd_kiosk = kd, province = "Jawa Barat", location = "Lokasi " + kd, address = "Jl. " + kd } })).EnsureSuccessStatusCode();
-        if (papers != null)
-            (await client.PostAsync("svc/Printers", Json(new { kd_kiosk = kd, printer_name = "EPSON L1800", papers_qty = papers }))).EnsureSuccessStatusCode();
-        return kd;
     }
 
     /// <summary>Blank forms (code, status) of a kiosk, queued (seq 1, 2, ...) in the given order.</summary>
