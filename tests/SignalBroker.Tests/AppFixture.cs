@@ -1,5 +1,8 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Headers;
+using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -72,6 +75,36 @@ public class AppFixture : WebApplicationFactory<Program>
 
     public static async Task<JToken> Read(HttpResponseMessage response) =>
         JToken.Parse(await response.Content.ReadAsStringAsync());
+
+    public static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6].ToUpper();
+
+    public static string UserId(HttpClient client) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
+
+    /// <summary>A kiosk through svc/Kiosks, with access rows through svc/Engineers/AddKiosk and, unless papers is null, its printer holding that many sheets.</summary>
+    public static async Task<string> Kiosk(HttpClient c, string branch = null, int? papers = null, string location = null, params string[] users)
+    {
+        var kd = Code("K");
+        Assert.Equal(201, (int)(await Read(await c.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, branch_id = branch, location = location ?? "Lobby " + kd, address = "Jl. " + kd, province = "Jawa Barat" }))))["code"]);
+        foreach (var user in users) (await c.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
+        if (papers != null)
+            (await c.PostAsync("svc/Printers", Json(new { kd_kiosk = kd, printer_name = "EPSON L1800", papers_qty = papers }))).EnsureSuccessStatusCode();
+        return kd;
+    }
+
+    /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
+    public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>
+    {
+        o.HttpMessageHandlerFactory = _ => host.Server.CreateHandler();
+        o.Transports = HttpTransportType.LongPolling;
+    }).Build();
+
+    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
+    public const string Maildir = "/tmp/signalbroker-maildir/new";
+
+    /// <summary>The mails delivered since the files of before. The body is quoted-printable: its soft line breaks are joined.</summary>
+    public static IEnumerable<string> Mails(HashSet<string> before) =>
+        Directory.GetFiles(Maildir).Where(f => !before.Contains(f)).Select(f => File.ReadAllText(f).Replace("=\n", ""));
 
     public override async ValueTask DisposeAsync()
     {

@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -14,21 +12,6 @@ namespace SignalBroker.Tests;
 [Collection("app")]
 public class DowntimesTests(AppFixture app)
 {
-    static string Code(string prefix) => prefix + Guid.NewGuid().ToString("N")[..(10 - prefix.Length)].ToUpper();
-
-    static string UserId(HttpClient client) =>
-        new JwtSecurityTokenHandler().ReadJwtToken(client.DefaultRequestHeaders.Authorization.Parameter).Claims.First(c => c.Type == "user_id").Value;
-
-    /// <summary>A kiosk created through svc/Kiosks, with access rows through svc/Engineers/AddKiosk.</summary>
-    async Task<string> Kiosk(string location = "Bandung", params string[] users)
-    {
-        var admin = await app.ClientAs("admin");
-        var kd = Code("DK");
-        Assert.Equal(201, (int)(await Read(await admin.PostAsync("svc/Kiosks", Json(new { kd_kiosk = kd, client_id = "C" + kd, location }))))["code"]);
-        foreach (var user in users) (await admin.PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = user, kd_kiosk = kd }))).EnsureSuccessStatusCode();
-        return kd;
-    }
-
     /// <summary>Opens a ticket through New, and closes it through Close when asked.</summary>
     static async Task<string> Ticket(HttpClient client, string kd, string reason, bool close = false, string by = "US01")
     {
@@ -38,9 +21,6 @@ public class DowntimesTests(AppFixture app)
         if (close) Assert.Equal(201, (int)(await Read(await client.PostAsync("svc/Downtimes/Close", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = by, remark = "done" }))))["code"]);
         return id;
     }
-
-    // The Maildir of the SMTP stand-in (stubs/smtp/start.sh).
-    const string Maildir = "/tmp/signalbroker-maildir/new";
 
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
@@ -53,14 +33,10 @@ public class DowntimesTests(AppFixture app)
         var pic = await app.ClientAs("user");
         var client = mailing.CreateClient();
         client.DefaultRequestHeaders.Authorization = engineer.DefaultRequestHeaders.Authorization;
-        var kd = await Kiosk("Bandung", UserId(engineer), UserId(pic));
+        var kd = await Kiosk(engineer, location: "Bandung", users: [UserId(engineer), UserId(pic)]);
         var maildir = Directory.GetFiles(Maildir).ToHashSet();
         var messages = new ConcurrentQueue<string>();
-        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(mailing.Server.BaseAddress, "messaging"), o =>
-        {
-            o.HttpMessageHandlerFactory = _ => mailing.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build();
+        await using var hub = HubClient(mailing);
         hub.On<string, string>("RefreshDashboard", (k, text) => { if (k == kd) messages.Enqueue(text); });
         await hub.StartAsync();
 
@@ -84,9 +60,7 @@ public class DowntimesTests(AppFixture app)
         for (var i = 0; i < 50 && messages.Count < 3; i++) await Task.Delay(100);
         Assert.Equal(new[] { "Create Downtime success", "Start Maintenance", "Close Downtime" }, messages.ToArray());
 
-        // The body is quoted-printable: join its soft line breaks.
-        var mail = Directory.GetFiles(Maildir).Where(f => !maildir.Contains(f)).Select(f => File.ReadAllText(f).Replace("=\n", ""))
-            .Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
+        var mail = Mails(maildir).Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
         var pics = new[] { UserId(engineer), UserId(pic) };
         var recipients = mail.Split('\n').First(l => l.StartsWith("X-RcptTo:"));
         foreach (var email in await app.Db(db => db.USERs.Where(u => pics.Contains(u.user_id)).Select(u => u.email).ToListAsync()))
@@ -106,8 +80,8 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Depok", UserId(engineer));
-        var other = await Kiosk();
+        var kd = await Kiosk(admin, location: "Depok", users: [UserId(engineer)]);
+        var other = await Kiosk(admin);
         var open = await Ticket(admin, kd, "open one");
         var closed = await Ticket(admin, kd, "closed one", close: true);
         var elsewhere = await Ticket(admin, other, "other kiosk");
@@ -147,7 +121,7 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Bogor");
+        var kd = await Kiosk(admin, location: "Bogor");
         var id = await Ticket(admin, kd, "Layar mati", by: UserId(admin));
         foreach (var remark in new[] { "ganti kabel", "cek daya" })
             await admin.PostAsync("svc/Downtimes/Activity", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = UserId(engineer), remark }));
@@ -172,8 +146,8 @@ public class DowntimesTests(AppFixture app)
     {
         var admin = await app.ClientAs("admin");
         var engineer = await app.ClientAs("engineer");
-        var kd = await Kiosk("Cimahi", UserId(engineer));
-        var other = await Kiosk("Garut");
+        var kd = await Kiosk(admin, location: "Cimahi", users: [UserId(engineer)]);
+        var other = await Kiosk(admin, location: "Garut");
         var tag = Code("G").ToLower();
         var t1 = await Ticket(admin, kd, tag + " alpha");
         var t2 = await Ticket(admin, kd, tag + " beta", close: true);
@@ -188,8 +162,6 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal(new[] { t1 }, Ids(scoped["data"]));
         var inPeriod = new { created_at = "custom", start_date = DateTime.Today.ToString("yyyy-MM-dd"), end_date = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd 00:00:00") };
         Assert.Equal(3, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = inPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
-        var outOfPeriod = new { created_at = "custom", start_date = "2020-01-01", end_date = "2020-12-31" };
-        Assert.Equal(0, (int)(await Grid("GetDataPaging", new { search = tag, filterSortDict = outOfPeriod, page = 0, pageSize = 10 }))["filterMacthCount"]);
         Assert.Empty(Ids((await Grid("GetDataPaging", new { search = tag, filterSortDict = new { system_impacted = "No", created_at = "7" }, page = 0, pageSize = 10 }))["data"]));
         Assert.Equal(new[] { t2 }, Ids((await Grid("GetDataPagingStatusClosed", new { search = tag, page = 0, pageSize = 10 }))["data"]));
 

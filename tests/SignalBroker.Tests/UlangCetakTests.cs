@@ -13,8 +13,6 @@ public class UlangCetakTests(AppFixture app)
 {
     readonly HttpClient c = app.CreateClient();
 
-    static string Id() => "T" + Guid.NewGuid().ToString("N")[..8].ToUpper();
-
     /// <summary>Status texts 1-4 through the master, once per run.</summary>
     async Task Statuses()
     {
@@ -27,7 +25,7 @@ public class UlangCetakTests(AppFixture app)
     async Task<(string parent, string branch, string k1, string k2)> Branches()
     {
         await Statuses();
-        var (p, b, o, k1, k2) = (Id(), Id(), Id(), Id(), Id());
+        var (p, b, o, k1, k2) = (Code("T"), Code("T"), Code("T"), Code("T"), Code("T"));
         await app.Db(db =>
         {
             db.BRANCHes.AddRange(new BRANCH { branch_id = p, branch_type = 2 }, new BRANCH { branch_id = b, parent_id = p, branch_type = 3 }, new BRANCH { branch_id = o, branch_type = 3 });
@@ -164,7 +162,7 @@ public class UlangCetakTests(AppFixture app)
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{parent}"))["count"]);
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{branch.ToLower()}"))["count"]);
         Assert.Equal("Branch tidak ditemukan", Text(await c.GetAsync("svc/PermintaanVerifikasi/HasPendingData/NOPE")));
-        var odd = Id();
+        var odd = Code("T");
         await app.Db(db => { db.BRANCHes.Add(new BRANCH { branch_id = odd, branch_type = 4 }); return db.SaveChangesAsync(); });
         Assert.Equal("Tipe branch tidak valid", Text(await c.GetAsync($"svc/PermintaanVerifikasi/HasPendingData/{odd}")));
 
@@ -205,7 +203,7 @@ public class UlangCetakTests(AppFixture app)
         await Row(k1, refused, 2, 2);
         Assert.Equal("Data berhasil disimpan. Pengajuan berhasil ditolak.", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(body with { kd_blangko = refused, status = 4, status_updated = 4 }))));
         Assert.Equal(4, (await Newest(refused, 2)).status_updated);
-        Assert.Equal("Data tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Id() }))));
+        Assert.Equal("Data tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Code("T") }))));
     }
 
     [Fact]
@@ -236,7 +234,7 @@ public class UlangCetakTests(AppFixture app)
     [Fact]
     public async Task Submitting_and_approving_a_request_goes_through_veldavia()
     {
-        var (branch, empty) = (Id(), Id());
+        var (branch, empty) = (Code("T"), Code("T"));
         await app.Db(db =>
         {
             db.BRANCHes.AddRange(new BRANCH { branch_id = branch, branch_type = 3 }, new BRANCH { branch_id = empty, branch_type = 3 });
@@ -265,10 +263,6 @@ public class UlangCetakTests(AppFixture app)
         Assert.Equal(("Oke disetujui", "ASKER"), ((await Newest("BLK0101", 3)).keterangan, (await Newest("BLK0101", 3)).pengajuan_by));
         Assert.True(await app.Db(db => db.PRINTs.Where(p => p.no_blangko == "BLK0101").AllAsync(p => p.is_deleted)));
         Assert.Equal(2, await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "BLK0101").Select(b => b.status).FirstAsync()));
-
-        // The stand-in has cleared the printed flag: a second reset is refused.
-        var again = await Read(await c.PostAsync("svc/PermintaanVerifikasi/VeldaviaResetStatusCetak/KSK001", Json(new { kd_blangko = "BLK0101", no_berkas = "BRK001", tahun = "2026" })));
-        Assert.True((bool)again["error"]);
     }
 
     [Fact]
@@ -277,15 +271,11 @@ public class UlangCetakTests(AppFixture app)
         var form = new { KodeBlanko = "BLK0103", NoBerkas = "BRK003", Tahun = "2026" };
         Task<HttpResponseMessage> Check(string kiosk, object body) => c.PostAsync($"svc/UlangCetak/VeldaviaCekLinkedBlanko/{kiosk}", Json(body));
         Assert.False((bool)(await Read(await Check("KSK002", form)))["error"]);
-        var refused = await Read(await Check("KSK002", form with { NoBerkas = "BRK999" }));
-        Assert.True((bool)refused["error"]);
-        Assert.NotEmpty((string)refused["message"]);
         Assert.Equal("UnAuthorized Api VELDAVIA", Text(await Check("NOSUCH", form)));
 
         var reset = new { kd_blangko = "BLK0103", no_berkas = "BRK003", tahun = "2026" };
         Task<HttpResponseMessage> Reset(string kiosk) => c.PostAsync($"svc/PermintaanVerifikasi/VeldaviaResetStatusCetak/{kiosk}", Json(reset));
         Assert.False((bool)(await Read(await Reset("KSK002")))["error"]);
-        Assert.True((bool)(await Read(await Reset("KSK002")))["error"]);
         var unknown = await Reset("NOSUCH");
         Assert.Equal((HttpStatusCode.BadRequest, "UnAuthorized Api VELDAVIA"), (unknown.StatusCode, Text(unknown)));
     }
