@@ -92,10 +92,10 @@ public class AppFixture : WebApplicationFactory<Program>
         return kd;
     }
 
-    /// <summary>A client of the hub at /messaging of that host, not started yet.</summary>
-    public static HubConnection HubClient(WebApplicationFactory<Program> host) => new HubConnectionBuilder().WithUrl(new Uri(host.Server.BaseAddress, "messaging"), o =>
+    /// <summary>A client of the hub at /messaging, not started yet.</summary>
+    public HubConnection HubClient() => new HubConnectionBuilder().WithUrl(new Uri(Server.BaseAddress, "messaging"), o =>
     {
-        o.HttpMessageHandlerFactory = _ => host.Server.CreateHandler();
+        o.HttpMessageHandlerFactory = _ => Server.CreateHandler();
         o.Transports = HttpTransportType.LongPolling;
     }).Build();
 

@@ -95,24 +95,28 @@ public class BlangkoTests(AppFixture app)
     [Fact]
     public async Task Forms_are_created_read_updated_and_deleted_one_by_one_or_by_id_range()
     {
-        var client = app.CreateClient();
-        var kd = "R" + Guid.NewGuid().ToString("N")[..7];
+        var client = await app.ClientAs("admin");
+        var kd = await Kiosk(client, papers: 1);
         const int top = 2_100_000_000;
         (await Seed.Upload(client, "Blangko", new[] { new { id = top, kd_kiosk = kd, kd_blangko = "A" + kd, status = 1 } })).EnsureSuccessStatusCode();
 
         var created = await client.PostAsync("svc/Blangko/PostDataBlangko", Json(new { kd_kiosk = kd, kd_blangko = "B" + kd, status = 1, seq = 1 }));
-        Assert.Equal((HttpStatusCode.Created, top + 1), (created.StatusCode, (int)(await Read(created))["id"]));
-        Assert.EndsWith($"/svc/Blangko/GetDataBlangkoById/{top + 1}", created.Headers.Location.ToString());
-        Assert.Equal("B" + kd, (string)(await Read(await client.GetAsync($"svc/Blangko/GetDataBlangkoById/{top + 1}")))["kd_blangko"]);
-        Assert.Equal(2, (await Read(await client.GetAsync("svc/Blangko"))).Count(b => (string)b["kd_kiosk"] == kd));
+        var id = (int)(await Read(created))["id"];
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        Assert.EndsWith($"/svc/Blangko/GetDataBlangkoById/{id}", created.Headers.Location.ToString());
+        Assert.Equal("B" + kd, (string)(await Read(await client.GetAsync($"svc/Blangko/GetDataBlangkoById/{id}")))["kd_blangko"]);
+        // The database numbers the row, so the next form it numbers follows without a clash.
+        Assert.Equal("Refill Paper success", (string)(await Read(await client.PostAsync("svc/Kiosks/RefillPaperSingle", Json(new { kd_kiosk = kd, start_number = "S" + kd }))))["message"]);
+        Assert.Equal(id + 1, await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "S" + kd).Select(b => b.id).SingleAsync()));
+        Assert.Equal(3, (await Read(await client.GetAsync("svc/Blangko"))).Count(b => (string)b["kd_kiosk"] == kd));
 
-        var put = await Read(await client.PutAsync("svc/Blangko/PutDataBlangko", Json(new { id = top + 1, kd_kiosk = kd, kd_blangko = "B" + kd, status = 2, seq = 3, created_by = "op1" })));
+        var put = await Read(await client.PutAsync("svc/Blangko/PutDataBlangko", Json(new { id, kd_kiosk = kd, kd_blangko = "B" + kd, status = 2, seq = 3, created_by = "op1" })));
         Assert.Equal((2, 3, "op1"), ((int)put["status"], (int)put["seq"], (string)put["created_by"]));
         var missing = await client.PutAsync("svc/Blangko/PutDataBlangko", Json(new { id = top + 7 }));
         Assert.Equal((HttpStatusCode.NotFound, "Data not found"), (missing.StatusCode, await missing.Content.ReadAsStringAsync()));
 
-        Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"svc/Blangko/DeleteDataBlangko/{top + 1}")).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"svc/Blangko/DeleteDataBlangko/{top + 1}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"svc/Blangko/DeleteDataBlangko/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.DeleteAsync($"svc/Blangko/DeleteDataBlangko/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await client.DeleteAsync($"svc/Blangko/DeleteRangeByIdDataBlangko/{top}/{top + 1}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"svc/Blangko/GetBlangkoByKdBlangko/A{kd}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"svc/Blangko/GetDataBlangkoById/{top}")).StatusCode);

@@ -27,16 +27,13 @@ public class DowntimesTests(AppFixture app)
     [Fact]
     public async Task A_ticket_opens_goes_to_maintenance_logs_activity_and_closes_telling_the_hub()
     {
-        // With MailSettings:send_email "True", New mails the ticket to the kiosk's PICs through the SMTP stand-in.
-        await using var mailing = app.WithWebHostBuilder(b => b.UseSetting("MailSettings:send_email", "True"));
-        var engineer = await app.ClientAs("engineer");
+        // As shipped (MailSettings:send_email "True"), New mails the ticket to the kiosk's PICs through the SMTP stand-in.
+        var client = await app.ClientAs("engineer");
         var pic = await app.ClientAs("user");
-        var client = mailing.CreateClient();
-        client.DefaultRequestHeaders.Authorization = engineer.DefaultRequestHeaders.Authorization;
-        var kd = await Kiosk(engineer, location: "Bandung", users: [UserId(engineer), UserId(pic)]);
+        var kd = await Kiosk(client, location: "Bandung", users: [UserId(client), UserId(pic)]);
         var maildir = Directory.GetFiles(Maildir).ToHashSet();
         var messages = new ConcurrentQueue<string>();
-        await using var hub = HubClient(mailing);
+        await using var hub = app.HubClient();
         hub.On<string, string>("RefreshDashboard", (k, text) => { if (k == kd) messages.Enqueue(text); });
         await hub.StartAsync();
 
@@ -61,7 +58,7 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal(new[] { "Create Downtime success", "Start Maintenance", "Close Downtime" }, messages.ToArray());
 
         var mail = Mails(maildir).Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + id));
-        var pics = new[] { UserId(engineer), UserId(pic) };
+        var pics = new[] { UserId(client), UserId(pic) };
         var recipients = mail.Split('\n').First(l => l.StartsWith("X-RcptTo:"));
         foreach (var email in await app.Db(db => db.USERs.Where(u => pics.Contains(u.user_id)).Select(u => u.email).ToListAsync()))
             Assert.Contains(email, recipients);

@@ -12,7 +12,7 @@ public static class Hub
 {
     public static async Task<(HubConnection hub, string id)> Connect(AppFixture app, string clientKey = null)
     {
-        var hub = HubClient(app);
+        var hub = app.HubClient();
         var myId = Next(hub, "MyConnectionId");
         await hub.StartAsync();
         var id = (string)(await myId)[0];

@@ -58,7 +58,7 @@ public class KiosksTests(AppFixture app)
         var kd = await Kiosk(c);
         var id = (int)(await Get(c, "svc/Kiosks")).Single(k => (string)k["kd_kiosk"] == kd)["id"];
         var pushed = new BlockingCollection<string>();
-        await using var hub = HubClient(app);
+        await using var hub = app.HubClient();
         hub.On<string, string>("RefreshDashboard", (a, b) => pushed.Add(a + "|" + b));
         await hub.StartAsync();
         string Next() => pushed.TryTake(out var m, 10000) ? m : null;
@@ -141,7 +141,8 @@ public class KiosksTests(AppFixture app)
         var forms = await app.Db(db => db.BLANGKOs.Where(b => b.kd_kiosk == kd).OrderBy(b => b.id).ToListAsync());
         Assert.Equal(new[] { "F0001:1:", "F0002:1:", "F0003:1:", "F10:1:", "F11:1:", "F12:1:", "S1:2:0", "S2:2:1" }, forms.Select(b => $"{b.kd_blangko}:{b.status}:{b.seq}"));
         var printer = await app.Db(db => db.PRINTERs.SingleAsync(p => p.kd_kiosk == kd));
-        Assert.Equal((4, "NEW", 100), (printer.papers_qty, printer.sn_black, printer.toner_black));
+        // The three forms that RefillPaper2 made, then one more for each single refill.
+        Assert.Equal((5, "NEW", 100), (printer.papers_qty, printer.sn_black, printer.toner_black));
         var papers = await app.Db(db => db.PAPERs.Where(p => p.kd_kiosk == kd).OrderBy(p => p.id).ToListAsync());
         Assert.Equal((4, "F0001", "F0004", 80, 3), (papers.Count, papers[0].start_kd_blangko, papers[0].end_kd_blangko, papers[0].gramation, papers[1].remaining_paper));
         Assert.Equal(5, await app.Db(db => db.LOGGERs.CountAsync(l => l.created_by == by && (l.module == "Kiosk Paper" || l.module == "Kiosk Toner"))));
@@ -219,7 +220,10 @@ public class KiosksTests(AppFixture app)
         All(Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { loginType = "sso", userId = head })));
         Assert.Equal(only1, Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { loginType = "sso", userId = region })));
         Assert.Equal(only2, Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { loginType = "sso", userId = other })));
-        All(Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = admin.user_id, emailUser = admin.email })));
+        var bare = await app.AddUser($"admin-{Guid.NewGuid():N}@kiosk.example", "x", "admin");
+        All(Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = bare.user_id, emailUser = bare.email })));
+        Assert.Equal(only1, Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = user.user_id, emailUser = user.email })));
+        Assert.Equal(only1, Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = regional.user_id, emailUser = regional.email })));
         Assert.Equal(only2, Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = engineer.user_id, emailUser = engineer.email })));
         All(Codes(await Post(c, "svc/Kiosks/GetDataKiosk", new { userId = verifikator.user_id })));
 
@@ -279,6 +283,9 @@ public class KiosksTests(AppFixture app)
 
         var row = await Read(await c.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { kd_kiosk = kd, user_id = engineer.user_id })));
         var id = (int)row["id"];
+        // The database numbers the row, so the next access row it numbers follows without a clash.
+        var next = await Kiosk(c, users: ["U-NEXT"]);
+        Assert.Equal(id + 1, await app.Db(db => db.ACCESS_GROUP_KIOSKs.Where(a => a.kd_kiosk == next).Select(a => a.id).SingleAsync()));
         Assert.Equal(kd, (string)(await Get(c, $"svc/AccessGroupKiosk/GetDataById/{id}"))["kd_kiosk"]);
         Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/AccessGroupKiosk/GetDataById/0")).StatusCode);
         Assert.Equal(id, (int)(await Get(c, $"svc/AccessGroupKiosk/GetDataByUserId/{engineer.user_id}")).Single()["id"]);

@@ -71,30 +71,33 @@ public class PrintsTests(AppFixture app)
     public async Task Print_rows_are_read_inserted_updated_and_deleted_softly_or_for_good()
     {
         var admin = await app.ClientAs("admin");
-        var kd = "R" + Guid.NewGuid().ToString("N")[..7];
+        var kd = await Kiosk(admin, papers: 5);
+        await Seed.Forms(admin, kd, ("F" + kd, 2));
         const int top = 2_100_000_000;
         (await Seed.Upload(admin, "Print", new[] { new { id = top, kd_kiosk = kd, no_blangko = "B1", no_certificate = "C1" + kd } })).EnsureSuccessStatusCode();
 
-        var posted = await Read(await admin.PostAsync("svc/Prints/PostDataPrint", Json(new { kd_kiosk = kd, no_blangko = "B2", no_certificate = "C2" + kd })));
-        Assert.Equal(top + 1, (int)posted["id"]);
-        foreach (var path in new[] { $"svc/Prints/{top + 1}", $"svc/Prints/GetDataPrintById/{top + 1}", $"svc/Prints/Sertifikat/C2{kd}" })
-            Assert.Equal(top + 1, (int)(await Read(await admin.GetAsync(path)))["id"]);
+        // The database numbers the row, so the next print it numbers follows without a clash.
+        var id = (int)(await Read(await admin.PostAsync("svc/Prints/PostDataPrint", Json(new { kd_kiosk = kd, no_blangko = "B2", no_certificate = "C2" + kd }))))["id"];
+        Assert.Equal("200 Creaate Cetak Sertifikat success", await Message(await admin.PostAsync("svc/Prints", Json(Print(kd, "F" + kd)))));
+        Assert.Equal(id + 1, await app.Db(db => db.PRINTs.Where(p => p.no_blangko == "F" + kd).Select(p => p.id).SingleAsync()));
+        foreach (var path in new[] { $"svc/Prints/{id}", $"svc/Prints/GetDataPrintById/{id}", $"svc/Prints/Sertifikat/C2{kd}" })
+            Assert.Equal(id, (int)(await Read(await admin.GetAsync(path)))["id"]);
         Assert.Contains(await Read(await admin.GetAsync("svc/Prints")), p => (string)p["kd_kiosk"] == kd);
 
-        var put = await Read(await admin.PutAsync("svc/Prints/PutDataPrint", Json(new { id = top + 1, kd_kiosk = kd, no_blangko = "B2", no_certificate = "C3" + kd, nama_pencetak = "SITI" })));
+        var put = await Read(await admin.PutAsync("svc/Prints/PutDataPrint", Json(new { id, kd_kiosk = kd, no_blangko = "B2", no_certificate = "C3" + kd, nama_pencetak = "SITI" })));
         Assert.Equal(("C3" + kd, "SITI"), ((string)put["no_certificate"], (string)put["nama_pencetak"]));
         var missing = await admin.PutAsync("svc/Prints/PutDataPrint", Json(new { id = top + 7 }));
         Assert.Equal((HttpStatusCode.NotFound, "Data not found"), (missing.StatusCode, await missing.Content.ReadAsStringAsync()));
 
-        Assert.True((bool)await Read(await admin.PutAsync($"svc/Prints/UpdateDeleted/{top + 1}", null)));
+        Assert.True((bool)await Read(await admin.PutAsync($"svc/Prints/UpdateDeleted/{id}", null)));
         Assert.True((bool)await Read(await admin.PutAsync($"svc/Prints/UpdateDeletedKdBlangko/{kd}/B1", null)));
         Assert.Equal(HttpStatusCode.NotFound, (await admin.PutAsync($"svc/Prints/UpdateDeleted/{top + 7}", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"svc/Prints/Sertifikat/C3{kd}")).StatusCode);
         Assert.Equal(2, (await Read(await admin.GetAsync("svc/Prints/GetDeletedPrints"))).Count(p => (string)p["kd_kiosk"] == kd));
 
-        Assert.True((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedById/{top + 1}")));
+        Assert.True((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedById/{id}")));
         Assert.True((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedByKdBlangko/{kd}/B1")));
-        Assert.False((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedById/{top + 1}")));
+        Assert.False((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedById/{id}")));
         Assert.False((bool)await Read(await admin.DeleteAsync($"svc/Prints/DeletedByKdBlangko/{kd}/B1")));
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"svc/Prints/{top}")).StatusCode);
     }

@@ -59,14 +59,19 @@ public class ReportRequestsTests(AppFixture app)
         var missed = await user.PostAsync("svc/Reports/single-call", Json(new { phoneNumber = phone, dateRange = new { start = "2026-12-02", end = "2026-12-31" } }));
         Assert.Equal((HttpStatusCode.NotFound, "No Records found!"), (missed.StatusCode, await missed.Content.ReadAsStringAsync()));
 
-        Assert.True((bool)(await Read(await user.PostAsync("svc/Reports/check-availability/single", Json(new { requestID = taskID, signalID }))))["allAvailableForDownload"]);
-        Assert.False((bool)(await Read(await user.PostAsync("svc/Reports/check-availability/single", Json(new { requestID = other, signalID }))))["allAvailableForDownload"]);
+        async Task<bool> Available(int requestID, long signalID) =>
+            (bool)(await Read(await user.PostAsync("svc/Reports/check-availability/single", Json(new { requestID, signalID }))))["allAvailableForDownload"];
+        var otherSignal = (long)(await Read(await user.PostAsync("svc/Reports/single-call", Json(new { phoneNumber = phone + "9", dateRange = new { start = "2026-11-30", end = "2026-12-31" } }))))["ID"];
+        await app.Db(db => db.Database.ExecuteSqlAsync($"delete from reports where task_id = {other}"));
+        Assert.True(await Available(taskID, signalID));
+        Assert.False(await Available(other, otherSignal));
         Assert.Equal(HttpStatusCode.NotFound, (await user.PostAsync("svc/Reports/check-availability/single", Json(new { requestID = other + 1000, signalID }))).StatusCode);
 
-        var file = await (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID }))).Content.ReadAsStringAsync();
-        Assert.StartsWith($"{other},{signalID},{phone},", file.Split('\n')[1]);
-        Assert.True((bool)(await Read(await user.PostAsync("svc/Reports/check-availability/single", Json(new { requestID = other, signalID }))))["allAvailableForDownload"]);
-        Assert.Equal(HttpStatusCode.InternalServerError, (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID = -1 }))).StatusCode);
+        var file = await (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID = otherSignal }))).Content.ReadAsStringAsync();
+        Assert.StartsWith($"{other},{otherSignal},{phone}9,", file.Split('\n')[1]);
+        Assert.True(await Available(other, otherSignal));
+        // A signal of another request is no record of this one.
+        Assert.Equal(HttpStatusCode.InternalServerError, (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID }))).StatusCode);
         Assert.Equal(HttpStatusCode.InternalServerError, (await user.PostAsync("svc/Reports/create-report", Request(new { phoneNumber = " " }))).StatusCode);
     }
 }

@@ -105,6 +105,8 @@ public class ReportsTests(AppFixture app)
         Same(new { total_pages = 2, current_page = 2, total_count = 3, page_size = 2 }, prints["paginationMetadata"]);
         Assert.Single(prints["prints"]);
         Assert.Equal("Semua", (string)prints["kiosks"][0]["value"]);
+        var branch = await Read(await client.PostAsync("svc/Reports/Prints", Json(new { str1 = "3", str2 = "B" + code, start_date = "2014-07-01", end_date = "2014-07-31", page_number = 1, page_size = 10 })));
+        Assert.Equal(new[] { "A" + code, "A" + code }, branch["prints"].Select(p => (string)p["no_blangko"]));
 
         var q = $"start_date=2014-07-01&end_date=2014-07-31&paging.sortColumn=created_at&paging.sortDirection=asc&paging.start=0&paging.length=10";
         var cetak = await Read(await client.GetAsync($"svc/Reports/DetailCetakGetDataPaging?{q}&kdkiosk={code.ToLower()}"));
@@ -161,6 +163,10 @@ public class ReportsTests(AppFixture app)
         Assert.Equal((user.username, "09 Sep 2016 00:00:00"), ((string)refill["pic"], (string)refill["created_at_formatted"]));
         Assert.Equal(40, (int)Of((await Read(await client.GetAsync($"svc/Reports/RptSisaKertasDataPaging?{dt}")))["data"], code).Single()["papers_qty"]);
         Assert.Equal(100, (int)Of((await Read(await client.GetAsync($"svc/Reports/RptAddPaperDataPaging?{dt}")))["data"], code).Single()["amount_added"]);
+        // A single refill leaves the form codes empty; a search passes over it.
+        (await client.PostAsync("svc/Kiosks/RefillPaperSingle", Json(new { kd_kiosk = code, start_number = "D" + code, created_by = user.user_id }))).EnsureSuccessStatusCode();
+        var found = await Read(await client.GetAsync($"svc/Reports/RptAddPaperDataPaging?{dt}&searchValue=s100"));
+        Assert.Equal(100, (int)Of(found["data"], code).Single()["amount_added"]);
 
         var toners = await Read(await client.GetAsync("svc/Reports/Toners"));
         var toner = Of(toners["refill_toners"], code).Single();
@@ -233,6 +239,11 @@ public class ReportsTests(AppFixture app)
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         var (now, _, _) = await Seed(month);
         var kiosk = await app.Db(db => Task.FromResult(db.KIOSKs.Single(k => k.kd_kiosk == now).id));
+        // Without a start date reference the timeline's last pass runs from today's midnight through now.
+        var person = new { kd_kiosk = now, client_id = "C" + now, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
+        Assert.Equal(200, (int)(await Read(await client.PostAsync("svc/Verifications", Json(person))))["code"]);
+        var today = await Read(await client.PostAsync($"svc/Reports/verification/{kiosk}", null));
+        Assert.Contains(today["data"], r => (string)r["transaction_type"] == "Verification" && (DateTime)r["transaction_date"] > DateTime.Today);
         using (var db = new PostgreDbContext())
         {
             db.REFERENCES.Add(new REFERENCE { code_group = "ANNUAL_KIOSK_START_DATE", value = month.AddMonths(-3).ToString("yyyy-MM-dd"), created_date = DateTime.Now });

@@ -129,7 +129,7 @@ public class UlangCetakTests(AppFixture app)
         await app.CreateClient().PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = engineer.user_id, kd_kiosk = k2 }));
         Assert.Equal(new[] { k1 + "B" }, Codes(await List($"loginType=web&userId={engineer.user_id}&emailUser={engineer.email}")));
 
-        var admin = await User("admin", branch);
+        var admin = await User("admin");
         var page = await List($"loginType=web&userId={admin.user_id}&emailUser={admin.email}&searchValue={k1.ToLower()}&sortColumn=kd_blangko&sortDirection=asc&start=1&length=1");
         Assert.Equal(2, (int)page["recordsFiltered"]);
         Assert.True((int)page["recordsTotal"] >= 2);
@@ -215,7 +215,7 @@ public class UlangCetakTests(AppFixture app)
         await Row(k2, k1 + "B", 2, 4);
         Task<JToken> List(string q) => Get($"svc/ReportUlangCetak/GetDataPaging?{q}&start=0&length=10&searchValue={k1}");
 
-        var admin = await User("admin", branch);
+        var admin = await User("admin");
         var who = $"loginType=web&userId={admin.user_id}&emailUser={admin.email}";
         Assert.Equal(3, (int)(await List(who))["recordsFiltered"]);
         var approved = await List(who + "&status=3");

@@ -34,12 +34,12 @@ public class UploadDataTests(AppFixture app)
         var files = new (string what, object row, string reply)[]
         {
             ("Blangko", new { id, kd_kiosk = tag, kd_blangko = tag, status = 2, seq = 1, created_at = at }, "1 berhasil dimasukkan."),
-            ("Print", new { id, kd_kiosk = tag, no_blangko = tag, no_certificate = tag, created_at = at }, "1 user berhasil dimasukkan ke print."),
+            ("Print", new { id, kd_kiosk = tag, no_blangko = tag, no_certificate = tag, created_at = at, is_deleted = true }, "1 user berhasil dimasukkan ke print."),
             ("Kiosk", new { id, kd_kiosk = tag, province = "Bali" }, "1 berhasil dimasukkan."),
             ("Branches", new { id, branch_id = tag, branch_name = "Cabang", branch_type = 2 }, "1 berhasil dimasukkan."),
             ("Downtime", new { id, downtime_id = tag, kd_kiosk = tag, created_date = "2026-03-01", start_time = at }, "1 user berhasil dimasukkan ke print."),
             ("Verification", new { id, transaction_id = tag, kd_kiosk = tag, client_id = tag, status = 1, created_at = at }, "1 verification berhasil dimasukkan."),
-            ("Users", new { id, user_id = tag, username = tag, email = tag + "@kiosk.example", role = "admin", status = 1, password = BCrypt.Net.BCrypt.HashPassword("rahasia") }, "1 user berhasil dimasukkan."),
+            ("Users", new { id, user_id = tag, username = tag, email = tag + "@kiosk.example", role = "admin", status = 1, cxtid = "CX" + tag, password = BCrypt.Net.BCrypt.HashPassword("rahasia") }, "1 user berhasil dimasukkan."),
         };
         foreach (var (what, row, reply) in files)
             Assert.Equal(reply, await (await Seed.Upload(client, what, new[] { row })).Content.ReadAsStringAsync());
@@ -50,11 +50,16 @@ public class UploadDataTests(AppFixture app)
             (await db.KIOSKs.FindAsync(id)).kd_kiosk, (await db.BRANCHes.FindAsync(id)).branch_id,
             (await db.DOWNTIMEs.FindAsync(id)).downtime_id, (await db.VERIFICATIONs.FindAsync(id)).transaction_id,
             (await db.USERs.FindAsync(id)).user_id, (await db.DOWNTIMEs.FindAsync(id)).created_date.ToString("yyyy-MM-dd"),
+            (await db.PRINTs.FindAsync(id)).is_deleted.ToString(),
         });
-        Assert.Equal(new[] { tag, tag, tag, tag, tag, tag, tag, "2026-03-01" }, stored);
+        Assert.Equal(new[] { tag, tag, tag, tag, tag, tag, tag, "2026-03-01", "True" }, stored);
 
         var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email = tag + "@kiosk.example", password = "rahasia" })));
         Assert.Equal("admin", (string)login["role"]);
+        // The uploaded context id (cxtid) opens the classification report to the user.
+        client.DefaultRequestHeaders.Authorization = new("Bearer", (string)login["token"]);
+        var report = await client.PostAsync("svc/Downtimes/BrowseClassification", Json(new { columns = new[] { new { data = "ID_DTIME", searchable = true } }, order = new[] { new { column = 0, dir = "asc" } }, length = 1 }));
+        Assert.Equal(HttpStatusCode.OK, report.StatusCode);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Net;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
@@ -37,9 +38,15 @@ public class VerificationsTests(AppFixture app)
     public async Task Verification_rows_are_created_read_updated_and_deleted_by_id()
     {
         var admin = await app.ClientAs("sa");
+        var kd = "VK" + Guid.NewGuid().ToString("N")[..8];
+        await app.Db(db => { db.KIOSKs.Add(new KIOSK { kd_kiosk = kd, client_id = "C-" + kd, status = 1 }); return db.SaveChangesAsync(); });
         var created = await admin.PostAsync("svc/Verifications/PostDataVerification", Json(new { transaction_id = "TRX-CRUD", kd_kiosk = "K1", source = "WEB", status = 1 }));
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         var id = (int)(await Read(created))["id"];
+        // The database numbers the row, so the next verification it numbers follows without a clash.
+        var person = new { kd_kiosk = kd, client_id = "C-" + kd, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
+        Assert.Equal(200, (int)(await Read(await admin.PostAsync("svc/Verifications", Json(person))))["code"]);
+        Assert.Equal(id + 1, await app.Db(db => db.VERIFICATIONs.Where(v => v.kd_kiosk == kd).Select(v => v.id).SingleAsync()));
         Assert.EndsWith("/GetDataVerificationById/" + id, created.Headers.Location.ToString());
         Assert.Equal("TRX-CRUD", (string)(await Read(await admin.GetAsync(created.Headers.Location)))["transaction_id"]);
 
