@@ -105,7 +105,7 @@ public class BlangkoTests(AppFixture app)
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         Assert.EndsWith($"/svc/Blangko/GetDataBlangkoById/{id}", created.Headers.Location.ToString());
         Assert.Equal("B" + kd, (string)(await Read(await client.GetAsync($"svc/Blangko/GetDataBlangkoById/{id}")))["kd_blangko"]);
-        // The database numbers the row, so the next form it numbers follows without a clash.
+        // Numbered by the database, so the next ordinary insert does not clash.
         Assert.Equal("Refill Paper success", (string)(await Read(await client.PostAsync("svc/Kiosks/RefillPaperSingle", Json(new { kd_kiosk = kd, start_number = "S" + kd }))))["message"]);
         Assert.Equal(id + 1, await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "S" + kd).Select(b => b.id).SingleAsync()));
         Assert.Equal(3, (await Read(await client.GetAsync("svc/Blangko"))).Count(b => (string)b["kd_kiosk"] == kd));

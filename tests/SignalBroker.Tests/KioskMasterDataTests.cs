@@ -66,7 +66,7 @@ public class KioskMasterDataTests(AppFixture app)
         var added = await c.PostAsync("svc/Branches/PostDataBranch", Json(new { branch_id = code + "C", parent_id = code, branch_type = 3, status = 1 }));
         Assert.Equal(HttpStatusCode.Created, added.StatusCode);
         var childId = (int)(await Read(added))["id"];
-        // The database numbers the row, so the next branch it numbers follows without a clash.
+        // Numbered by the database, so the next ordinary insert does not clash.
         Assert.Equal(HttpStatusCode.Created, (await c.PostAsync("svc/Branches", Json(new { branch_id = code + "N", branch_name = "Next" }))).StatusCode);
         Assert.Equal(childId + 1, await app.Db(db => db.BRANCHes.Where(b => b.branch_id == code + "N").Select(b => b.id).SingleAsync()));
         Assert.Equal(code, (string)(await Get(c, $"svc/Branches/GetDataById/{childId}"))["parent_id"]);

@@ -283,7 +283,7 @@ public class KiosksTests(AppFixture app)
 
         var row = await Read(await c.PostAsync("svc/AccessGroupKiosk/PostData", Json(new { kd_kiosk = kd, user_id = engineer.user_id })));
         var id = (int)row["id"];
-        // The database numbers the row, so the next access row it numbers follows without a clash.
+        // Numbered by the database, so the next ordinary insert does not clash.
         var next = await Kiosk(c, users: ["U-NEXT"]);
         Assert.Equal(id + 1, await app.Db(db => db.ACCESS_GROUP_KIOSKs.Where(a => a.kd_kiosk == next).Select(a => a.id).SingleAsync()));
         Assert.Equal(kd, (string)(await Get(c, $"svc/AccessGroupKiosk/GetDataById/{id}"))["kd_kiosk"]);

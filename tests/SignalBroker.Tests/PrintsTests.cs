@@ -76,7 +76,7 @@ public class PrintsTests(AppFixture app)
         const int top = 2_100_000_000;
         (await Seed.Upload(admin, "Print", new[] { new { id = top, kd_kiosk = kd, no_blangko = "B1", no_certificate = "C1" + kd } })).EnsureSuccessStatusCode();
 
-        // The database numbers the row, so the next print it numbers follows without a clash.
+        // Numbered by the database, so the next ordinary insert does not clash.
         var id = (int)(await Read(await admin.PostAsync("svc/Prints/PostDataPrint", Json(new { kd_kiosk = kd, no_blangko = "B2", no_certificate = "C2" + kd }))))["id"];
         Assert.Equal("200 Creaate Cetak Sertifikat success", await Message(await admin.PostAsync("svc/Prints", Json(Print(kd, "F" + kd)))));
         Assert.Equal(id + 1, await app.Db(db => db.PRINTs.Where(p => p.no_blangko == "F" + kd).Select(p => p.id).SingleAsync()));

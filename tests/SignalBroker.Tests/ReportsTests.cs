@@ -240,8 +240,7 @@ public class ReportsTests(AppFixture app)
         var (now, _, _) = await Seed(month);
         var kiosk = await app.Db(db => Task.FromResult(db.KIOSKs.Single(k => k.kd_kiosk == now).id));
         // Without a start date reference the timeline's last pass runs from today's midnight through now.
-        var person = new { kd_kiosk = now, client_id = "C" + now, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
-        Assert.Equal(200, (int)(await Read(await client.PostAsync("svc/Verifications", Json(person))))["code"]);
+        await app.Db(db => { db.VERIFICATIONs.Add(new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = DateTime.Now }); return db.SaveChangesAsync(); });
         var today = await Read(await client.PostAsync($"svc/Reports/verification/{kiosk}", null));
         Assert.Contains(today["data"], r => (string)r["transaction_type"] == "Verification" && (DateTime)r["transaction_date"] > DateTime.Today);
         using (var db = new PostgreDbContext())

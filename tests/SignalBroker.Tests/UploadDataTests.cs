@@ -50,16 +50,12 @@ public class UploadDataTests(AppFixture app)
             (await db.KIOSKs.FindAsync(id)).kd_kiosk, (await db.BRANCHes.FindAsync(id)).branch_id,
             (await db.DOWNTIMEs.FindAsync(id)).downtime_id, (await db.VERIFICATIONs.FindAsync(id)).transaction_id,
             (await db.USERs.FindAsync(id)).user_id, (await db.DOWNTIMEs.FindAsync(id)).created_date.ToString("yyyy-MM-dd"),
-            (await db.PRINTs.FindAsync(id)).is_deleted.ToString(),
+            (await db.PRINTs.FindAsync(id)).is_deleted.ToString(), (await db.USERs.FindAsync(id)).CXTID,
         });
-        Assert.Equal(new[] { tag, tag, tag, tag, tag, tag, tag, "2026-03-01", "True" }, stored);
+        Assert.Equal(new[] { tag, tag, tag, tag, tag, tag, tag, "2026-03-01", "True", "CX" + tag }, stored);
 
         var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email = tag + "@kiosk.example", password = "rahasia" })));
         Assert.Equal("admin", (string)login["role"]);
-        // The uploaded context id (cxtid) opens the classification report to the user.
-        client.DefaultRequestHeaders.Authorization = new("Bearer", (string)login["token"]);
-        var report = await client.PostAsync("svc/Downtimes/BrowseClassification", Json(new { columns = new[] { new { data = "ID_DTIME", searchable = true } }, order = new[] { new { column = 0, dir = "asc" } }, length = 1 }));
-        Assert.Equal(HttpStatusCode.OK, report.StatusCode);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System.Net;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
@@ -20,11 +19,13 @@ public class VerificationsTests(AppFixture app)
         var admin = await app.ClientAs("admin");
         var person = new { kd_kiosk = kd, client_id = "C-" + kd, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
 
+        // PostDataVerification rows are numbered by the database, so the next ordinary insert does not clash.
+        var before = (int)(await Read(await admin.PostAsync("svc/Verifications/PostDataVerification", Json(new { transaction_id = "T" + kd, client_id = "P" + kd }))))["id"];
         var body = await Read(await admin.PostAsync("svc/Verifications", Json(person)));
         Assert.Equal((200, true, "Verification Sentuh success"), ((int)body["code"], (bool)body["status"], (string)body["message"]));
 
         var row = ((JArray)await Read(await admin.GetAsync("svc/Verifications"))).Single(v => (string)v["kd_kiosk"] == kd);
-        Assert.Equal(("C-" + kd, "KIOSK", "Dewi", 1), ((string)row["client_id"], (string)row["source"], (string)row["pic"], (int)row["status"]));
+        Assert.Equal(("C-" + kd, "KIOSK", "Dewi", 1, before + 1), ((string)row["client_id"], (string)row["source"], (string)row["pic"], (int)row["status"], (int)row["id"]));
         var key = app.Services.GetRequiredService<IOptions<AppSettings>>().Value.HasKey.Trim();
         var plain = JObject.Parse(await (await admin.PostAsync("svc/Cryptography/DecryptString", Json(new { key, cipher_text = (string)row["cipher_text"] }))).Content.ReadAsStringAsync());
         Assert.Equal(("3201", "DEWI", "P", "DEPOK"), ((string)plain["nik"], (string)plain["nama"], (string)plain["jenis_kelamin"], (string)plain["tempat_lahir"]));
@@ -38,15 +39,9 @@ public class VerificationsTests(AppFixture app)
     public async Task Verification_rows_are_created_read_updated_and_deleted_by_id()
     {
         var admin = await app.ClientAs("sa");
-        var kd = "VK" + Guid.NewGuid().ToString("N")[..8];
-        await app.Db(db => { db.KIOSKs.Add(new KIOSK { kd_kiosk = kd, client_id = "C-" + kd, status = 1 }); return db.SaveChangesAsync(); });
         var created = await admin.PostAsync("svc/Verifications/PostDataVerification", Json(new { transaction_id = "TRX-CRUD", kd_kiosk = "K1", source = "WEB", status = 1 }));
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         var id = (int)(await Read(created))["id"];
-        // The database numbers the row, so the next verification it numbers follows without a clash.
-        var person = new { kd_kiosk = kd, client_id = "C-" + kd, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
-        Assert.Equal(200, (int)(await Read(await admin.PostAsync("svc/Verifications", Json(person))))["code"]);
-        Assert.Equal(id + 1, await app.Db(db => db.VERIFICATIONs.Where(v => v.kd_kiosk == kd).Select(v => v.id).SingleAsync()));
         Assert.EndsWith("/GetDataVerificationById/" + id, created.Headers.Location.ToString());
         Assert.Equal("TRX-CRUD", (string)(await Read(await admin.GetAsync(created.Headers.Location)))["transaction_id"]);
 
