@@ -19,7 +19,7 @@ public class VerificationsTests(AppFixture app)
         var admin = await app.ClientAs("admin");
         var person = new { kd_kiosk = kd, client_id = "C-" + kd, nik = "3201", nama = "Dewi", jenis_kelamin = "p", tempat_lahir = "Depok", tanggal_lahir = "03-03-1993" };
 
-        // PostDataVerification rows are numbered by the database, so the next ordinary insert does not clash.
+        // Numbered by the database, so the next ordinary insert does not clash.
         var before = (int)(await Read(await admin.PostAsync("svc/Verifications/PostDataVerification", Json(new { transaction_id = "T" + kd, client_id = "P" + kd }))))["id"];
         var body = await Read(await admin.PostAsync("svc/Verifications", Json(person)));
         Assert.Equal((200, true, "Verification Sentuh success"), ((int)body["code"], (bool)body["status"], (string)body["message"]));
