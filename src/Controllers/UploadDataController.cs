@@ -73,6 +73,8 @@ namespace SignalBroker.Controllers
             await _context.BLANGKOs.AddRangeAsync(datasList);
             await _context.SaveChangesAsync();
 
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('blangkos', 'id'), MAX(id)) FROM blangkos");
+
             return Ok($"{datasList.Count} berhasil dimasukkan.");
         }
 
@@ -137,6 +139,8 @@ namespace SignalBroker.Controllers
             await _context.PRINTs.AddRangeAsync(printsList);
             await _context.SaveChangesAsync();
 
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('print', 'id'), MAX(id)) FROM print");
+
             return Ok($"{printsList.Count} user berhasil dimasukkan ke print.");
         }
 
@@ -194,6 +198,8 @@ namespace SignalBroker.Controllers
             await _context.KIOSKs.AddRangeAsync(datasList);
             await _context.SaveChangesAsync();
 
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('kiosk', 'id'), MAX(id)) FROM kiosk");
+
             return Ok($"{datasList.Count} berhasil dimasukkan.");
         }
 
@@ -245,6 +251,8 @@ namespace SignalBroker.Controllers
 
             await _context.BRANCHes.AddRangeAsync(datasList);
             await _context.SaveChangesAsync();
+
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('branches', 'id'), MAX(id)) FROM branches");
 
             return Ok($"{datasList.Count} berhasil dimasukkan.");
         }
@@ -303,6 +311,8 @@ namespace SignalBroker.Controllers
             await _context.DOWNTIMEs.AddRangeAsync(dataList);
             await _context.SaveChangesAsync();
 
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('downtime', 'id'), MAX(id)) FROM downtime");
+
             return Ok($"{dataList.Count} user berhasil dimasukkan ke print.");
         }
 
@@ -352,6 +362,8 @@ namespace SignalBroker.Controllers
 
             await _context.VERIFICATIONs.AddRangeAsync(dataList);
             await _context.SaveChangesAsync();
+
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('verifications', 'id'), MAX(id)) FROM verifications");
 
             return Ok($"{dataList.Count} verification berhasil dimasukkan.");
         }
@@ -404,6 +416,8 @@ namespace SignalBroker.Controllers
 
             await _context.USERs.AddRangeAsync(dataList);
             await _context.SaveChangesAsync();
+
+            await _context.Database.ExecuteSqlRawAsync("SELECT setval(pg_get_serial_sequence('users', 'id'), MAX(id)) FROM users");
 
             return Ok($"{dataList.Count} user berhasil dimasukkan.");
         }

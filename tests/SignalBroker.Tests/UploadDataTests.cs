@@ -1,4 +1,5 @@
 using System.Net;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Xunit;
 using static SignalBroker.Tests.AppFixture;
@@ -56,6 +57,16 @@ public class UploadDataTests(AppFixture app)
 
         var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email = tag + "@kiosk.example", password = "rahasia" })));
         Assert.Equal("admin", (string)login["role"]);
+    }
+
+    [Fact]
+    public async Task After_a_dump_with_ids_the_next_ordinary_insert_gets_the_id_after_its_highest()
+    {
+        var client = await app.ClientAs("admin");
+        var id = (await app.Db(db => db.KIOSKs.MaxAsync(k => (int?)k.id)) ?? 0) + 10;
+        (await Seed.Upload(client, "Kiosk", new[] { new { id = id - 1, kd_kiosk = Code("K") }, new { id, kd_kiosk = Code("K") } })).EnsureSuccessStatusCode();
+        var kd = await Kiosk(client);
+        Assert.Equal(id + 1, await app.Db(db => db.KIOSKs.Where(k => k.kd_kiosk == kd).Select(k => k.id).SingleAsync()));
     }
 
     [Fact]
