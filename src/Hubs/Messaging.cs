@@ -33,7 +33,7 @@ public class Messaging : Hub
         _options = options.Value;
     }
 
-    public async void Registration(string ClientKey, string ConnectionId)
+    public async Task Registration(string ClientKey, string ConnectionId)
     {
         string id = Context.ConnectionId;
         if (id == ConnectionId)
@@ -102,7 +102,7 @@ public class Messaging : Hub
 
     }
 
-    public async void NotificationMessage(string message, string userId)
+    public async Task NotificationMessage(string message, string userId)
     {
         string id = Context.ConnectionId;
         await Clients.All.SendAsync("Client", Context.ConnectionId + " Connected Successfully");
