@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
@@ -31,6 +32,7 @@ namespace SignalBroker.Controllers
         public string accessToken { get; set; }
         public DateTime expiredIn { get; set; }
     }
+    [Authorize(Roles = "sa, admin, user, engineer")]
     [Route("svc/[controller]")]
     [ApiController]
     public class RoleUserController : ControllerBase
@@ -141,6 +143,7 @@ namespace SignalBroker.Controllers
         }
     }
 
+    [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
     [Route("svc/[controller]")]
     [ApiController]
     public class StatusUlangCetakController : ControllerBase

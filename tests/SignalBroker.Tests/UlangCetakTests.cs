@@ -16,6 +16,7 @@ public class UlangCetakTests(AppFixture app)
     /// <summary>Status texts 1-4 through the master, once per run.</summary>
     async Task Statuses()
     {
+        var c = await app.ClientAs("admin");
         if ((await Read(await c.GetAsync("svc/StatusUlangCetak/GetAllData"))).Any()) return;
         foreach (var s in new[] { "Draft", "Diajukan", "Disetujui", "Ditolak" })
             await c.PostAsync("svc/StatusUlangCetak/PostData", Json(new { status = s }));
@@ -58,6 +59,10 @@ public class UlangCetakTests(AppFixture app)
     [Fact]
     public async Task Role_and_status_masters_create_read_update_and_delete()
     {
+        // The masters answer a logged-in web screen only.
+        Assert.Equal(HttpStatusCode.Unauthorized, (await c.PostAsync("svc/RoleUser/PostData", Json(new { role_name = "r0" }))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await c.GetAsync("svc/StatusUlangCetak/GetAllData")).StatusCode);
+        c.DefaultRequestHeaders.Authorization = (await app.ClientAs("admin")).DefaultRequestHeaders.Authorization;
         var first = (int)(await Read(await c.PostAsync("svc/RoleUser/PostData", Json(new { role_name = "r1", description = "satu" }))))["id"];
         var id = (int)(await Read(await c.PostAsync("svc/RoleUser/PostData", Json(new { role_name = "r2", description = "dua" }))))["id"];
         Assert.Equal(first + 1, id);
