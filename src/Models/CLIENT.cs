@@ -55,11 +55,11 @@ namespace SignalBroker.Models
         public string? connection_status { get; set; }
 
         /// <summary>
-        /// Thirty characters are enough for an IPv6 text form without zone or embedded IPv4, and
-        /// for a colon-separated MAC.
+        /// Forty-five characters hold any IPv6 text form without zone, an embedded IPv4 included;
+        /// thirty (mac_address) hold a colon-separated MAC.
         /// </summary>
         [Column("ip_address")]
-        [MaxLength(30)]
+        [MaxLength(45)]
         public string? ip_address { get; set; }
 
         [Column("mac_address")]

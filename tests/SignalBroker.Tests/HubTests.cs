@@ -78,7 +78,10 @@ public class HubTests(AppFixture app)
     [Fact]
     public async Task Registration_connects_a_known_client_and_disconnecting_releases_it()
     {
-        var key = await Hub.AddClient(app, "BR-REG", "G1");
+        // A client kept with its full IPv6 address, through the clients screen.
+        var created = await (await app.ClientAs("admin")).PostAsync("svc/Clients", Json(new { branch_id = "BR-REG", group_id = "G1", client_name = "KIOSK", client_type = "KIOSK", client_mode = "KIOSK", status = 1, ip_address = "2001:0db8:85a3:0000:0000:8a2e:0370:7334" }));
+        Assert.Equal(System.Net.HttpStatusCode.Created, created.StatusCode);
+        var key = (string)(await Read(created))["client_id"];
         var (watcher, watcherId) = await Hub.Connect(app);
         var connected = Hub.Next(watcher, "ClientConnected");
 
