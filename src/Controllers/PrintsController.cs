@@ -694,7 +694,7 @@ namespace SignalBroker.Controllers
             var datas = await _context.PRINTs.Where(m => m.kd_kiosk == kd_kiosk 
                 && m.no_blangko == kd_blangko)
                 .ToListAsync();
-            if (datas == null)
+            if (datas.Count == 0)
             {
                 return NotFound("Data print not found.");
             }

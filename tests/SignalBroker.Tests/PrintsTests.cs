@@ -91,6 +91,7 @@ public class PrintsTests(AppFixture app)
 
         Assert.True((bool)await Read(await admin.PutAsync($"svc/Prints/UpdateDeleted/{id}", null)));
         Assert.True((bool)await Read(await admin.PutAsync($"svc/Prints/UpdateDeletedKdBlangko/{kd}/B1", null)));
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.PutAsync($"svc/Prints/UpdateDeletedKdBlangko/{kd}/B9", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.PutAsync($"svc/Prints/UpdateDeleted/{top + 7}", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"svc/Prints/Sertifikat/C3{kd}")).StatusCode);
         Assert.Equal(2, (await Read(await admin.GetAsync("svc/Prints/GetDeletedPrints"))).Count(p => (string)p["kd_kiosk"] == kd));
