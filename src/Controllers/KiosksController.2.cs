@@ -129,7 +129,7 @@ namespace SignalBroker.Controllers
                 return BadRequest();
             }
 
-            var kiosk = await _context.KIOSKs.FirstOrDefaultAsync( m => m.kd_kiosk == kIOSK.kd_kiosk);
+            var kiosk = await _context.KIOSKs.FirstOrDefaultAsync( m => m.id == id);
             if (kiosk == null)
             {
                 return NotFound();
