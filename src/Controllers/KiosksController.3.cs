@@ -217,6 +217,8 @@ namespace SignalBroker.Controllers
                 else
                 {
                     paper.start_kd_blangko = collection.start_kd_blangko;
+                    collection.start_char ??= collection.start_kd_blangko.TrimEnd("0123456789".ToCharArray());
+                    collection.start_number ??= collection.start_kd_blangko.Substring(collection.start_char.Length);
                 }
 
                 if (collection.end_kd_blangko == null)
@@ -226,6 +228,8 @@ namespace SignalBroker.Controllers
                 else
                 {
                     paper.end_kd_blangko = collection.end_kd_blangko;
+                    collection.end_char ??= collection.end_kd_blangko.TrimEnd("0123456789".ToCharArray());
+                    collection.end_number ??= collection.end_kd_blangko.Substring(collection.end_char.Length);
                 }
 
                 paper.created_at = DateTime.Now;
@@ -235,7 +239,7 @@ namespace SignalBroker.Controllers
 
                 int start = int.Parse(collection.start_number);
                 int end = int.Parse(collection.end_number);
-                int qty = end - start;
+                int qty = end - start + 1;
 
                 string oDigit = string.Empty;
                 for (var i = 0; i < collection.start_number.Length; i++)
