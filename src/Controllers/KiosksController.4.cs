@@ -108,6 +108,10 @@ namespace SignalBroker.Controllers
             KIOSK[] dataKios = new KIOSK[] { };
            
             USER dataUser = _context.USERs.Where(b => b.user_id == user_id).FirstOrDefaultAsync().Result;
+            if (dataUser == null)
+            {
+                return NotFound();
+            }
            
             var dataQForKios =
                      from u in _context.KIOSKs
@@ -196,6 +200,10 @@ namespace SignalBroker.Controllers
             KIOSK[] dataKios = new KIOSK[] { };
 
             USER dataUser = _context.USERs.Where(b => b.user_id == param.user_id).FirstOrDefaultAsync().Result;
+            if (dataUser == null)
+            {
+                return NotFound();
+            }
 
             var dataQForKios =
                      from u in _context.KIOSKs

@@ -65,6 +65,10 @@ namespace SignalBroker.Controllers
             var User_Detils = await _context.USERs
                             .Where(x => x.id.ToString() == user_id)
                             .FirstOrDefaultAsync();
+            if (User_Detils == null)
+            {
+                return NotFound();
+            }
             var return_data = new List<AccessKiosksVm>();
             var User_Branch = await _context.BRANCHes.FirstOrDefaultAsync(b => b.branch_id == User_Detils.branch_id);
             if(User_Detils.branch_id == "SA" || User_Branch?.branch_type == 1)
