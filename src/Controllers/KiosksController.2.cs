@@ -50,6 +50,10 @@ namespace SignalBroker.Controllers
             KIOSK kiosk = await _context.KIOSKs
                 .Where(m => m.kd_kiosk == kd_kiosk)
                 .FirstOrDefaultAsync();
+            if (kiosk == null)
+            {
+                return NotFound();
+            }
 
             PRINTER printer = await _context.PRINTERs
                 .Where(m => m.kd_kiosk == kd_kiosk)

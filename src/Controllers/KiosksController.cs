@@ -99,9 +99,12 @@ namespace SignalBroker.Controllers
             pp.id = 0;
             var pr = new PRINT();
            
-            // When no kiosk matches, kiosk is null and the response is still 200 with a null
-            // kiosk, not 404.
+            // When no kiosk matches, the answer is 404.
             var kiosk = await _context.KIOSKs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
+            if (kiosk == null)
+            {
+                return NotFound();
+            }
             // FirstOrDefault has no ordering, so if several rows share kd_kiosk, this query does
             // not fix which one is returned.
             var printer = await _context.PRINTERs.Where(m => m.kd_kiosk == kd_kiosk  ).FirstOrDefaultAsync();
@@ -199,6 +202,10 @@ namespace SignalBroker.Controllers
             var pr = new PRINT();
 
             var kiosk = await _context.KIOSKs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
+            if (kiosk == null)
+            {
+                return NotFound();
+            }
             var printer = await _context.PRINTERs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
             var cpu = await _context.CPUs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
             var webcam = await _context.WEBCAMs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
@@ -278,6 +285,10 @@ namespace SignalBroker.Controllers
             pp.id = 0;
 
             var kiosk = await _context.KIOSKs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
+            if (kiosk == null)
+            {
+                return NotFound();
+            }
             var printer = await _context.PRINTERs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
             var cpu = await _context.CPUs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
             var webcam = await _context.WEBCAMs.Where(m => m.kd_kiosk == kd_kiosk).FirstOrDefaultAsync();
