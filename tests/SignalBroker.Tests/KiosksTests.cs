@@ -64,7 +64,7 @@ public class KiosksTests(AppFixture app)
         string Next() => pushed.TryTake(out var m, 10000) ? m : null;
 
         Assert.Equal(HttpStatusCode.BadRequest, (await c.PostAsync($"svc/Kiosks/Edit/{id}", Json(new { id = id + 1, kd_kiosk = kd }))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync($"svc/Kiosks/Edit/{id}", Json(new { id, kd_kiosk = "NOPE" }))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync("svc/Kiosks/Edit/0", Json(new { id = 0, kd_kiosk = kd }))).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await c.PostAsync($"svc/Kiosks/Edit/{id}", Json(new { id, kd_kiosk = kd, location = "Hall", status = 0 }))).StatusCode);
         Assert.Equal("Hall", (string)(await Get(c, $"svc/Kiosks/{id}"))["location"]);
         Assert.Equal(kd + "|Edit", Next());
@@ -139,12 +139,12 @@ public class KiosksTests(AppFixture app)
             Assert.Equal("Refill Paper success", (string)(await Post(c, "svc/Kiosks/RefillPaperSingle", new { kd_kiosk = kd, start_number = single, created_by = by }))["message"]);
 
         var forms = await app.Db(db => db.BLANGKOs.Where(b => b.kd_kiosk == kd).OrderBy(b => b.id).ToListAsync());
-        Assert.Equal(new[] { "F0001:1:", "F0002:1:", "F0003:1:", "F10:1:", "F11:1:", "F12:1:", "S1:2:0", "S2:2:1" }, forms.Select(b => $"{b.kd_blangko}:{b.status}:{b.seq}"));
+        Assert.Equal(new[] { "F0001:1:", "F0002:1:", "F0003:1:", "F0004:1:", "F10:1:", "F11:1:", "F12:1:", "S1:2:0", "S2:2:1" }, forms.Select(b => $"{b.kd_blangko}:{b.status}:{b.seq}"));
         var printer = await app.Db(db => db.PRINTERs.SingleAsync(p => p.kd_kiosk == kd));
         // The three forms that RefillPaper2 made, then one more for each single refill.
         Assert.Equal((5, "NEW", 100), (printer.papers_qty, printer.sn_black, printer.toner_black));
         var papers = await app.Db(db => db.PAPERs.Where(p => p.kd_kiosk == kd).OrderBy(p => p.id).ToListAsync());
-        Assert.Equal((4, "F0001", "F0004", 80, 3), (papers.Count, papers[0].start_kd_blangko, papers[0].end_kd_blangko, papers[0].gramation, papers[1].remaining_paper));
+        Assert.Equal((4, "F0001", "F0004", 80, 4), (papers.Count, papers[0].start_kd_blangko, papers[0].end_kd_blangko, papers[0].gramation, papers[1].remaining_paper));
         Assert.Equal(5, await app.Db(db => db.LOGGERs.CountAsync(l => l.created_by == by && (l.module == "Kiosk Paper" || l.module == "Kiosk Toner"))));
     }
 
@@ -310,6 +310,35 @@ public class KiosksTests(AppFixture app)
         var remove = new { id = (int)access["id"], user_id = engineer.user_id };
         Assert.Equal((200, "Delete kiosk success"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
         Assert.Equal((404, "Kiosk not found"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
+    }
+
+    [Fact]
+    public async Task Edit_takes_the_kiosk_of_the_route_id_and_a_refill_by_form_codes_makes_the_whole_range()
+    {
+        var c = await app.ClientAs("admin");
+        var (kd, other) = (await Kiosk(c), await Kiosk(c));
+        var id = (int)(await Get(c, "svc/Kiosks")).Single(k => (string)k["kd_kiosk"] == kd)["id"];
+        var renamed = Code("N");
+        Assert.Equal(HttpStatusCode.NoContent, (await c.PostAsync($"svc/Kiosks/Edit/{id}", Json(new { id, kd_kiosk = renamed, location = "Hall" }))).StatusCode);
+        var edited = await Get(c, $"svc/Kiosks/{id}");
+        Assert.Equal((renamed, "Hall"), ((string)edited["kd_kiosk"], (string)edited["location"]));
+        Assert.Equal("Lobby " + other, (string)(await Get(c, "svc/Kiosks")).Single(k => (string)k["kd_kiosk"] == other)["location"]);
+
+        await Post(c, "svc/Kiosks/Printer", new { kd_kiosk = other, printer_name = "P1" });
+        var paper = new { kd_kiosk = other, gramation = 80, amount_added = 3, start_kd_blangko = "G0001", end_kd_blangko = "G0003" };
+        Assert.Equal("Refill Paper success", (string)(await Post(c, "svc/Kiosks/RefillPaper", paper))["message"]);
+        Assert.Equal(new[] { "G0001", "G0002", "G0003" }, await app.Db(db => db.BLANGKOs.Where(b => b.kd_kiosk == other).OrderBy(b => b.id).Select(b => b.kd_blangko).ToListAsync()));
+        Assert.Equal(3, await app.Db(db => db.PRINTERs.Where(p => p.kd_kiosk == other).Select(p => p.papers_qty).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task An_unknown_kiosk_code_or_user_answers_not_found()
+    {
+        var c = await app.ClientAs("admin");
+        foreach (var path in new[] { "Details", "GetDetailsKiosks", "GetDetailsMaintenance", "GetDetailsKioskDashboard" })
+            Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync($"svc/Kiosks/{path}/NOPE")).StatusCode);
+        foreach (var url in new[] { "GetKIOSKsByUserId/NOPE", "GetDataKioskByUserId?user_id=NOPE", "access_user?user_id=0" })
+            Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/Kiosks/" + url)).StatusCode);
     }
 
     internal static async Task<(int, string)> Msg(HttpClient c, string url, object body)
