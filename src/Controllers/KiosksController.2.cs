@@ -50,6 +50,10 @@ namespace SignalBroker.Controllers
             KIOSK kiosk = await _context.KIOSKs
                 .Where(m => m.kd_kiosk == kd_kiosk)
                 .FirstOrDefaultAsync();
+            if (kiosk == null)
+            {
+                return NotFound();
+            }
 
             PRINTER printer = await _context.PRINTERs
                 .Where(m => m.kd_kiosk == kd_kiosk)
@@ -129,7 +133,7 @@ namespace SignalBroker.Controllers
                 return BadRequest();
             }
 
-            var kiosk = await _context.KIOSKs.FirstOrDefaultAsync( m => m.kd_kiosk == kIOSK.kd_kiosk);
+            var kiosk = await _context.KIOSKs.FirstOrDefaultAsync( m => m.id == id);
             if (kiosk == null)
             {
                 return NotFound();
