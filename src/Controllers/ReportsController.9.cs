@@ -64,6 +64,9 @@ public partial class ReportsController : ControllerBase
 
             var user = await GetRequestUserAsync(); //get user of the request
 
+            if (reportRequest.RequestedByUID != user?.ID && user?.ACCESSLEVEL != "sa")
+                return Problem("Unauthorized access denied!");
+
             if (report != null)
             {
                 if (System.IO.File.Exists(report.FileName))
@@ -96,6 +99,8 @@ public partial class ReportsController : ControllerBase
             if (report == null)
                 return NotFound();
 
+            if (report.RequestedByUID != user?.ID && user?.ACCESSLEVEL != "sa")
+                return Problem("Unauthorized access denied!");
 
             return PhysicalFile(report.FileName, "application/octet-stream", report.FileName);
         }

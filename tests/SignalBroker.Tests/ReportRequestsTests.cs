@@ -32,6 +32,9 @@ public class ReportRequestsTests(AppFixture app)
         var status = await Read(await user.PostAsync("svc/Reports/check-availability", Json(new { requestID = id })));
         Assert.True((bool)status["allAvailableForDownload"]);
         var lines = (await (await user.PostAsync($"svc/Reports/download/{id}", Json(new { }))).Content.ReadAsStringAsync()).Trim().Split('\n');
+        var other = await app.ClientAs("user");
+        Assert.Equal(HttpStatusCode.InternalServerError, (await other.PostAsync($"svc/Reports/download/{id}", Json(new { }))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await sa.PostAsync($"svc/Reports/download/{id}", Json(new { }))).StatusCode);
         Assert.Equal(new[] { "+6281111", "0222222" }, lines.Skip(1).Select(l => l.Split(',')[2]));
         Assert.All(lines.Skip(1), l => Assert.StartsWith(taskID + ",", l));
         Assert.Equal(HttpStatusCode.NotFound, (await user.PostAsync("svc/Reports/check-availability", Json(new { requestID = id + 1000 }))).StatusCode);
@@ -70,6 +73,7 @@ public class ReportRequestsTests(AppFixture app)
         var file = await (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID = otherSignal }))).Content.ReadAsStringAsync();
         Assert.StartsWith($"{other},{otherSignal},{phone}9,", file.Split('\n')[1]);
         Assert.True(await Available(other, otherSignal));
+        Assert.Equal(HttpStatusCode.InternalServerError, (await (await app.ClientAs("engineer")).PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID = otherSignal }))).StatusCode);
         // A signal of another request is no record of this one.
         Assert.Equal(HttpStatusCode.InternalServerError, (await user.PostAsync($"svc/Reports/download/single/{other}", Json(new { signalID }))).StatusCode);
         Assert.Equal(HttpStatusCode.InternalServerError, (await user.PostAsync("svc/Reports/create-report", Request(new { phoneNumber = " " }))).StatusCode);
