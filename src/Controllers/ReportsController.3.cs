@@ -74,11 +74,10 @@ namespace SignalBroker.Controllers
                         case "address":
                             data = isOrderBy ? data.OrderBy(d => d.address).ToList() : data.OrderByDescending(d => d.address).ToList();
                             break;
-                        // This sorts the formatted text, not the timestamp. Text like "DD Mon
-                        // YYYY" orders by day number first, so "02 Jan" comes before "15 Dec"
-                        // whatever the year.
+                        // This sorts on the timestamp behind the formatted text, so "15 Dec 2024"
+                        // comes before "02 Jan 2025".
                         case "created_at_formatted":
-                            data = isOrderBy ? data.OrderBy(d => d.created_at_formatted).ToList() : data.OrderByDescending(d => d.created_at_formatted).ToList();
+                            data = isOrderBy ? data.OrderBy(d => d.created_at).ToList() : data.OrderByDescending(d => d.created_at).ToList();
                             break;
                         case "amount_added":
                             data = isOrderBy ? data.OrderBy(d => d.amount_added).ToList() : data.OrderByDescending(d => d.amount_added).ToList();

@@ -66,7 +66,7 @@ namespace SignalBroker.Controllers
                         "kd_kiosk" => sortAsc ? query.OrderBy(d => d.kd_kiosk).ToList() : query.OrderByDescending(d => d.kd_kiosk).ToList(),
                         "province" => sortAsc ? query.OrderBy(d => d.province).ToList() : query.OrderByDescending(d => d.province).ToList(),
                         "location" => sortAsc ? query.OrderBy(d => d.location).ToList() : query.OrderByDescending(d => d.location).ToList(),
-                        "created_at_formatted" => sortAsc ? query.OrderBy(d => d.created_at_formatted).ToList() : query.OrderByDescending(d => d.created_at_formatted).ToList(),
+                        "created_at_formatted" => sortAsc ? query.OrderBy(d => d.created_at).ToList() : query.OrderByDescending(d => d.created_at).ToList(),
                         "color" => sortAsc ? query.OrderBy(d => d.color).ToList() : query.OrderByDescending(d => d.color).ToList(),
                         "serial_number_toner" => sortAsc ? query.OrderBy(d => d.serial_number_toner).ToList() : query.OrderByDescending(d => d.serial_number_toner).ToList(),
                         "pic" => sortAsc ? query.OrderBy(d => d.pic).ToList() : query.OrderByDescending(d => d.pic).ToList(),

@@ -103,7 +103,7 @@ namespace SignalBroker.Controllers
                         "created_at" => asc ? [.. data.OrderBy(d => d.created_at)] : [.. data.OrderByDescending(d => d.created_at)],
                         "decrypt_nama" => asc ? [.. data.OrderBy(d => d.decrypt_nama)] : [.. data.OrderByDescending(d => d.decrypt_nama)],
                         "decrypt_nik" => asc ? [.. data.OrderBy(d => d.decrypt_nik)] : [.. data.OrderByDescending(d => d.decrypt_nik)],
-                        "created_at_formatted" => asc ? [.. data.OrderBy(d => d.created_at_formatted)] : [.. data.OrderByDescending(d => d.created_at_formatted)],
+                        "created_at_formatted" => asc ? [.. data.OrderBy(d => d.created_at)] : [.. data.OrderByDescending(d => d.created_at)],
                         _ => [.. data.OrderBy(d => d.created_at)]
                     };
                 }

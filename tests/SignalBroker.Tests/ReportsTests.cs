@@ -179,6 +179,27 @@ public class ReportsTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Refill_and_verification_lists_sort_the_formatted_date_by_its_time()
+    {
+        var (code, user, m1) = await Seed(new DateTime(2020, 1, 2));
+        var before = m1.AddDays(-20);
+        await app.Db(db =>
+        {
+            db.PAPERs.Add(new PAPER { kd_kiosk = code, amount_added = 50, remaining_paper = 10, created_at = before, created_by = user.user_id });
+            db.TONERs.Add(new TONER { kd_kiosk = code, color = "Cyan", serial_number_toner = "SC" + code, toner_percentage = 90, created_at = before, created_by = user.user_id });
+            return db.SaveChangesAsync();
+        });
+        var client = await app.ClientAs("admin");
+        var sort = "getAllData=true&sortColumn=created_at_formatted&sortDirection=asc";
+
+        var dates = new[] { "13 Dec 2019 00:00:00", "02 Jan 2020 00:00:00" };
+        Assert.Equal(dates, Of((await Read(await client.GetAsync($"svc/Reports/RptAddPaperDataPaging?{sort}")))["data"], code).Select(r => (string)r["created_at_formatted"]));
+        Assert.Equal(dates, Of((await Read(await client.GetAsync($"svc/Reports/RptRefillTonerDataPaging?{sort}")))["data"], code).Select(r => (string)r["created_at_formatted"]));
+        var master = await Read(await client.PostAsync("svc/Reports/get_report_master", Json(new { kd_kiosk = code, sortColumn = "created_at_formatted", sortDirection = "asc", getAllData = true })));
+        Assert.Equal(new[] { "02 Jan 2020 00:00:00", "02 Feb 2020 00:00:00" }, master["data"].Select(r => (string)r["created_at_formatted"]));
+    }
+
+    [Fact]
     public async Task Dashboard_marks_kiosks_counts_statuses_and_charts_months()
     {
         var (code, _, _) = await Seed(new DateTime(2017, 11, 20));
