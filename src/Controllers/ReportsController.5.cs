@@ -41,10 +41,11 @@ public partial class ReportsController : ControllerBase
         }
         else
         {
-            string start_date = param.start_date?.ToString("yyyy-MM-dd");
-            string end_date = param.end_date?.ToString("yyyy-MM-dd");
+            string start_date = (param.start_date ?? DateTime.MinValue).ToString("yyyy-MM-dd");
+            string end_date = (param.end_date ?? DateTime.MaxValue).ToString("yyyy-MM-dd");
 
-            // The print and verification counts both use the same inclusive yyyy-MM-dd text range.
+            // The print and verification counts both use the same inclusive yyyy-MM-dd text range;
+            // a missing bound leaves that side open (0001-01-01 or 9999-12-31).
             // EF Core turns the interpolated dates into query parameters.
             prov = await _context.V_LIST_TRANSACTIONs.FromSql($"select k.id,k.kd_kiosk,k.client_id,k.province,k.location,k.address,coalesce(c.cetak,0) as cetak, coalesce(v.verif,0) as verif,\r\ncoalesce(c.cetak,0) + coalesce(v.verif,0) as total, '' as bulan, '' as tahun from kiosk k\r\nleft join(\r\nselect p.kd_kiosk,count(p.kd_kiosk) cetak from(\r\nselect kd_kiosk, no_blangko,no_certificate from print where is_deleted=false and to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date}\r\ngroup by kd_kiosk, no_blangko,no_certificate\r\n)p inner join kiosk k on p.kd_kiosk = k.kd_kiosk group by p.kd_kiosk\r\n)c on k.kd_kiosk=c.kd_kiosk\r\nleft join (select kd_kiosk, count(kd_kiosk) verif from verifications where to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date} group by kd_kiosk)v on k.kd_kiosk = v.kd_kiosk \r\norder by c.cetak desc")
                 .OrderByDescending(m => m.cetak).ToListAsync();

@@ -93,6 +93,10 @@ public class ReportsTests(AppFixture app)
         var row = Of(list["data"], code).Single();
         Assert.Equal((1, 1, 2), ((int)row["cetak"], (int)row["verif"], (int)row["total"]));
         Assert.Equal(3, (int)list["draw"]);
+        // Only a start date: the end stays open.
+        var from = await Read(await client.PostAsync("svc/Reports/ListTransactionGetDataPaging", Json(new { start_date = "2013-06-01", paging = Paging(code) })));
+        row = Of(from["data"], code).Single();
+        Assert.Equal((1, 1), ((int)row["cetak"], (int)row["verif"]));
     }
 
     [Fact]
