@@ -105,14 +105,14 @@ namespace SignalBroker.Controllers
                 }
 
                 // The window advances one calendar month per pass and the loop ends once StartDate
-                // passes now. result.data is reassigned on every pass, so the response carries
-                // the list built on the last pass.
+                // passes now. Each pass adds its month's rows to the one list, so the response
+                // carries the whole range in date order.
+                var filteredData = new List<DetailVerificationViewModel>();
                 while (StartDate <= endDate)
                 {
-                    var filteredData = new List<DetailVerificationViewModel>();
-                    // Each pass queries from the current StartDate through now, so later passes
-                    // cover a shorter range than earlier ones.
-                    var getVerifDetailById = ReportService.ListData_VerificationDetails(db, StartDate, endDate).Where(x => x.id == id).ToList();
+                    // Each pass queries from the current StartDate through now and keeps the rows
+                    // before the next pass's start, so no row is added twice.
+                    var getVerifDetailById = ReportService.ListData_VerificationDetails(db, StartDate, endDate).Where(x => x.id == id && x.transaction_date < GetNextDateBasedOnParams("monthly", StartDate.Date)).ToList();
                     if (getVerifDetailById != null)
                     {
                         var groupedData = getVerifDetailById
@@ -228,7 +228,7 @@ namespace SignalBroker.Controllers
                     var reportDownloadData = getAllDataReportVerif.Select(x => new ReportDownloadVerificationDetails
                     {
                         Created_At = start_date.Date.ToString("yyyy-MM-dd") + " - " + end_date.Date.ToString("yyyy-MM-dd"),
-                        User = char.ToUpper(x.pic[0]) + x.pic.Substring(1),
+                        User = string.IsNullOrEmpty(x.pic) ? x.pic : char.ToUpper(x.pic[0]) + x.pic.Substring(1),
                         Kd_Kiosk = x.kd_kiosk,
                         ClientId = x.client_id,
                         Provinsi = x.province,

@@ -264,10 +264,11 @@ public class ReportsTests(AppFixture app)
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         var (now, _, _) = await Seed(month);
         var kiosk = await app.Db(db => Task.FromResult(db.KIOSKs.Single(k => k.kd_kiosk == now).id));
-        // Without a start date reference the timeline's last pass runs from today's midnight through now.
-        await app.Db(db => { db.VERIFICATIONs.Add(new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = DateTime.Now }); return db.SaveChangesAsync(); });
+        // Without a start date reference the timeline runs from six months back through now.
+        await app.Db(db => { db.VERIFICATIONs.AddRange(new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = DateTime.Now }, new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = month.AddMonths(-4) }); return db.SaveChangesAsync(); });
         var today = await Read(await client.PostAsync($"svc/Reports/verification/{kiosk}", null));
         Assert.Contains(today["data"], r => (string)r["transaction_type"] == "Verification" && (DateTime)r["transaction_date"] > DateTime.Today);
+        Assert.Equal(month.AddMonths(-4), (DateTime)today["data"][0]["transaction_date"]);
         using (var db = new PostgreDbContext())
         {
             db.REFERENCES.Add(new REFERENCE { code_group = "ANNUAL_KIOSK_START_DATE", value = month.AddMonths(-3).ToString("yyyy-MM-dd"), created_date = DateTime.Now });
@@ -288,6 +289,8 @@ public class ReportsTests(AppFixture app)
         var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email, password = "secret" })));
         client.DefaultRequestHeaders.Authorization = new("Bearer", (string)login["token"]);
         var body = new { start_date = "2019-06-01", end_date = "2019-06-30", key = code, roles = "user", email };
+        // A verification without a pic is listed with an empty user.
+        await app.Db(db => { db.VERIFICATIONs.Add(new VERIFICATION { kd_kiosk = code, client_id = "C" + code, created_at = new DateTime(2019, 6, 4) }); return db.SaveChangesAsync(); });
 
         var verif = await Sheet(await client.GetAsync("svc/Reports/verification/download?start_date=2019-06-01&end_date=2019-06-30"));
         Assert.Contains(code, verif);
