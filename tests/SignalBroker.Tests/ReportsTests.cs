@@ -219,6 +219,11 @@ public class ReportsTests(AppFixture app)
         var month = data["trans_cetak_verif_group"].Single(r => (string)r["bulan"] == "2017-11");
         Assert.Equal((1, 1), ((int)month["total_cetak"], (int)month["total_verif"]));
         Assert.True((int)data["total_kantah"] >= 1);
+        // A newer branch of another type is not the newest of the type 3 branches counted beside it.
+        await app.Db(db => { db.BRANCHes.Add(new BRANCH { branch_id = "P" + code, branch_type = 1, branch_name = "Pusat " + code, created_at = DateTime.Now.AddYears(50) }); return db.SaveChangesAsync(); });
+        var newest = await app.Db(db => Task.FromResult(db.BRANCHes.Where(b => b.branch_type == 3).Max(b => b.created_at)));
+        data = await Read(await client.GetAsync("svc/Dashboard/GetDataDashboard"));
+        Assert.Equal(newest.Value.ToString("dd MMM yyyy"), (string)data["tgl_akhir_dibuat_kantah"]);
     }
 
     [Fact]
