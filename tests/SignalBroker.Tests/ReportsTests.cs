@@ -93,6 +93,10 @@ public class ReportsTests(AppFixture app)
         var row = Of(list["data"], code).Single();
         Assert.Equal((1, 1, 2), ((int)row["cetak"], (int)row["verif"], (int)row["total"]));
         Assert.Equal(3, (int)list["draw"]);
+        // Only a start date: the end stays open.
+        var from = await Read(await client.PostAsync("svc/Reports/ListTransactionGetDataPaging", Json(new { start_date = "2013-06-01", paging = Paging(code) })));
+        row = Of(from["data"], code).Single();
+        Assert.Equal((1, 1), ((int)row["cetak"], (int)row["verif"]));
     }
 
     [Fact]
@@ -179,6 +183,27 @@ public class ReportsTests(AppFixture app)
     }
 
     [Fact]
+    public async Task Refill_and_verification_lists_sort_the_formatted_date_by_its_time()
+    {
+        var (code, user, m1) = await Seed(new DateTime(2020, 1, 2));
+        var before = m1.AddDays(-20);
+        await app.Db(db =>
+        {
+            db.PAPERs.Add(new PAPER { kd_kiosk = code, amount_added = 50, remaining_paper = 10, created_at = before, created_by = user.user_id });
+            db.TONERs.Add(new TONER { kd_kiosk = code, color = "Cyan", serial_number_toner = "SC" + code, toner_percentage = 90, created_at = before, created_by = user.user_id });
+            return db.SaveChangesAsync();
+        });
+        var client = await app.ClientAs("admin");
+        var sort = "getAllData=true&sortColumn=created_at_formatted&sortDirection=asc";
+
+        var dates = new[] { "13 Dec 2019 00:00:00", "02 Jan 2020 00:00:00" };
+        Assert.Equal(dates, Of((await Read(await client.GetAsync($"svc/Reports/RptAddPaperDataPaging?{sort}")))["data"], code).Select(r => (string)r["created_at_formatted"]));
+        Assert.Equal(dates, Of((await Read(await client.GetAsync($"svc/Reports/RptRefillTonerDataPaging?{sort}")))["data"], code).Select(r => (string)r["created_at_formatted"]));
+        var master = await Read(await client.PostAsync("svc/Reports/get_report_master", Json(new { kd_kiosk = code, sortColumn = "created_at_formatted", sortDirection = "asc", getAllData = true })));
+        Assert.Equal(new[] { "02 Jan 2020 00:00:00", "02 Feb 2020 00:00:00" }, master["data"].Select(r => (string)r["created_at_formatted"]));
+    }
+
+    [Fact]
     public async Task Dashboard_marks_kiosks_counts_statuses_and_charts_months()
     {
         var (code, _, _) = await Seed(new DateTime(2017, 11, 20));
@@ -194,6 +219,11 @@ public class ReportsTests(AppFixture app)
         var month = data["trans_cetak_verif_group"].Single(r => (string)r["bulan"] == "2017-11");
         Assert.Equal((1, 1), ((int)month["total_cetak"], (int)month["total_verif"]));
         Assert.True((int)data["total_kantah"] >= 1);
+        // A newer branch of another type is not the newest of the type 3 branches counted beside it.
+        await app.Db(db => { db.BRANCHes.Add(new BRANCH { branch_id = "P" + code, branch_type = 1, branch_name = "Pusat " + code, created_at = DateTime.Now.AddYears(50) }); return db.SaveChangesAsync(); });
+        var newest = await app.Db(db => Task.FromResult(db.BRANCHes.Where(b => b.branch_type == 3).Max(b => b.created_at)));
+        data = await Read(await client.GetAsync("svc/Dashboard/GetDataDashboard"));
+        Assert.Equal(newest.Value.ToString("dd MMM yyyy"), (string)data["tgl_akhir_dibuat_kantah"]);
     }
 
     [Fact]
@@ -239,10 +269,11 @@ public class ReportsTests(AppFixture app)
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         var (now, _, _) = await Seed(month);
         var kiosk = await app.Db(db => Task.FromResult(db.KIOSKs.Single(k => k.kd_kiosk == now).id));
-        // Without a start date reference the timeline's last pass runs from today's midnight through now.
-        await app.Db(db => { db.VERIFICATIONs.Add(new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = DateTime.Now }); return db.SaveChangesAsync(); });
+        // Without a start date reference the timeline runs from six months back through now.
+        await app.Db(db => { db.VERIFICATIONs.AddRange(new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = DateTime.Now }, new VERIFICATION { kd_kiosk = now, client_id = "C" + now, created_at = month.AddMonths(-4) }); return db.SaveChangesAsync(); });
         var today = await Read(await client.PostAsync($"svc/Reports/verification/{kiosk}", null));
         Assert.Contains(today["data"], r => (string)r["transaction_type"] == "Verification" && (DateTime)r["transaction_date"] > DateTime.Today);
+        Assert.Equal(month.AddMonths(-4), (DateTime)today["data"][0]["transaction_date"]);
         using (var db = new PostgreDbContext())
         {
             db.REFERENCES.Add(new REFERENCE { code_group = "ANNUAL_KIOSK_START_DATE", value = month.AddMonths(-3).ToString("yyyy-MM-dd"), created_date = DateTime.Now });
@@ -263,6 +294,8 @@ public class ReportsTests(AppFixture app)
         var login = await Read(await client.PostAsync("api/Auth/login", Json(new { email, password = "secret" })));
         client.DefaultRequestHeaders.Authorization = new("Bearer", (string)login["token"]);
         var body = new { start_date = "2019-06-01", end_date = "2019-06-30", key = code, roles = "user", email };
+        // A verification without a pic is listed with an empty user.
+        await app.Db(db => { db.VERIFICATIONs.Add(new VERIFICATION { kd_kiosk = code, client_id = "C" + code, created_at = new DateTime(2019, 6, 4) }); return db.SaveChangesAsync(); });
 
         var verif = await Sheet(await client.GetAsync("svc/Reports/verification/download?start_date=2019-06-01&end_date=2019-06-30"));
         Assert.Contains(code, verif);
