@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using System.Security.Claims;
 using SignalBroker.Models;
 using SignalBroker.ViewModels;
 
@@ -15,7 +16,7 @@ namespace SignalBroker.Controllers
             {
                 if (param == null) return BadRequest("Param should not be empty");
 
-                var user = await _context.USERs.Where(m => m.user_id == param.user_id).FirstOrDefaultAsync();
+                var user = await _context.USERs.Where(m => m.user_id == User.FindFirstValue("user_id")).FirstOrDefaultAsync();
 
                 IQueryable<DowntimeViewModel> data;
                 if (user?.role?.ToLower() != "engineer")

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Authorization;
+using System.Security.Claims;
 
 namespace SignalBroker.Controllers
 {
@@ -21,7 +22,7 @@ namespace SignalBroker.Controllers
             {
                 if (param == null) return BadRequest("Param should not be empty");
 
-                var user = await _context.USERs.Where(m => m.user_id == param.user_id).FirstOrDefaultAsync();
+                var user = await _context.USERs.Where(m => m.user_id == User.FindFirstValue("user_id")).FirstOrDefaultAsync();
                 IQueryable<DowntimeViewModel> data;
                 if (user?.role?.ToLower() != "engineer")
                 {

@@ -171,14 +171,14 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal((2, 2), ((int)open["draw"], (int)open["recordsFiltered"]));
         Assert.Equal("Cimahi", (string)open["data"][0]["location"]);
         Assert.Equal(new[] { t3 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = other, paging }))["data"]));
-        Assert.Equal(new[] { t5, t1 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Equal(new[] { t5, t1 }, Ids((await Read(await engineer.PostAsync("svc/Downtimes/downtime_list/list", Json(new { paging = paging with { searchValue = "" } }))))["data"]));
         Assert.Empty(Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = kd, start_date = "2020-01-01", end_date = "2020-01-02", paging }))["data"]));
 
         var closed = await Grid("GetData", new { user_id = UserId(admin), kd_kiosk = kd, paging });
         Assert.Equal(new[] { t2 }, Ids(closed["data"]));
         Assert.Equal(1, (int)closed["count"]);
         Assert.True((int)closed["totalCount"] >= 3);
-        Assert.Equal(new[] { t6, t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Equal(new[] { t6, t2 }, Ids((await Read(await engineer.PostAsync("svc/Downtimes/GetData", Json(new { paging = paging with { searchValue = "" } }))))["data"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("svc/Downtimes/GetData", Json(new { user_id = UserId(admin) }))).StatusCode);
     }
 }
