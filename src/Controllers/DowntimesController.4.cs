@@ -92,14 +92,14 @@ namespace SignalBroker.Controllers
                 {
                     string seacrhValue = param.paging.searchValue!.ToLower();
                     result = result.Where(d =>
-                        d.downtime_id.ToLower().Contains(seacrhValue)
+                        d.downtime_id?.ToLower().Contains(seacrhValue) == true
                         || d.created_at.ToString().ToLower().Contains(seacrhValue)
                         || d.kd_kiosk.ToLower().Contains(seacrhValue)
-                        || d.downtime_reason.ToLower().Contains(seacrhValue)
-                        || d.system_impacted.ToLower().Contains(seacrhValue)
-                        || d.status.ToLower().Contains(seacrhValue)
-                        || d.location.ToLower().Contains(seacrhValue)
-                        || d.created_at_formatted.ToLower().Contains(seacrhValue)
+                        || d.downtime_reason?.ToLower().Contains(seacrhValue) == true
+                        || d.system_impacted?.ToLower().Contains(seacrhValue) == true
+                        || d.status?.ToLower().Contains(seacrhValue) == true
+                        || d.location?.ToLower().Contains(seacrhValue) == true
+                        || d.created_at_formatted?.ToLower().Contains(seacrhValue) == true
                         ).ToList();
                 }
                 int recordsFiltered = result.Count();

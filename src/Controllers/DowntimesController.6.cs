@@ -87,13 +87,13 @@ namespace SignalBroker.Controllers
                     string searchValue = param.paging.searchValue.ToLower();
 
                     dataList = dataList.Where(d =>
-                        d.downtime_id.ToLower().Contains(searchValue) ||
+                        d.downtime_id?.ToLower().Contains(searchValue) == true ||
                         d.created_at.ToString().ToLower().Contains(searchValue) ||
                         d.kd_kiosk.ToLower().Contains(searchValue) ||
-                        d.downtime_reason.ToLower().Contains(searchValue) ||
-                        d.system_impacted.ToLower().Contains(searchValue) ||
+                        d.downtime_reason?.ToLower().Contains(searchValue) == true ||
+                        d.system_impacted?.ToLower().Contains(searchValue) == true ||
                         d.status.ToLower().Contains(searchValue) ||
-                        d.created_at_formatted.ToLower().Contains(searchValue)
+                        d.created_at_formatted?.ToLower().Contains(searchValue) == true
                     ).ToList();
                 }
 

@@ -25,6 +25,29 @@ public class DowntimesTests(AppFixture app)
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
     [Fact]
+    public async Task The_DataTables_grids_search_past_tickets_without_a_reason_or_a_creation_time()
+    {
+        var admin = await app.ClientAs("admin");
+        var kd = await Kiosk(admin);
+        var tag = Code("N").ToLower();
+        var open = await Ticket(admin, kd, tag);
+        var closed = await Ticket(admin, kd, tag, close: true);
+        await Ticket(admin, kd, null);
+        await Ticket(admin, kd, null, close: true);
+        // Tickets without a creation time, as a dump may hold them.
+        await app.Db(db =>
+        {
+            foreach (var status in new[] { "Start", "Closed" })
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = Code("D"), kd_kiosk = kd, downtime_reason = "dumped", system_impacted = "No", status = status });
+            return db.SaveChangesAsync();
+        });
+        var paging = new { searchValue = tag, sortColumn = "downtime_id", sortDirection = "asc", start = 0, length = 10, draw = 1 };
+        Assert.Equal(new[] { open }, Ids((await Read(await admin.PostAsync("svc/Downtimes/downtime_list/list", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        Assert.Equal(new[] { closed }, Ids((await Read(await admin.PostAsync("svc/Downtimes/GetData", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        await app.Db(db => db.DOWNTIMEs.Where(d => d.kd_kiosk == kd && d.created_at == null).ExecuteDeleteAsync());
+    }
+
+    [Fact]
     public async Task A_ticket_opens_goes_to_maintenance_logs_activity_and_closes_telling_the_hub()
     {
         // As shipped (MailSettings:send_email "True"), New mails the ticket to the kiosk's PICs through the SMTP stand-in.
