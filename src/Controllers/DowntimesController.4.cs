@@ -115,7 +115,7 @@ namespace SignalBroker.Controllers
                     "status" => (sortOrderAsc ? result.OrderBy(d => d.status).ToList() : result.OrderByDescending(d => d.status).ToList())!,
                     "location" => (sortOrderAsc ? result.OrderBy(d => d.location).ToList() : result.OrderByDescending(d => d.location).ToList())!,
                     "downtime_reason" => (sortOrderAsc ? result.OrderBy(d => d.downtime_reason).ToList() : result.OrderByDescending(d => d.downtime_reason).ToList())!,
-                    "created_at_formatted" => (sortOrderAsc ? result.OrderBy(d => d.created_at_formatted).ToList() : result.OrderByDescending(d => d.created_at_formatted).ToList())!,
+                    "created_at_formatted" => (sortOrderAsc ? result.OrderBy(d => d.created_at).ToList() : result.OrderByDescending(d => d.created_at).ToList())!,
                     _ => (result.OrderBy(d => d.id).ToList())!,
                 };
 

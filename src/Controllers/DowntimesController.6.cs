@@ -131,8 +131,8 @@ namespace SignalBroker.Controllers
                         : dataList.OrderByDescending(d => d.status).ToList();
                         break;
                     case "created_at_formatted":
-                        dataList = orderIsAscendingOrder ? dataList.OrderBy(d => d.created_at_formatted).ToList()
-                        : dataList.OrderByDescending(d => d.created_at_formatted).ToList();
+                        dataList = orderIsAscendingOrder ? dataList.OrderBy(d => d.created_at).ToList()
+                        : dataList.OrderByDescending(d => d.created_at).ToList();
                         break;
                     default:
                         dataList = dataList.OrderBy(d => d.id).ToList();

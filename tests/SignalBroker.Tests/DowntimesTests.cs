@@ -25,26 +25,29 @@ public class DowntimesTests(AppFixture app)
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
     [Fact]
-    public async Task The_DataTables_grids_search_past_tickets_without_a_reason_or_a_creation_time()
+    public async Task The_DataTables_grids_search_past_tickets_without_a_reason_or_a_creation_time_and_sort_them_by_date()
     {
         var admin = await app.ClientAs("admin");
         var kd = await Kiosk(admin);
         var tag = Code("N").ToLower();
-        var open = await Ticket(admin, kd, tag);
-        var closed = await Ticket(admin, kd, tag, close: true);
         await Ticket(admin, kd, null);
         await Ticket(admin, kd, null, close: true);
-        // Tickets without a creation time, as a dump may hold them.
+        // Tickets without a creation time, as a dump may hold them, and per status two found ones whose dates sort otherwise as text.
+        var found = new Dictionary<string, string[]> { ["Start"] = [Code("D"), Code("D")], ["Closed"] = [Code("D"), Code("D")] };
         await app.Db(db =>
         {
-            foreach (var status in new[] { "Start", "Closed" })
+            foreach (var (status, ids) in found)
+            {
                 db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = Code("D"), kd_kiosk = kd, downtime_reason = "dumped", system_impacted = "No", status = status });
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = ids[0], kd_kiosk = kd, downtime_reason = tag, system_impacted = "No", status = status, created_at = new DateTime(2025, 12, 10) });
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = ids[1], kd_kiosk = kd, downtime_reason = tag, system_impacted = "No", status = status, created_at = new DateTime(2026, 1, 5) });
+            }
             return db.SaveChangesAsync();
         });
-        var paging = new { searchValue = tag, sortColumn = "downtime_id", sortDirection = "asc", start = 0, length = 10, draw = 1 };
-        Assert.Equal(new[] { open }, Ids((await Read(await admin.PostAsync("svc/Downtimes/downtime_list/list", Json(new { kd_kiosk = kd, paging }))))["data"]));
-        Assert.Equal(new[] { closed }, Ids((await Read(await admin.PostAsync("svc/Downtimes/GetData", Json(new { kd_kiosk = kd, paging }))))["data"]));
-        await app.Db(db => db.DOWNTIMEs.Where(d => d.kd_kiosk == kd && d.created_at == null).ExecuteDeleteAsync());
+        var paging = new { searchValue = tag, sortColumn = "created_at_formatted", sortDirection = "asc", start = 0, length = 10, draw = 1 };
+        Assert.Equal(found["Start"], Ids((await Read(await admin.PostAsync("svc/Downtimes/downtime_list/list", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        Assert.Equal(found["Closed"], Ids((await Read(await admin.PostAsync("svc/Downtimes/GetData", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        await app.Db(db => db.DOWNTIMEs.Where(d => d.kd_kiosk == kd && d.system_impacted == "No").ExecuteDeleteAsync());
     }
 
     [Fact]
