@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using System.Security.Claims;
 using SignalBroker.Models;
 using SignalBroker.ViewModels;
 
@@ -15,7 +16,7 @@ namespace SignalBroker.Controllers
             {
                 if (param == null) return BadRequest("Param should not be empty");
 
-                var user = await _context.USERs.Where(m => m.user_id == param.user_id).FirstOrDefaultAsync();
+                var user = await _context.USERs.Where(m => m.user_id == User.FindFirstValue("user_id")).FirstOrDefaultAsync();
 
                 IQueryable<DowntimeViewModel> data;
                 if (user?.role?.ToLower() != "engineer")
@@ -91,14 +92,14 @@ namespace SignalBroker.Controllers
                 {
                     string seacrhValue = param.paging.searchValue!.ToLower();
                     result = result.Where(d =>
-                        d.downtime_id.ToLower().Contains(seacrhValue)
+                        d.downtime_id?.ToLower().Contains(seacrhValue) == true
                         || d.created_at.ToString().ToLower().Contains(seacrhValue)
                         || d.kd_kiosk.ToLower().Contains(seacrhValue)
-                        || d.downtime_reason.ToLower().Contains(seacrhValue)
-                        || d.system_impacted.ToLower().Contains(seacrhValue)
-                        || d.status.ToLower().Contains(seacrhValue)
-                        || d.location.ToLower().Contains(seacrhValue)
-                        || d.created_at_formatted.ToLower().Contains(seacrhValue)
+                        || d.downtime_reason?.ToLower().Contains(seacrhValue) == true
+                        || d.system_impacted?.ToLower().Contains(seacrhValue) == true
+                        || d.status?.ToLower().Contains(seacrhValue) == true
+                        || d.location?.ToLower().Contains(seacrhValue) == true
+                        || d.created_at_formatted?.ToLower().Contains(seacrhValue) == true
                         ).ToList();
                 }
                 int recordsFiltered = result.Count();
@@ -114,7 +115,7 @@ namespace SignalBroker.Controllers
                     "status" => (sortOrderAsc ? result.OrderBy(d => d.status).ToList() : result.OrderByDescending(d => d.status).ToList())!,
                     "location" => (sortOrderAsc ? result.OrderBy(d => d.location).ToList() : result.OrderByDescending(d => d.location).ToList())!,
                     "downtime_reason" => (sortOrderAsc ? result.OrderBy(d => d.downtime_reason).ToList() : result.OrderByDescending(d => d.downtime_reason).ToList())!,
-                    "created_at_formatted" => (sortOrderAsc ? result.OrderBy(d => d.created_at_formatted).ToList() : result.OrderByDescending(d => d.created_at_formatted).ToList())!,
+                    "created_at_formatted" => (sortOrderAsc ? result.OrderBy(d => d.created_at).ToList() : result.OrderByDescending(d => d.created_at).ToList())!,
                     _ => (result.OrderBy(d => d.id).ToList())!,
                 };
 

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Authorization;
+using System.Security.Claims;
 
 namespace SignalBroker.Controllers
 {
@@ -21,7 +22,7 @@ namespace SignalBroker.Controllers
             {
                 if (param == null) return BadRequest("Param should not be empty");
 
-                var user = await _context.USERs.Where(m => m.user_id == param.user_id).FirstOrDefaultAsync();
+                var user = await _context.USERs.Where(m => m.user_id == User.FindFirstValue("user_id")).FirstOrDefaultAsync();
                 IQueryable<DowntimeViewModel> data;
                 if (user?.role?.ToLower() != "engineer")
                 {
@@ -86,13 +87,13 @@ namespace SignalBroker.Controllers
                     string searchValue = param.paging.searchValue.ToLower();
 
                     dataList = dataList.Where(d =>
-                        d.downtime_id.ToLower().Contains(searchValue) ||
+                        d.downtime_id?.ToLower().Contains(searchValue) == true ||
                         d.created_at.ToString().ToLower().Contains(searchValue) ||
                         d.kd_kiosk.ToLower().Contains(searchValue) ||
-                        d.downtime_reason.ToLower().Contains(searchValue) ||
-                        d.system_impacted.ToLower().Contains(searchValue) ||
+                        d.downtime_reason?.ToLower().Contains(searchValue) == true ||
+                        d.system_impacted?.ToLower().Contains(searchValue) == true ||
                         d.status.ToLower().Contains(searchValue) ||
-                        d.created_at_formatted.ToLower().Contains(searchValue)
+                        d.created_at_formatted?.ToLower().Contains(searchValue) == true
                     ).ToList();
                 }
 
@@ -130,8 +131,8 @@ namespace SignalBroker.Controllers
                         : dataList.OrderByDescending(d => d.status).ToList();
                         break;
                     case "created_at_formatted":
-                        dataList = orderIsAscendingOrder ? dataList.OrderBy(d => d.created_at_formatted).ToList()
-                        : dataList.OrderByDescending(d => d.created_at_formatted).ToList();
+                        dataList = orderIsAscendingOrder ? dataList.OrderBy(d => d.created_at).ToList()
+                        : dataList.OrderByDescending(d => d.created_at).ToList();
                         break;
                     default:
                         dataList = dataList.OrderBy(d => d.id).ToList();

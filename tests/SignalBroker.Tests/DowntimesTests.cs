@@ -25,6 +25,32 @@ public class DowntimesTests(AppFixture app)
     static string[] Ids(JToken rows) => rows.Select(r => (string)r["downtime_id"]).ToArray();
 
     [Fact]
+    public async Task The_DataTables_grids_search_past_tickets_without_a_reason_or_a_creation_time_and_sort_them_by_date()
+    {
+        var admin = await app.ClientAs("admin");
+        var kd = await Kiosk(admin);
+        var tag = Code("N").ToLower();
+        await Ticket(admin, kd, null);
+        await Ticket(admin, kd, null, close: true);
+        // Tickets without a creation time, as a dump may hold them, and per status two found ones whose dates sort otherwise as text.
+        var found = new Dictionary<string, string[]> { ["Start"] = [Code("D"), Code("D")], ["Closed"] = [Code("D"), Code("D")] };
+        await app.Db(db =>
+        {
+            foreach (var (status, ids) in found)
+            {
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = Code("D"), kd_kiosk = kd, downtime_reason = "dumped", system_impacted = "No", status = status });
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = ids[0], kd_kiosk = kd, downtime_reason = tag, system_impacted = "No", status = status, created_at = new DateTime(2025, 12, 10) });
+                db.DOWNTIMEs.Add(new DOWNTIME { downtime_id = ids[1], kd_kiosk = kd, downtime_reason = tag, system_impacted = "No", status = status, created_at = new DateTime(2026, 1, 5) });
+            }
+            return db.SaveChangesAsync();
+        });
+        var paging = new { searchValue = tag, sortColumn = "created_at_formatted", sortDirection = "asc", start = 0, length = 10, draw = 1 };
+        Assert.Equal(found["Start"], Ids((await Read(await admin.PostAsync("svc/Downtimes/downtime_list/list", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        Assert.Equal(found["Closed"], Ids((await Read(await admin.PostAsync("svc/Downtimes/GetData", Json(new { kd_kiosk = kd, paging }))))["data"]));
+        await app.Db(db => db.DOWNTIMEs.Where(d => d.kd_kiosk == kd && d.system_impacted == "No").ExecuteDeleteAsync());
+    }
+
+    [Fact]
     public async Task A_ticket_opens_goes_to_maintenance_logs_activity_and_closes_telling_the_hub()
     {
         // As shipped (MailSettings:send_email "True"), New mails the ticket to the kiosk's PICs through the SMTP stand-in.
@@ -171,14 +197,14 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal((2, 2), ((int)open["draw"], (int)open["recordsFiltered"]));
         Assert.Equal("Cimahi", (string)open["data"][0]["location"]);
         Assert.Equal(new[] { t3 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = other, paging }))["data"]));
-        Assert.Equal(new[] { t5, t1 }, Ids((await Grid("downtime_list/list", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Equal(new[] { t5, t1 }, Ids((await Read(await engineer.PostAsync("svc/Downtimes/downtime_list/list", Json(new { paging = paging with { searchValue = "" } }))))["data"]));
         Assert.Empty(Ids((await Grid("downtime_list/list", new { user_id = UserId(admin), kd_kiosk = kd, start_date = "2020-01-01", end_date = "2020-01-02", paging }))["data"]));
 
         var closed = await Grid("GetData", new { user_id = UserId(admin), kd_kiosk = kd, paging });
         Assert.Equal(new[] { t2 }, Ids(closed["data"]));
         Assert.Equal(1, (int)closed["count"]);
         Assert.True((int)closed["totalCount"] >= 3);
-        Assert.Equal(new[] { t6, t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
+        Assert.Equal(new[] { t6, t2 }, Ids((await Read(await engineer.PostAsync("svc/Downtimes/GetData", Json(new { paging = paging with { searchValue = "" } }))))["data"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("svc/Downtimes/GetData", Json(new { user_id = UserId(admin) }))).StatusCode);
     }
 }
