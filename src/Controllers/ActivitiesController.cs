@@ -230,10 +230,16 @@ namespace SignalBroker.Controllers
             return responseMessage;
         }
         
+        private static readonly object transactionIdLock = new object();
+        private static long lastTransactionId;
+
         private string getTransactionId()
         {
-            var baseTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day).Ticks;
-            var currentTime = DateTime.Now.Ticks - baseTime;
+            // Milliseconds since 2020 in hex; a session in the millisecond of the last one takes the
+            // next number.
+            var baseTime = new DateTime(2020, 1, 1).Ticks;
+            var currentTime = (DateTime.Now.Ticks - baseTime) / TimeSpan.TicksPerMillisecond;
+            lock (transactionIdLock) currentTime = lastTransactionId = Math.Max(currentTime, lastTransactionId + 1);
             var transaction_id = currentTime.ToString("x").ToUpper();
             return transaction_id;
         }

@@ -901,10 +901,16 @@ namespace SignalBroker.Controllers
             return uniqueId;
         }
 
+        private static readonly object downtimeIdLock = new object();
+        private static long lastDowntimeId;
+
         private string getDowntimeId()
         {
-            long baseTicks = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day).Ticks;
-            long ticksSinceBaseTicks = DateTime.Now.Ticks - baseTicks;
+            // Milliseconds since 2020 in hex, 10 digits (the length of downtime_id) until 2054; a
+            // ticket in the millisecond of the last one takes the next number.
+            long baseTicks = new DateTime(2020, 1, 1).Ticks;
+            long ticksSinceBaseTicks = (DateTime.Now.Ticks - baseTicks) / TimeSpan.TicksPerMillisecond;
+            lock (downtimeIdLock) ticksSinceBaseTicks = lastDowntimeId = Math.Max(ticksSinceBaseTicks, lastDowntimeId + 1);
             string uniqueId = ticksSinceBaseTicks.ToString("x").ToUpper();
             return uniqueId;
         }
