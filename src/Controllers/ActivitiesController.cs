@@ -64,7 +64,7 @@ namespace SignalBroker.Controllers
             AVM.activity = activity;
             AVM.dt_activities = dt_activities;
             
-            if (AVM == null)
+            if (activity == null)
             {
                 return NotFound();
             }

@@ -41,5 +41,6 @@ public class ActivitiesTests(AppFixture app)
         Assert.Contains(tid, (await Read(await client.GetAsync("svc/Activities"))).Select(a => (string)a["transaction_id"]));
         Assert.Equal(tid, (string)(await Read(await client.GetAsync($"svc/Activities/{(int)details["activity"]["id"]}")))["transaction_id"]);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("svc/Activities/999999")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("svc/Activities/Details/NOPE")).StatusCode);
     }
 }
