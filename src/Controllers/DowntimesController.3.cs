@@ -73,9 +73,9 @@ public partial class DowntimesController : ControllerBase
                 break;
         }
 
-        // This count is taken after the search filter and before paging, from the same query
-        // counted again below.
-        int rowCount = await query.CountAsync();
+        // This count is taken of every row of the downtime, before the search filter and paging;
+        // the search's count is taken below.
+        int rowCount = await _context.DT_DOWNTIMEs.CountAsync(m => m.downtime_id == downtime_id);
 
         // start is a row offset and length a page size: start 20 with length 10 returns rows 21 to
         // 30.
