@@ -24,9 +24,10 @@ namespace SignalBroker.Controllers
     {
         /// <summary>
         /// Sends one high-priority ticket notice for a downtime to every listed PIC in a single
-        /// message, so all of them see the same recipient list.
+        /// message, so all of them see the same recipient list. Answers null once sent, else the
+        /// failure's message.
         /// </summary>
-        private void SendMailEvvevik(List<V_PIC> users, DOWNTIME downtime)
+        private string SendMailEvvevik(List<V_PIC> users, DOWNTIME downtime)
         {
             try
             {
@@ -41,11 +42,11 @@ namespace SignalBroker.Controllers
                 string username = _config["MailSettings:username"];
                 string password = _config["MailSettings:password"];
 
-                var smtpClient = new SmtpClient("mail.kioskmail.example", 587)
+                var smtpClient = new SmtpClient(smtpserver, Convert.ToInt32(port))
                 {
-                    EnableSsl = true,
+                    EnableSsl = enablessl == "True",
                     UseDefaultCredentials = false,
-                    Credentials = new NetworkCredential("system@kioskmail.example", "<smtp-password>")
+                    Credentials = new NetworkCredential(username, password)
                 };
 
                 MailMessage mail = new MailMessage();
@@ -59,6 +60,10 @@ namespace SignalBroker.Controllers
                     // the whole send, not just that recipient. An empty users list leaves To
                     // empty.
                     mail.To.Add(pic.email);
+                }
+                if (!string.IsNullOrEmpty(bcc))
+                {
+                    mail.Bcc.Add(new MailAddress(bcc));
                 }
 
 
@@ -84,9 +89,11 @@ namespace SignalBroker.Controllers
 
                 // Send blocks the calling request until the SMTP exchange finishes or fails.
                 smtpClient.Send(mail);
+                return null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                return ex.Message;
             }
            
         }

@@ -562,19 +562,20 @@ namespace SignalBroker.Controllers
                     await _context.SaveChangesAsync();
 
                     string email = _config["MailSettings:send_email"];
+                    string mailError = null;
                     if (email == "True")
                     {
                         var users = await _context.V_PICs.FromSqlInterpolated($"select agk.id,agk.user_id,agk.kd_kiosk,u.username,u.email,u.telepon,u.role from access_group_kiosks agk inner join users u on agk.user_id = u.user_id where agk.kd_kiosk ={dOWNTIME.kd_kiosk}")
                         .ToListAsync();
 
-                            SendMailEvvevik(users, downtime);
+                            mailError = SendMailEvvevik(users, downtime);
 
                     }
 
                     responseMessage.code = 201;
                     responseMessage.status = true;
                     responseMessage.downtime_id = zdowntimeId;
-                    responseMessage.message = "Create Downtime success";
+                    responseMessage.message = mailError == null ? "Create Downtime success" : "Create Downtime success, mail not sent: " + mailError;
 
 
                     await _hubContext.Clients.All.SendAsync("RefreshDashboard", dOWNTIME.kd_kiosk, "Create Downtime success");
@@ -940,7 +941,7 @@ namespace SignalBroker.Controllers
                 {
                     using (System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage())
                     {
-                        mail.From = new System.Net.Mail.MailAddress("kiosk.system@mail-service.example");
+                        mail.From = new System.Net.Mail.MailAddress(mail_address);
                         mail.Subject = subject;
                         mail.Body = "<html><body><p>Dear Bapak/Ibu " + name + "</p><p>Kami membutuhkan bantuan Anda untuk menangani tiket pekerjaan berikut:</p><p>" + body + "</p><p>< strong > ID Tiket:</ strong > [Nomor Tiket] < br >< strong > Prioritas:</ strong > [Prioritas(tinggi, sedang, rendah)] < br >< strong > Deskripsi Masalah:</ strong > [Deskripsi singkat mengenai masalah yang ditemukan, gejala yang dialami, atau hal - hal lain yang dapat memberikan gambaran mengenai pekerjaan yang dibutuhkan] </ p ><p>Kami berharap masalah ini dapat segera diatasi. Mohon berikan konfirmasi penerimaan tiket ini dan update perkembangan pengerjaannya melalui email atau pada sistem manajemen tiket kami.</p><p>Email ini tidak untuk di balas.</p><p>Regards<br>VELDAVIA KIOSK</p></body></html>";
                         mail.IsBodyHtml = true;
@@ -950,14 +951,14 @@ namespace SignalBroker.Controllers
                            mail.Bcc.Add(new MailAddress(bcc));
                         }
                         System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
-                        smtp.Host = "mail.mail-service.example";
-                        smtp.EnableSsl = true;
-                        System.Net.NetworkCredential networkCredential = new System.Net.NetworkCredential("kiosk.system@mail-service.example", "<smtp-password>");
+                        smtp.Host = smtp_server;
+                        smtp.EnableSsl = enable_ssl == "True";
+                        System.Net.NetworkCredential networkCredential = new System.Net.NetworkCredential(username, password);
                         smtp.UseDefaultCredentials = false;
                         smtp.Credentials = networkCredential;
                         smtp.UseDefaultCredentials = true;
                         smtp.Credentials = networkCredential;
-                        smtp.Port = 587;
+                        smtp.Port = Convert.ToInt32(port);
                         smtp.Send(mail);
                     }
                 }

@@ -181,4 +181,37 @@ public class DowntimesTests(AppFixture app)
         Assert.Equal(new[] { t6, t2 }, Ids((await Grid("GetData", new { user_id = UserId(engineer), paging = paging with { searchValue = "" } }))["data"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("svc/Downtimes/GetData", Json(new { user_id = UserId(admin) }))).StatusCode);
     }
+
+    [Fact]
+    public async Task Ticket_mail_failure_is_told_bcc_is_mailed_totals_count_every_row_and_the_closed_grid_keeps_to_its_period()
+    {
+        // A kiosk without PICs leaves the ticket mail without a recipient: the ticket is made, its answer says the mail was not sent.
+        var admin = await app.ClientAs("admin");
+        var kd = await Kiosk(admin);
+        var tag = Code("M").ToLower();
+        var body = await Read(await admin.PostAsync("svc/Downtimes/New", Json(new { client_id = "C" + kd, kd_kiosk = kd, downtime_reason = tag, system_impacted = "No", created_by = "US01" })));
+        Assert.Equal((201, true), ((int)body["code"], (bool)body["status"]));
+        Assert.StartsWith("Create Downtime success, mail not sent: ", (string)body["message"]);
+        var id = (string)body["downtime_id"];
+        Assert.Equal(tag, (string)(await Read(await admin.GetAsync($"svc/Downtimes/Details/{id}")))["downtime"]["downtime_reason"]);
+
+        // Data's recordsTotal counts every row of the ticket, recordsFiltered those the search keeps.
+        await admin.PostAsync("svc/Downtimes/Activity", Json(new { downtime_id = id, client_id = "C" + kd, kd_kiosk = kd, enginer = "EN01", remark = "ganti kertas" }));
+        var data = await Read(await admin.PostAsync($"svc/Downtimes/Data?downtime_id={id}", Json(new { searchValue = "maintenance", start = 0, length = 10, draw = 1 })));
+        Assert.Equal((2, 1), ((int)data["recordsTotal"], (int)data["recordsFiltered"]));
+
+        // The closed grid's custom period keeps out today's closed ticket.
+        await Ticket(admin, kd, tag + " closed", close: true);
+        var past = new { created_at = "custom", start_date = "2020-01-01", end_date = "2020-01-02" };
+        Assert.Empty(Ids((await Read(await admin.PostAsync("svc/Downtimes/GetDataPagingStatusClosed", Json(new { search = tag, filterSortDict = past, page = 0, pageSize = 10 }))))["data"]));
+
+        // With MailSettings:bcc set, the ticket mail goes to that address too (here the only one).
+        var maildir = Directory.GetFiles(Maildir).ToHashSet();
+        await using var bccApp = app.WithWebHostBuilder(b => b.UseSetting("MailSettings:bcc", "audit@kiosk.example"));
+        var bcc = bccApp.CreateClient();
+        bcc.DefaultRequestHeaders.Authorization = admin.DefaultRequestHeaders.Authorization;
+        var copied = await Read(await bcc.PostAsync("svc/Downtimes/New", Json(new { client_id = "C" + kd, kd_kiosk = kd, downtime_reason = "Toner habis", created_by = "US01" })));
+        Assert.Equal("Create Downtime success", (string)copied["message"]);
+        Assert.Contains("X-RcptTo: audit@kiosk.example", Mails(maildir).Single(m => m.Contains("Subject: Maintenance Kiosk VELDAVIA #" + (string)copied["downtime_id"])));
+    }
 }
