@@ -17,11 +17,13 @@ namespace SignalBroker.Controllers
     {
         private readonly SignalDataContext _context;
         private readonly AppSettings _options;
+        private readonly IConfiguration _config;
        
-        public MailController(SignalDataContext context,IOptions<AppSettings> options)
+        public MailController(SignalDataContext context,IOptions<AppSettings> options, IConfiguration config)
         {
             this._context = context;
             _options = options.Value;
+            _config = config;
         }
 
         //GET : svc/Mail/MailEVVEVIK3
@@ -35,7 +37,7 @@ namespace SignalBroker.Controllers
                 var client = new SmtpClient("mail.kiosk-mailer.example",587);
                 client.EnableSsl = true;
                 client.UseDefaultCredentials = false;
-                client.Credentials = new NetworkCredential("system@kiosk-mailer.example", "<SMTP_PASSWORD>");
+                client.Credentials = new NetworkCredential("system@kiosk-mailer.example", _config["MailSettings:test_mail_password"]);
 
                 var mailMessage = new MailMessage();
                 mailMessage.From = new MailAddress("system@kiosk-mailer.example");
@@ -52,7 +54,7 @@ namespace SignalBroker.Controllers
             }
             catch(Exception ex)
             {
-                return Ok(ex);
+                return StatusCode(500, ex.Message);
             }
         }
     }
