@@ -404,12 +404,12 @@ namespace SignalBroker.Controllers
             var password = _options.VeldaviaPassword;
             var accessToken = string.Empty;
 
-            //passing akses handler self sign certificate
+            //akses handler, sertifikat server harus valid
             var handler = new HttpClientHandler();
             handler.ServerCertificateCustomValidationCallback =
-                (sender, cert, chain, sslPolicyErrors) => true;
+                (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             var client = new HttpClient(handler);
-            //end passing 
+            //end akses handler
 
             try
             {
@@ -447,7 +447,7 @@ namespace SignalBroker.Controllers
 
                 handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback =
-                    (sender, cert, chain, sslPolicyErrors) => true;
+                    (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 client = new HttpClient(handler);
 
                 try
@@ -545,12 +545,12 @@ namespace SignalBroker.Controllers
                 var password = _options.VeldaviaPassword;
                 var accessToken = string.Empty;
 
-                //passing akses handler self sign certificate
+                //akses handler, sertifikat server harus valid
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback =
-                    (sender, cert, chain, sslPolicyErrors) => true;
+                    (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 var client = new HttpClient(handler);
-                //end passing 
+                //end akses handler
 
                 try
                 {
@@ -588,7 +588,7 @@ namespace SignalBroker.Controllers
 
                     handler = new HttpClientHandler();
                     handler.ServerCertificateCustomValidationCallback =
-                        (sender, cert, chain, sslPolicyErrors) => true;
+                        (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     client = new HttpClient(handler);
 
                     try
