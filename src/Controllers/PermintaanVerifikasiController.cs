@@ -412,6 +412,11 @@ namespace SignalBroker.Controllers
                                 }
                             }
                         }
+                        else
+                        {
+                            errorMessage = "Permohonan Kode Blangko " + dataUlangCetak.kd_blangko + " Gagal. Response Api VELDAVIA tidak berhasil";
+                            return BadRequest(errorMessage);
+                        }
 
                     }
                 }
@@ -606,6 +611,10 @@ namespace SignalBroker.Controllers
                             respAPIVeldavia.message = respAPIVeldavia.message;
                             responseResult = respAPIVeldavia.error;
                         }
+                    }
+                    else
+                    {
+                        return BadRequest("Response API VELDAVIA : response gagal");
                     }
 
                 }

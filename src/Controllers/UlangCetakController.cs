@@ -475,6 +475,8 @@ namespace SignalBroker.Controllers
 
                             responseResult = respAPIVeldavia.error;
                         }
+                    }else{
+                        return BadRequest("response gagal. Pengajuan ulang cetak dengan blangko "+param.KodeBlanko+" tidak bisa dilakukan.");
                     }
                 }
                 finally{
