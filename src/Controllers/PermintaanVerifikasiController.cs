@@ -303,6 +303,10 @@ namespace SignalBroker.Controllers
             var kd_kiosk = string.Empty;
 
             var dataUlangCetak = await _context.ULANG_CETAKs.Where(x => x.id == param.id).FirstOrDefaultAsync();
+            if (dataUlangCetak == null)
+            {
+                return NotFound("Data tidak ditemukan");
+            }
             var branchInfo = await _context.BRANCHes.FirstOrDefaultAsync(x => x.branch_id.ToUpper() == param.kantor_id.ToUpper());
             if (branchInfo != null)
             {
@@ -736,6 +740,7 @@ namespace SignalBroker.Controllers
             else
             {
                 errorMessage = "Data tidak ditemukan";
+                return NotFound(errorMessage);
             }
 
             return Ok(errorMessage);

@@ -184,6 +184,8 @@ public class UlangCetakTests(AppFixture app)
         var refusal = await Newest(code, 4);
         Assert.Equal(("buram", "V1", "ASKER"), (refusal.keterangan, refusal.verifikator_by, refusal.pengajuan_by));
         Assert.StartsWith("Kode kantor id tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiData", Json(new { id, kantor_id = "NOPE", status = 4 }))));
+        var missing = await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiData", Json(new { id = int.MaxValue, kantor_id = branch, status = 4 }));
+        Assert.Equal((HttpStatusCode.NotFound, "Data tidak ditemukan"), (missing.StatusCode, Text(missing)));
 
         await Row(k1, kept, 2, 2);
         await app.Db(db =>
@@ -203,7 +205,8 @@ public class UlangCetakTests(AppFixture app)
         await Row(k1, refused, 2, 2);
         Assert.Equal("Data berhasil disimpan. Pengajuan berhasil ditolak.", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(body with { kd_blangko = refused, status = 4, status_updated = 4 }))));
         Assert.Equal(4, (await Newest(refused, 2)).status_updated);
-        Assert.Equal("Data tidak ditemukan", Text(await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Code("T") }))));
+        var none = await c.PostAsync("svc/PermintaanVerifikasi/VerifikasiDataTolak", Json(new { kd_blangko = Code("T") }));
+        Assert.Equal((HttpStatusCode.NotFound, "Data tidak ditemukan"), (none.StatusCode, Text(none)));
     }
 
     [Fact]
