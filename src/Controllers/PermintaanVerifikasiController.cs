@@ -208,19 +208,19 @@ namespace SignalBroker.Controllers
                             data = sortAscending ? data.OrderBy(d => d.tahun).ToList() : data.OrderByDescending(d => d.tahun).ToList();
                             break;
                         case "pengajuan_at_text":
-                            data = sortAscending ? data.OrderBy(d => d.pengajuan_at_text).ToList() : data.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                            data = sortAscending ? data.OrderBy(d => d.pengajuan_at).ToList() : data.OrderByDescending(d => d.pengajuan_at).ToList();
                             break;
                         case "pengajuan_by":
                             data = sortAscending ? data.OrderBy(d => d.pengajuan_by).ToList() : data.OrderByDescending(d => d.pengajuan_by).ToList();
                             break;
                         case "verifikator_at_text":
-                            data = sortAscending ? data.OrderBy(d => d.verifikator_at_text).ToList() : data.OrderByDescending(d => d.verifikator_at_text).ToList();
+                            data = sortAscending ? data.OrderBy(d => d.verifikator_at).ToList() : data.OrderByDescending(d => d.verifikator_at).ToList();
                             break;
                         case "verifikator_by":
                             data = sortAscending ? data.OrderBy(d => d.verifikator_by).ToList() : data.OrderByDescending(d => d.verifikator_by).ToList();
                             break;
                         default:
-                            data = data.OrderByDescending(d => d.updated_at_text).ToList();
+                            data = data.OrderByDescending(d => d.updated_at).ToList();
                             break;
                     }
                 }

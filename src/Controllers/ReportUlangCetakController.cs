@@ -157,10 +157,13 @@ namespace SignalBroker.Controllers
                     status_updated = b.b.x.status_updated,
                     tahun = b.b.x.tahun,
                     status_updated_text = su?.status,
+                    pengajuan_at = b.b.x.pengajuan_at,
                     pengajuan_at_text = b.b.x.pengajuan_at.HasValue ? b.b.x.pengajuan_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     updated_by = b.b.x.updated_by,
+                    verifikator_at = b.b.x.verifikator_at,
                     verifikator_at_text = b.b.x.verifikator_at.HasValue ? b.b.x.verifikator_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     created_by = b.b.x.updated_by,
+                    updated_at = b.b.x.updated_at,
                     updated_at_text = b.b.x.updated_at.HasValue ? b.b.x.updated_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                 }).OrderByDescending(x => x.id).ToList();
 
@@ -204,7 +207,7 @@ namespace SignalBroker.Controllers
                                 break;
 
                             case "pengajuan_at_text":
-                                data = asc ? data.OrderBy(d => d.pengajuan_at_text).ToList() : data.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                                data = asc ? data.OrderBy(d => d.pengajuan_at).ToList() : data.OrderByDescending(d => d.pengajuan_at).ToList();
                                 break;
 
                             case "created_by":
@@ -212,14 +215,14 @@ namespace SignalBroker.Controllers
                                 break;
 
                             case "verifikator_at_text":
-                                data = asc ? data.OrderBy(d => d.verifikator_at_text).ToList() : data.OrderByDescending(d => d.verifikator_at_text).ToList();
+                                data = asc ? data.OrderBy(d => d.verifikator_at).ToList() : data.OrderByDescending(d => d.verifikator_at).ToList();
                                 break;
 
                             case "updated_by":
                                 data = asc ? data.OrderBy(d => d.updated_by).ToList() : data.OrderByDescending(d => d.updated_by).ToList();
                                 break;
                             default:
-                                data = data.OrderByDescending(d => d.updated_at_text).ToList();
+                                data = data.OrderByDescending(d => d.updated_at).ToList();
                                 break;
                         }
                     }

@@ -196,19 +196,19 @@ namespace SignalBroker.Controllers
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.tahun).ToList() : dataKiosks.OrderByDescending(d => d.tahun).ToList();
                             break;
                         case "pengajuan_at_text":
-                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_at_text).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_at).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_at).ToList();
                             break;
                         case "pengajuan_by":
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_by).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_by).ToList();
                             break;
                         case "verifikator_at_text":
-                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_at_text).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_at_text).ToList();
+                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_at).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_at).ToList();
                             break;
                         case "verifikator_by":
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_by).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_by).ToList();
                             break;
                         default:
-                            dataKiosks = dataKiosks.OrderByDescending(d => d.updated_at_text).ToList();
+                            dataKiosks = dataKiosks.OrderByDescending(d => d.updated_at).ToList();
                             break;
                     }
                 }
