@@ -97,7 +97,7 @@ namespace SignalBroker.Controllers
                         }
                         else
                         {
-                            var branch = await _context.BRANCHes.FirstOrDefaultAsync(m => m.branch_id.ToUpper() == user.branch_id.ToUpper());
+                            var branch = await _context.BRANCHes.FirstOrDefaultAsync(m => m.branch_id.ToUpper() == (user.branch_id ?? "").ToUpper());
                             if (branch != null)
                             {
                                 if (branch.branch_type == 1)

@@ -100,15 +100,15 @@ namespace SignalBroker.Controllers
                             else
                             {
                                 var branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
-                                if (branch.branch_type == 1)
+                                if (branch?.branch_type == 1)
                                 {
                                     userKiosks = await _context.KIOSKs.ToListAsync();
                                 }
-                                else if (branch.branch_type == 2)
+                                else if (branch?.branch_type == 2)
                                 {
                                     userKiosks = await _context.KIOSKs.Where(k => _context.BRANCHes.Where(b => b.parent_id == branchUser).Select(b => b.branch_id).Contains(k.branch_id)).ToListAsync();
                                 }
-                                else if (branch.branch_type == 3)
+                                else if (branch?.branch_type == 3)
                                 {
                                     userKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync();
                                 }

@@ -89,16 +89,16 @@ namespace SignalBroker.Controllers
                     {
                         var Branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
 
-                        if(Branch.branch_type == 1){
+                        if(Branch?.branch_type == 1){
                             ListKiosk = await _context.KIOSKs.ToListAsync();
-                        }else if(Branch.branch_type == 2){
+                        }else if(Branch?.branch_type == 2){
                             ListKiosk = await _context.KIOSKs
                             .Where(k => _context.BRANCHes
                             .Where(b => b.parent_id == branchUser)
                             .Select(b => b.branch_id)
                             .Contains(k.branch_id))
                             .ToListAsync();  
-                        }else if(Branch.branch_type == 3){  
+                        }else if(Branch?.branch_type == 3){  
                             ListKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync(); 
                         }         
                     }
