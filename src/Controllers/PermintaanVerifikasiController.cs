@@ -30,6 +30,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet("GetDataPaging")]
+        [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
         public async Task<IActionResult> GetDataPaging([FromQuery] DataTablePagingTypeLoginViewModel param)
         {
             try
@@ -64,7 +65,8 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
-                    var user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == param.userId && m.email == param.emailUser);
+                    var userId = User.FindFirst("user_id")?.Value ?? "";
+                    var user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == userId && m.email == param.emailUser);
                     if (user != null)
                     {
                         if (user.role.ToLower() == "admin" || user.role.ToLower() == "sa")
@@ -78,7 +80,7 @@ namespace SignalBroker.Controllers
                                     group_kiosk => group_kiosk.kd_kiosk,
                                     kiosk => kiosk.kd_kiosk,
                                     (group_kiosk, kiosk) => new { ACCESS_GROUP_KIOSK = group_kiosk, KIOSK = kiosk })
-                                .Where(m => m.ACCESS_GROUP_KIOSK.user_id.ToUpper() == param.userId.ToUpper());
+                                .Where(m => m.ACCESS_GROUP_KIOSK.user_id.ToUpper() == userId.ToUpper());
 
                             foreach (var group_kiosk in query)
                             {

@@ -15,6 +15,7 @@ namespace SignalBroker.Controllers
 {
     [Route("svc/[controller]")]
     [ApiController]
+    [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
     public class ReportUlangCetakController : ControllerBase
     {
         private readonly SignalDataContext? _context;
@@ -60,9 +61,10 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
+                    var userId = User.FindFirst("user_id")?.Value ?? "";
                     if (!String.IsNullOrEmpty(param.emailUser))
                     {
-                        var userIds = param.userId.ToUpper();
+                        var userIds = userId.ToUpper();
                         var user = await _context.USERs.Where(m => m.user_id.ToUpper() == userIds && m.email.ToLower() == param.emailUser.ToLower()).FirstOrDefaultAsync();
                         if (user != null)
                         {
@@ -117,7 +119,7 @@ namespace SignalBroker.Controllers
                     }
                     else
                     {
-                        var user = await _context.USERs.Where(m => m.user_id == param.userId).FirstOrDefaultAsync();
+                        var user = await _context.USERs.Where(m => m.user_id == userId).FirstOrDefaultAsync();
                         if (user.role.ToLower() == "verifikator")
                         {
                             userKiosks = await _context.KIOSKs.ToListAsync();

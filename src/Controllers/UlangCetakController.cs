@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -29,6 +30,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet("GetDataPaging")]
+        [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
         public async Task<IActionResult> GetDataPaging([FromQuery] DataTablePagingByRoleViewModel param)
         {
             try
@@ -59,7 +61,7 @@ namespace SignalBroker.Controllers
                     }
                 }else
                 {
-                    string userIds = param.userId.ToUpper();
+                    string userIds = (User.FindFirst("user_id")?.Value ?? "").ToUpper();
                     var user = await _context.USERs.Where(m => m.user_id.ToUpper() == userIds && m.email.ToLower() == param.emailUser.ToLower()).FirstOrDefaultAsync();
                     string userRole = user?.role.ToLower() ?? "";
                     string branchUser = user?.branch_id?.ToUpper() ?? "";

@@ -42,6 +42,15 @@ public class UlangCetakTests(AppFixture app)
         return await app.Db(async db => { var r = await db.USERs.FindAsync(u.id); r.user_id = r.user_id.ToUpper(); await db.SaveChangesAsync(); return r; });
     }
 
+    /// <summary>A client logged in as that user (User stores the password "x"); the lists take the caller from its token.</summary>
+    async Task<HttpClient> As(USER u)
+    {
+        var client = app.CreateClient();
+        var token = (string)(await Read(await client.PostAsync("api/Auth/login", Json(new { u.email, password = "x" }))))["token"];
+        client.DefaultRequestHeaders.Authorization = new("Bearer", token);
+        return client;
+    }
+
     async Task<int> Row(string kiosk, string code, int status, int statusUpdated, string ket = "rusak", DateTime? at = null, string by = null) =>
         (int)(await Read(await c.PostAsync("svc/UlangCetak/PostData", Json(new
         {
@@ -114,28 +123,33 @@ public class UlangCetakTests(AppFixture app)
     public async Task Request_list_shows_the_newest_submitted_request_per_form_in_the_callers_kiosks()
     {
         var (parent, branch, k1, k2) = await Branches();
-        await Row(k1, k1 + "A", 2, 2, "lama", DateTime.Now.AddHours(-1));
-        await Row(k1, k1 + "A", 2, 2, "baru");
+        await Row(k1, k1 + "A", 2, 2, "lama", new DateTime(2026, 2, 1, 9, 0, 0));
+        await Row(k1, k1 + "A", 2, 2, "baru", new DateTime(2026, 2, 1, 10, 0, 0));
         await Row(k1, k1 + "C", 3, 3);
-        await Row(k2, k1 + "B", 2, 2);
-        Task<JToken> List(string q) => Get("svc/UlangCetak/GetDataPaging?" + q + "&start=0&length=10&draw=3");
+        await Row(k2, k1 + "B", 2, 2, at: new DateTime(2026, 1, 2));
+        async Task<JToken> List(HttpClient by, string q) => await Read(await by.GetAsync("svc/UlangCetak/GetDataPaging?" + q + "&start=0&length=10&draw=3"));
 
-        var sso = await List($"loginType=sso&userId={parent.ToLower()}");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await c.GetAsync($"svc/UlangCetak/GetDataPaging?loginType=sso&userId={parent}")).StatusCode);
+        var sso = await List(await app.ClientAs("user"), $"loginType=sso&userId={parent.ToLower()}");
         Assert.Equal(new[] { k1 + "A" }, Codes(sso));
         Assert.Equal(("baru", "Loc " + k1, "Diajukan", 3), ((string)sso["data"][0]["keterangan"], (string)sso["data"][0]["locationKiosk"], (string)sso["data"][0]["status_updated_text"], (int)sso["draw"]));
         var user = await User("user", branch);
-        Assert.Equal(new[] { k1 + "A" }, Codes(await List($"loginType=web&userId={user.user_id.ToLower()}&emailUser={user.email.ToUpper()}")));
+        Assert.Equal(new[] { k1 + "A" }, Codes(await List(await As(user), $"loginType=web&emailUser={user.email.ToUpper()}")));
+        var branchless = await User("user");
+        Assert.Empty(Codes(await List(await As(branchless), $"loginType=web&emailUser={branchless.email}")));
         var engineer = await User("engineer", branch);
         await app.CreateClient().PostAsync("svc/Engineers/AddKiosk", Json(new { user_id = engineer.user_id, kd_kiosk = k2 }));
-        Assert.Equal(new[] { k1 + "B" }, Codes(await List($"loginType=web&userId={engineer.user_id}&emailUser={engineer.email}")));
+        Assert.Equal(new[] { k1 + "B" }, Codes(await List(await As(engineer), $"loginType=web&emailUser={engineer.email}")));
 
-        var admin = await User("admin");
-        var page = await List($"loginType=web&userId={admin.user_id}&emailUser={admin.email}&searchValue={k1.ToLower()}&sortColumn=kd_blangko&sortDirection=asc&start=1&length=1");
+        var adminUser = await User("admin");
+        var (admin, who) = (await As(adminUser), $"loginType=web&emailUser={adminUser.email}");
+        var page = await List(admin, $"{who}&searchValue={k1.ToLower()}&sortColumn=kd_blangko&sortDirection=asc&start=1&length=1");
         Assert.Equal(2, (int)page["recordsFiltered"]);
         Assert.True((int)page["recordsTotal"] >= 2);
         Assert.Equal(new[] { k1 + "B" }, Codes(page));
+        Assert.Equal(new[] { k1 + "B", k1 + "A" }, Codes(await List(admin, $"{who}&searchValue={k1}&sortColumn=pengajuan_at_text&sortDirection=asc")));
 
-        var broken = await c.GetAsync("svc/UlangCetak/GetDataPaging?loginType=web");
+        var broken = await admin.GetAsync("svc/UlangCetak/GetDataPaging?loginType=web");
         Assert.Equal(HttpStatusCode.InternalServerError, broken.StatusCode);
         Assert.Equal("Terjadi kesalahan internal pada server.", (string)(await Read(broken))["message"]);
     }
@@ -144,20 +158,26 @@ public class UlangCetakTests(AppFixture app)
     public async Task Verification_queue_lists_and_counts_pending_forms_in_scope()
     {
         var (parent, branch, k1, k2) = await Branches();
-        var pending = await Row(k1, k1 + "A", 2, 2);
+        var pending = await Row(k1, k1 + "A", 2, 2, at: new DateTime(2026, 2, 1));
         var decided = await Row(k1, k1 + "D", 2, 3);
-        await Row(k2, k1 + "B", 2, 2);
-        Task<JToken> List(string q) => Get("svc/PermintaanVerifikasi/GetDataPaging?" + q + "&start=0&length=10");
+        await Row(k2, k1 + "B", 2, 2, at: new DateTime(2026, 1, 2));
+        async Task<JToken> List(HttpClient by, string q) => await Read(await by.GetAsync("svc/PermintaanVerifikasi/GetDataPaging?" + q + "&start=0&length=10"));
 
-        var sso = await List($"loginType=SSO&kantorId={branch.ToLower()}");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await c.GetAsync($"svc/PermintaanVerifikasi/GetDataPaging?loginType=SSO&kantorId={branch}")).StatusCode);
+        var token = await app.ClientAs("user");
+        var sso = await List(token, $"loginType=SSO&kantorId={branch.ToLower()}");
         Assert.Equal(new[] { k1 + "A" }, Codes(sso));
         Assert.Equal(("Loc " + k1, k1, "Diajukan"), ((string)sso["data"][0]["locationKiosk"], (string)sso["data"][0]["kd_kiosk"], (string)sso["data"][0]["status_updated_text"]));
         Assert.NotEqual("", (string)sso["data"][0]["created_at_text"]);
         var user = await User("user", parent);
-        Assert.Equal(new[] { k1 + "A" }, Codes(await List($"loginType=web&userId={user.user_id}&emailUser={user.email}")));
+        Assert.Equal(new[] { k1 + "A" }, Codes(await List(await As(user), $"loginType=web&emailUser={user.email}")));
+        var branchless = await User("user");
+        Assert.Empty(Codes(await List(await As(branchless), $"loginType=web&emailUser={branchless.email}")));
         var admin = await User("sa");
-        Assert.Equal(new[] { k1 + "B", k1 + "A" }, Codes(await List($"loginType=web&userId={admin.user_id}&emailUser={admin.email}&searchValue={k1}")));
-        Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("svc/PermintaanVerifikasi/GetDataPaging")).StatusCode);
+        var who = $"loginType=web&emailUser={admin.email}&searchValue={k1}";
+        Assert.Equal(new[] { k1 + "B", k1 + "A" }, Codes(await List(await As(admin), who)));
+        Assert.Equal(new[] { k1 + "B", k1 + "A" }, Codes(await List(await As(admin), who + "&sortColumn=pengajuan_at_text&sortDirection=asc")));
+        Assert.Equal(HttpStatusCode.BadRequest, (await token.GetAsync("svc/PermintaanVerifikasi/GetDataPaging")).StatusCode);
 
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{parent}"))["count"]);
         Assert.Equal(1, (int)(await Get($"svc/PermintaanVerifikasi/HasPendingData/{branch.ToLower()}"))["count"]);
@@ -213,23 +233,29 @@ public class UlangCetakTests(AppFixture app)
     public async Task Report_lists_requests_by_status_and_location_in_the_callers_kiosks()
     {
         var (parent, branch, k1, k2) = await Branches();
-        await Row(k1, k1 + "A", 2, 2);
-        await Row(k1, k1 + "E", 2, 3);
+        await Row(k1, k1 + "A", 2, 2, at: new DateTime(2026, 2, 1));
+        await Row(k1, k1 + "E", 2, 3, at: new DateTime(2026, 1, 2));
         await Row(k2, k1 + "B", 2, 4);
-        Task<JToken> List(string q) => Get($"svc/ReportUlangCetak/GetDataPaging?{q}&start=0&length=10&searchValue={k1}");
+        string Url(string q) => $"svc/ReportUlangCetak/GetDataPaging?{q}&start=0&length=10&searchValue={k1}";
+        async Task<JToken> List(HttpClient by, string q) => await Read(await by.GetAsync(Url(q)));
 
-        var admin = await User("admin");
-        var who = $"loginType=web&userId={admin.user_id}&emailUser={admin.email}";
-        Assert.Equal(3, (int)(await List(who))["recordsFiltered"]);
-        var approved = await List(who + "&status=3");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await c.GetAsync(Url($"loginType=sso&userId={parent}"))).StatusCode);
+        var adminUser = await User("admin");
+        var (admin, who) = (await As(adminUser), $"loginType=web&emailUser={adminUser.email}");
+        Assert.Equal(3, (int)(await List(admin, who))["recordsFiltered"]);
+        var approved = await List(admin, who + "&status=3");
         Assert.Equal(new[] { k1 + "E" }, Codes(approved));
         Assert.Equal(($"Loc {k1} - {k1}", "Disetujui"), ((string)approved["data"][0]["locationKiosk"], (string)approved["data"][0]["status_updated_text"]));
-        Assert.Equal(new[] { k1 + "B" }, Codes(await List(who + $"&location={k2}")));
+        Assert.Equal(new[] { k1 + "B" }, Codes(await List(admin, who + $"&location={k2}")));
+        var unsorted = await admin.GetAsync(Url(who + "&sortColumn=kd_blangko"));
+        Assert.Equal((HttpStatusCode.BadRequest, new NullReferenceException().Message), (unsorted.StatusCode, Text(unsorted)));
         var user = await User("user", branch);
-        Assert.Equal(new[] { k1 + "E", k1 + "A" }, Codes(await List($"loginType=web&userId={user.user_id}&emailUser={user.email}")));
-        Assert.Equal(new[] { k1 + "E", k1 + "A" }, Codes(await List($"loginType=sso&userId={parent}")));
-        Assert.Equal(3, (int)(await List($"userId={(await User("verifikator")).user_id}"))["recordsFiltered"]);
-        Assert.Equal(HttpStatusCode.BadRequest, (await c.GetAsync("svc/ReportUlangCetak/GetDataPaging?userId=NOPE")).StatusCode);
+        Assert.Equal(new[] { k1 + "E", k1 + "A" }, Codes(await List(await As(user), $"loginType=web&emailUser={user.email}")));
+        Assert.Equal(new[] { k1 + "E", k1 + "A" }, Codes(await List(await As(user), $"loginType=web&emailUser={user.email}&sortColumn=pengajuan_at_text&sortDirection=asc")));
+        var branchless = await User("user");
+        Assert.Equal(0, (int)(await List(await As(branchless), $"loginType=web&emailUser={branchless.email}"))["recordsFiltered"]);
+        Assert.Equal(new[] { k1 + "E", k1 + "A" }, Codes(await List(admin, $"loginType=sso&userId={parent}")));
+        Assert.Equal(3, (int)(await List(await As(await User("verifikator")), "loginType=web"))["recordsFiltered"]);
     }
 
     // The tests below call the Veldavia stand-in (127.0.0.1:5080) with its seeded triples.
