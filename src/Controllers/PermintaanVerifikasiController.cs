@@ -30,6 +30,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet("GetDataPaging")]
+        [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
         public async Task<IActionResult> GetDataPaging([FromQuery] DataTablePagingTypeLoginViewModel param)
         {
             try
@@ -64,7 +65,8 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
-                    var user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == param.userId && m.email == param.emailUser);
+                    var userId = User.FindFirst("user_id")?.Value ?? "";
+                    var user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == userId && m.email == param.emailUser);
                     if (user != null)
                     {
                         if (user.role.ToLower() == "admin" || user.role.ToLower() == "sa")
@@ -78,7 +80,7 @@ namespace SignalBroker.Controllers
                                     group_kiosk => group_kiosk.kd_kiosk,
                                     kiosk => kiosk.kd_kiosk,
                                     (group_kiosk, kiosk) => new { ACCESS_GROUP_KIOSK = group_kiosk, KIOSK = kiosk })
-                                .Where(m => m.ACCESS_GROUP_KIOSK.user_id.ToUpper() == param.userId.ToUpper());
+                                .Where(m => m.ACCESS_GROUP_KIOSK.user_id.ToUpper() == userId.ToUpper());
 
                             foreach (var group_kiosk in query)
                             {
@@ -97,7 +99,7 @@ namespace SignalBroker.Controllers
                         }
                         else
                         {
-                            var branch = await _context.BRANCHes.FirstOrDefaultAsync(m => m.branch_id.ToUpper() == user.branch_id.ToUpper());
+                            var branch = await _context.BRANCHes.FirstOrDefaultAsync(m => m.branch_id.ToUpper() == (user.branch_id ?? "").ToUpper());
                             if (branch != null)
                             {
                                 if (branch.branch_type == 1)
@@ -208,19 +210,19 @@ namespace SignalBroker.Controllers
                             data = sortAscending ? data.OrderBy(d => d.tahun).ToList() : data.OrderByDescending(d => d.tahun).ToList();
                             break;
                         case "pengajuan_at_text":
-                            data = sortAscending ? data.OrderBy(d => d.pengajuan_at_text).ToList() : data.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                            data = sortAscending ? data.OrderBy(d => d.pengajuan_at).ToList() : data.OrderByDescending(d => d.pengajuan_at).ToList();
                             break;
                         case "pengajuan_by":
                             data = sortAscending ? data.OrderBy(d => d.pengajuan_by).ToList() : data.OrderByDescending(d => d.pengajuan_by).ToList();
                             break;
                         case "verifikator_at_text":
-                            data = sortAscending ? data.OrderBy(d => d.verifikator_at_text).ToList() : data.OrderByDescending(d => d.verifikator_at_text).ToList();
+                            data = sortAscending ? data.OrderBy(d => d.verifikator_at).ToList() : data.OrderByDescending(d => d.verifikator_at).ToList();
                             break;
                         case "verifikator_by":
                             data = sortAscending ? data.OrderBy(d => d.verifikator_by).ToList() : data.OrderByDescending(d => d.verifikator_by).ToList();
                             break;
                         default:
-                            data = data.OrderByDescending(d => d.updated_at_text).ToList();
+                            data = data.OrderByDescending(d => d.updated_at).ToList();
                             break;
                     }
                 }
@@ -303,6 +305,10 @@ namespace SignalBroker.Controllers
             var kd_kiosk = string.Empty;
 
             var dataUlangCetak = await _context.ULANG_CETAKs.Where(x => x.id == param.id).FirstOrDefaultAsync();
+            if (dataUlangCetak == null)
+            {
+                return NotFound("Data tidak ditemukan");
+            }
             var branchInfo = await _context.BRANCHes.FirstOrDefaultAsync(x => x.branch_id.ToUpper() == param.kantor_id.ToUpper());
             if (branchInfo != null)
             {
@@ -411,6 +417,11 @@ namespace SignalBroker.Controllers
                                     responseResult = respAPIVeldavia.error;
                                 }
                             }
+                        }
+                        else
+                        {
+                            errorMessage = "Permohonan Kode Blangko " + dataUlangCetak.kd_blangko + " Gagal. Response Api VELDAVIA tidak berhasil";
+                            return BadRequest(errorMessage);
                         }
 
                     }
@@ -607,6 +618,10 @@ namespace SignalBroker.Controllers
                             responseResult = respAPIVeldavia.error;
                         }
                     }
+                    else
+                    {
+                        return BadRequest("Response API VELDAVIA : response gagal");
+                    }
 
                 }
             }
@@ -727,6 +742,7 @@ namespace SignalBroker.Controllers
             else
             {
                 errorMessage = "Data tidak ditemukan";
+                return NotFound(errorMessage);
             }
 
             return Ok(errorMessage);

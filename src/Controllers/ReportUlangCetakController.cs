@@ -15,6 +15,7 @@ namespace SignalBroker.Controllers
 {
     [Route("svc/[controller]")]
     [ApiController]
+    [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
     public class ReportUlangCetakController : ControllerBase
     {
         private readonly SignalDataContext? _context;
@@ -60,9 +61,10 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
+                    var userId = User.FindFirst("user_id")?.Value ?? "";
                     if (!String.IsNullOrEmpty(param.emailUser))
                     {
-                        var userIds = param.userId.ToUpper();
+                        var userIds = userId.ToUpper();
                         var user = await _context.USERs.Where(m => m.user_id.ToUpper() == userIds && m.email.ToLower() == param.emailUser.ToLower()).FirstOrDefaultAsync();
                         if (user != null)
                         {
@@ -100,15 +102,15 @@ namespace SignalBroker.Controllers
                             else
                             {
                                 var branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
-                                if (branch.branch_type == 1)
+                                if (branch?.branch_type == 1)
                                 {
                                     userKiosks = await _context.KIOSKs.ToListAsync();
                                 }
-                                else if (branch.branch_type == 2)
+                                else if (branch?.branch_type == 2)
                                 {
                                     userKiosks = await _context.KIOSKs.Where(k => _context.BRANCHes.Where(b => b.parent_id == branchUser).Select(b => b.branch_id).Contains(k.branch_id)).ToListAsync();
                                 }
-                                else if (branch.branch_type == 3)
+                                else if (branch?.branch_type == 3)
                                 {
                                     userKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync();
                                 }
@@ -117,7 +119,7 @@ namespace SignalBroker.Controllers
                     }
                     else
                     {
-                        var user = await _context.USERs.Where(m => m.user_id == param.userId).FirstOrDefaultAsync();
+                        var user = await _context.USERs.Where(m => m.user_id == userId).FirstOrDefaultAsync();
                         if (user.role.ToLower() == "verifikator")
                         {
                             userKiosks = await _context.KIOSKs.ToListAsync();
@@ -157,10 +159,13 @@ namespace SignalBroker.Controllers
                     status_updated = b.b.x.status_updated,
                     tahun = b.b.x.tahun,
                     status_updated_text = su?.status,
+                    pengajuan_at = b.b.x.pengajuan_at,
                     pengajuan_at_text = b.b.x.pengajuan_at.HasValue ? b.b.x.pengajuan_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     updated_by = b.b.x.updated_by,
+                    verifikator_at = b.b.x.verifikator_at,
                     verifikator_at_text = b.b.x.verifikator_at.HasValue ? b.b.x.verifikator_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                     created_by = b.b.x.updated_by,
+                    updated_at = b.b.x.updated_at,
                     updated_at_text = b.b.x.updated_at.HasValue ? b.b.x.updated_at.Value.ToString("dd-MMM-yyyy HH:mm:ss") : "",
                 }).OrderByDescending(x => x.id).ToList();
 
@@ -204,7 +209,7 @@ namespace SignalBroker.Controllers
                                 break;
 
                             case "pengajuan_at_text":
-                                data = asc ? data.OrderBy(d => d.pengajuan_at_text).ToList() : data.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                                data = asc ? data.OrderBy(d => d.pengajuan_at).ToList() : data.OrderByDescending(d => d.pengajuan_at).ToList();
                                 break;
 
                             case "created_by":
@@ -212,14 +217,14 @@ namespace SignalBroker.Controllers
                                 break;
 
                             case "verifikator_at_text":
-                                data = asc ? data.OrderBy(d => d.verifikator_at_text).ToList() : data.OrderByDescending(d => d.verifikator_at_text).ToList();
+                                data = asc ? data.OrderBy(d => d.verifikator_at).ToList() : data.OrderByDescending(d => d.verifikator_at).ToList();
                                 break;
 
                             case "updated_by":
                                 data = asc ? data.OrderBy(d => d.updated_by).ToList() : data.OrderByDescending(d => d.updated_by).ToList();
                                 break;
                             default:
-                                data = data.OrderByDescending(d => d.updated_at_text).ToList();
+                                data = data.OrderByDescending(d => d.updated_at).ToList();
                                 break;
                         }
                     }
@@ -243,12 +248,12 @@ namespace SignalBroker.Controllers
                 }
                 catch (Exception ex)
                 {
-                    return BadRequest(ex);
+                    return BadRequest(ex.Message);
                 }
             }
             catch (Exception ex)
             {
-                return BadRequest(ex);
+                return BadRequest(ex.Message);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -29,6 +30,7 @@ namespace SignalBroker.Controllers
         }
 
         [HttpGet("GetDataPaging")]
+        [Authorize(Roles = "sa, admin, user, engineer, verifikator")]
         public async Task<IActionResult> GetDataPaging([FromQuery] DataTablePagingByRoleViewModel param)
         {
             try
@@ -59,7 +61,7 @@ namespace SignalBroker.Controllers
                     }
                 }else
                 {
-                    string userIds = param.userId.ToUpper();
+                    string userIds = (User.FindFirst("user_id")?.Value ?? "").ToUpper();
                     var user = await _context.USERs.Where(m => m.user_id.ToUpper() == userIds && m.email.ToLower() == param.emailUser.ToLower()).FirstOrDefaultAsync();
                     string userRole = user?.role.ToLower() ?? "";
                     string branchUser = user?.branch_id?.ToUpper() ?? "";
@@ -89,16 +91,16 @@ namespace SignalBroker.Controllers
                     {
                         var Branch = await _context.BRANCHes.Where(m => m.branch_id.ToUpper() == branchUser).FirstOrDefaultAsync();
 
-                        if(Branch.branch_type == 1){
+                        if(Branch?.branch_type == 1){
                             ListKiosk = await _context.KIOSKs.ToListAsync();
-                        }else if(Branch.branch_type == 2){
+                        }else if(Branch?.branch_type == 2){
                             ListKiosk = await _context.KIOSKs
                             .Where(k => _context.BRANCHes
                             .Where(b => b.parent_id == branchUser)
                             .Select(b => b.branch_id)
                             .Contains(k.branch_id))
                             .ToListAsync();  
-                        }else if(Branch.branch_type == 3){  
+                        }else if(Branch?.branch_type == 3){  
                             ListKiosk = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchUser).ToListAsync(); 
                         }         
                     }
@@ -196,19 +198,19 @@ namespace SignalBroker.Controllers
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.tahun).ToList() : dataKiosks.OrderByDescending(d => d.tahun).ToList();
                             break;
                         case "pengajuan_at_text":
-                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_at_text).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_at_text).ToList();
+                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_at).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_at).ToList();
                             break;
                         case "pengajuan_by":
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.pengajuan_by).ToList() : dataKiosks.OrderByDescending(d => d.pengajuan_by).ToList();
                             break;
                         case "verifikator_at_text":
-                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_at_text).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_at_text).ToList();
+                            dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_at).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_at).ToList();
                             break;
                         case "verifikator_by":
                             dataKiosks = sortDir ? dataKiosks.OrderBy(d => d.verifikator_by).ToList() : dataKiosks.OrderByDescending(d => d.verifikator_by).ToList();
                             break;
                         default:
-                            dataKiosks = dataKiosks.OrderByDescending(d => d.updated_at_text).ToList();
+                            dataKiosks = dataKiosks.OrderByDescending(d => d.updated_at).ToList();
                             break;
                     }
                 }
@@ -404,12 +406,12 @@ namespace SignalBroker.Controllers
             var password = _options.VeldaviaPassword;
             var accessToken = string.Empty;
 
-            //passing akses handler self sign certificate
+            //akses handler, sertifikat server harus valid
             var handler = new HttpClientHandler();
             handler.ServerCertificateCustomValidationCallback =
-                (sender, cert, chain, sslPolicyErrors) => true;
+                (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             var client = new HttpClient(handler);
-            //end passing 
+            //end akses handler
 
             try
             {
@@ -447,7 +449,7 @@ namespace SignalBroker.Controllers
 
                 handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback =
-                    (sender, cert, chain, sslPolicyErrors) => true;
+                    (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 client = new HttpClient(handler);
 
                 try
@@ -475,6 +477,8 @@ namespace SignalBroker.Controllers
 
                             responseResult = respAPIVeldavia.error;
                         }
+                    }else{
+                        return BadRequest("response gagal. Pengajuan ulang cetak dengan blangko "+param.KodeBlanko+" tidak bisa dilakukan.");
                     }
                 }
                 finally{
@@ -545,12 +549,12 @@ namespace SignalBroker.Controllers
                 var password = _options.VeldaviaPassword;
                 var accessToken = string.Empty;
 
-                //passing akses handler self sign certificate
+                //akses handler, sertifikat server harus valid
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback =
-                    (sender, cert, chain, sslPolicyErrors) => true;
+                    (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 var client = new HttpClient(handler);
-                //end passing 
+                //end akses handler
 
                 try
                 {
@@ -588,7 +592,7 @@ namespace SignalBroker.Controllers
 
                     handler = new HttpClientHandler();
                     handler.ServerCertificateCustomValidationCallback =
-                        (sender, cert, chain, sslPolicyErrors) => true;
+                        (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     client = new HttpClient(handler);
 
                     try
