@@ -13,6 +13,7 @@ namespace SignalBroker.Controllers
 {
     [Route("svc/[controller]")]
     [ApiController]
+    [Authorize(Roles = "sa, admin, user, engineer")]
     public class MaintenanceController : ControllerBase
     {
         private readonly SignalDataContext _context;
@@ -28,6 +29,10 @@ namespace SignalBroker.Controllers
             List<AccessKiosksVm> data = new List<AccessKiosksVm>();
 
             USER? user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == user_id);
+            if (user != null && user.user_id != (HttpContext.User.Identity as ClaimsIdentity)?.FindFirst("user_id")?.Value)
+            {
+                return Forbid();
+            }
             if (user != null)
             {
                 if (user.role == "admin")
@@ -182,6 +187,10 @@ namespace SignalBroker.Controllers
             List<AccessKiosksVm> data = new List<AccessKiosksVm>();
 
             USER? user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == user_id);
+            if (user != null && user.user_id != (HttpContext.User.Identity as ClaimsIdentity)?.FindFirst("user_id")?.Value)
+            {
+                return Forbid();
+            }
             if (user != null)
             {
                 if (user.role.ToLower() == "admin" || user.role.ToLower() == "sa")
@@ -369,7 +378,7 @@ namespace SignalBroker.Controllers
             {
                 // Filtering
                 var search = param.searchValue.ToLower();
-                data = data.Where(x => x.address.ToLower().Contains(search) || x.kd_kiosk.ToLower().Contains(search) || x.province.ToLower().Contains(search) || x.location.ToLower().Contains(search)).ToList();
+                data = data.Where(x => x.address?.ToLower().Contains(search) == true || x.kd_kiosk.ToLower().Contains(search) || x.province?.ToLower().Contains(search) == true || x.location?.ToLower().Contains(search) == true).ToList();
             }
             if (!string.IsNullOrEmpty(param.sortColumn))
             {

@@ -260,16 +260,26 @@ public class KiosksTests(AppFixture app)
         Assert.Equal(only1, Codes(await Get(c, $"svc/Kiosks/AccessKiosks?user_id={region}")));
         Assert.Equal(only1, Codes(await Get(c, $"svc/Kiosks/AccessKiosks?user_id={office}")));
 
-        All(await Get(c, $"svc/Maintenance/Kiosks/{admin.user_id}"));
-        Assert.Equal(only2, Codes(await Get(c, $"svc/Maintenance/Kiosks/{engineer.user_id}")));
-        Assert.Empty(await Get(c, $"svc/Maintenance/Kiosks/{user.user_id}"));
+        // The maintenance lists answer a logged-in user for their own user id (or a branch id).
+        async Task<HttpClient> As(USER u) { var a = app.CreateClient(); a.DefaultRequestHeaders.Authorization = new("Bearer", (string)(await Post(a, "api/Auth/login", new { u.email, password = "x" }))["token"]); return a; }
+        var (asAdmin, asUser, asEngineer, asSa) = (await As(admin), await As(user), await As(engineer), await As(sa));
+        All(await Get(asAdmin, $"svc/Maintenance/Kiosks/{admin.user_id}"));
+        Assert.Equal(only2, Codes(await Get(asEngineer, $"svc/Maintenance/Kiosks/{engineer.user_id}")));
+        Assert.Empty(await Get(asUser, $"svc/Maintenance/Kiosks/{user.user_id}"));
         Assert.Equal(only1, Codes(await Get(c, $"svc/Maintenance/Kiosks/{region}")));
+        Assert.Equal(HttpStatusCode.Forbidden, (await c.GetAsync($"svc/Maintenance/Kiosks/{admin.user_id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.CreateClient().GetAsync($"svc/Maintenance/Kiosks/{region}")).StatusCode);
 
         const string q = "?searchValue=null&sortColumn=kd_kiosk&sortDirection=desc&start=0&length=100";
-        All((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}"))["data"]);
-        Assert.Equal(only2, Codes((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}{q}"))["data"]));
-        Assert.Equal(only1, Codes((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{user.user_id}{q}"))["data"]));
-        var paged = await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}?searchValue={k2.ToLower()}&sortColumn=kd_kiosk&sortDirection=asc&length=5");
+        All((await Get(asSa, $"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}"))["data"]);
+        Assert.Equal(only2, Codes((await Get(asEngineer, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}{q}"))["data"]));
+        Assert.Equal(only1, Codes((await Get(asUser, $"svc/Maintenance/Kiosks/GetDataPaging/{user.user_id}{q}"))["data"]));
+        Assert.Equal(HttpStatusCode.Forbidden, (await asEngineer.GetAsync($"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}")).StatusCode);
+        // A kiosk stored with its code only is passed over by the search, not a failure.
+        var bare = Code("K");
+        await Post(c, "svc/Kiosks", new { kd_kiosk = bare });
+        await Post(c, "svc/Engineers/AddKiosk", new { kd_kiosk = bare, user_id = engineer.user_id });
+        var paged = await Get(asEngineer, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}?searchValue={k2.ToLower()}&sortColumn=kd_kiosk&sortDirection=asc&length=5");
         Assert.Equal(only2, Codes(paged["data"]));
         Assert.Equal(1, (int)paged["recordsFiltered"]);
     }
