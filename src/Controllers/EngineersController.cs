@@ -81,9 +81,9 @@ namespace SignalBroker.Controllers
             }
 
             response.code = 404;
-            response.status = true;
+            response.status = false;
             response.message = "Kiosk already exist";
-            return response;
+            return NotFound(response);
         }
 
         [HttpPost("DeleteKiosk")]
@@ -111,9 +111,9 @@ namespace SignalBroker.Controllers
             }
 
             response.code = 404;
-            response.status = true;
+            response.status = false;
             response.message = "Kiosk not found";
-            return response;
+            return NotFound(response);
         }
 
         [HttpGet("GetDataPaging")]
@@ -174,7 +174,7 @@ namespace SignalBroker.Controllers
                         dataSelect = sortBy ? dataSelect.OrderBy(d => d.status_text).ToList() : dataSelect.OrderByDescending(d => d.status_text).ToList();
                         break;
                     case "created_at_formatted":
-                        dataSelect = sortBy ? dataSelect.OrderBy(d => d.created_at_formatted).ToList() : dataSelect.OrderByDescending(d => d.created_at_formatted).ToList();
+                        dataSelect = sortBy ? dataSelect.OrderBy(d => d.created_at).ToList() : dataSelect.OrderByDescending(d => d.created_at).ToList();
                         break;
                     default:
                         dataSelect = dataSelect.OrderBy(d => d.id).ToList();

@@ -311,15 +311,20 @@ public class KiosksTests(AppFixture app)
         var anon = app.CreateClient();
         var add = new { kd_kiosk = kd, user_id = engineer.user_id, created_by = "lead" };
         Assert.Equal((201, "Create access success"), await Msg(anon, "svc/Engineers/AddKiosk", add));
-        Assert.Equal((404, "Kiosk already exist"), await Msg(anon, "svc/Engineers/AddKiosk", add));
+        async Task<string> Refused(string url, object body) { var r = await anon.PostAsync(url, Json(body)); var b = await Read(r); return $"{(int)r.StatusCode} {b["code"]} {b["status"]} {b["message"]}"; }
+        Assert.Equal("404 404 False Kiosk already exist", await Refused("svc/Engineers/AddKiosk", add));
         var access = (await Get(anon, $"svc/Engineers/ByUserId/{engineer.user_id}")).Single();
         Assert.Equal((kd, "Lobby " + kd, "lead"), ((string)access["kd_kiosk"], (string)access["location"], (string)access["created_by"]));
         Assert.Contains(engineer.email, Codes(await Get(anon, "svc/Engineers"), "email"));
         var grid = await Get(anon, $"svc/Engineers/GetDataPaging?searchValue={engineer.username}&sortColumn=email&sortDirection=asc&length=10");
         Assert.Equal((1, "Aktif"), ((int)grid["recordsFiltered"], (string)grid["data"][0]["status_text"]));
+        var (jan, feb) = (await app.AddUser($"jan-{kd}@kiosk.example", "x", "engineer"), await app.AddUser($"feb-{kd}@kiosk.example", "x", "engineer"));
+        await app.Db(db => db.USERs.Where(u => u.id == jan.id || u.id == feb.id).ExecuteUpdateAsync(s => s.SetProperty(u => u.created_at, u => u.id == jan.id ? new DateTime(2025, 1, 2) : new DateTime(2025, 2, 1))));
+        var byDate = await Get(anon, $"svc/Engineers/GetDataPaging?searchValue={kd.ToLower()}&sortColumn=created_at_formatted&sortDirection=asc&length=10");
+        Assert.Equal(new[] { jan.email, feb.email, engineer.email }, byDate["data"].Select(u => (string)u["email"]));
         var remove = new { id = (int)access["id"], user_id = engineer.user_id };
         Assert.Equal((200, "Delete kiosk success"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
-        Assert.Equal((404, "Kiosk not found"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
+        Assert.Equal("404 404 False Kiosk not found", await Refused("svc/Engineers/DeleteKiosk", remove));
     }
 
     internal static async Task<(int, string)> Msg(HttpClient c, string url, object body)
