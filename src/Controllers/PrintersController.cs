@@ -58,7 +58,7 @@ namespace SignalBroker.Controllers
             }
 
             PRINTER _kiosk = await _context.PRINTERs
-                .FirstOrDefaultAsync(m => m.kd_kiosk == pRINTER.kd_kiosk);
+                .FirstOrDefaultAsync(m => m.id == id && m.kd_kiosk == pRINTER.kd_kiosk);
 
             if (_kiosk == null)
             {
@@ -87,7 +87,7 @@ namespace SignalBroker.Controllers
             }
             catch (DbUpdateConcurrencyException)
             {
-                if (!KIOSKExists(id))
+                if (!PRINTERExists(id))
                 {
                     return NotFound();
                 }
@@ -176,7 +176,7 @@ namespace SignalBroker.Controllers
         [HttpGet("Reset/{id}")]
         public async Task<IActionResult> ResetToner(int id)
         {
-            List<PRINTER> kiosks = await _context.PRINTERs.ToListAsync(); 
+            List<PRINTER> kiosks = await _context.PRINTERs.Where(m => m.id == id).ToListAsync(); 
             foreach (PRINTER item in kiosks)
             { 
                 TONER _toner_black = new TONER();
@@ -241,9 +241,9 @@ namespace SignalBroker.Controllers
             return NoContent();
         }
 
-        private bool KIOSKExists(int id)
+        private bool PRINTERExists(int id)
         {
-            return (_context.KIOSKs?.Any(e => e.id == id)).GetValueOrDefault();
+            return (_context.PRINTERs?.Any(e => e.id == id)).GetValueOrDefault();
         }
 
 

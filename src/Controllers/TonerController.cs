@@ -74,8 +74,8 @@ namespace SignalBroker.Controllers
             {
                 // Any direction other than "asc", in any letter case, sorts in descending order.
                 var ascending = param.sortDirection.ToLower() == "asc";
-                // An unknown column name sorts by id ascending. The formatted date sorts as text,
-                // so "01 Feb" comes before "02 Jan".
+                // An unknown column name sorts by id ascending. The formatted date sorts by the
+                // date it shows, so "02 Jan" comes before "01 Feb".
                 v_tonerFormatted = param.sortColumn switch
                 {
                     "serial_number_before" => ascending ? v_tonerFormatted.OrderBy(d => d.serial_number_before).ToList() : v_tonerFormatted.OrderByDescending(d => d.serial_number_before).ToList(),
@@ -84,7 +84,7 @@ namespace SignalBroker.Controllers
                     "toner_percentage" => ascending ? v_tonerFormatted.OrderBy(d => d.toner_percentage).ToList() : v_tonerFormatted.OrderByDescending(d => d.toner_percentage).ToList(),
                     "color" => ascending ? v_tonerFormatted.OrderBy(d => d.color).ToList() : v_tonerFormatted.OrderByDescending(d => d.color).ToList(),
                     "jumlah_cetak" => ascending ? v_tonerFormatted.OrderBy(d => d.jumlah_cetak).ToList() : v_tonerFormatted.OrderByDescending(d => d.jumlah_cetak).ToList(),
-                    "created_at_formatted" => ascending ? v_tonerFormatted.OrderBy(d => d.created_at_formatted).ToList() : v_tonerFormatted.OrderByDescending(d => d.created_at_formatted).ToList(),
+                    "created_at_formatted" => ascending ? v_tonerFormatted.OrderBy(d => d.created_at).ToList() : v_tonerFormatted.OrderByDescending(d => d.created_at).ToList(),
                     _ => v_tonerFormatted.OrderBy(d => d.id).ToList()
                 };
             }

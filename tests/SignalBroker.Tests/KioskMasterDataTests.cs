@@ -89,7 +89,8 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/Printers/0")).StatusCode);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id = id + 1, kd_kiosk = kd }))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = "NOPE" }))).StatusCode);
+        var other = await Kiosk(c, papers: 1);
+        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = other, printer_name = "P3" }))).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = kd, printer_name = "P2", sn_black = "SB", sn_cyan = "SC", papers_qty = 9 }))).StatusCode);
         Assert.Equal((200, "Update toner success"), await Msg(c, "svc/Printers/UpdateToner", new { kd_kiosk = kd, toner_black = 40, toner_cyan = 30 }));
         Assert.Equal((404, "Kiosk notfound"), await Msg(c, "svc/Printers/UpdateToner", new { kd_kiosk = "NOPE" }));
@@ -100,6 +101,10 @@ public class KioskMasterDataTests(AppFixture app)
         var toners = (await Get(c, "svc/Toner")).Where(t => (string)t["kd_kiosk"] == kd).OrderBy(t => (int)t["id"]).ToList();
         Assert.Equal(new[] { "Black:SB", "Cyan:SC", "Magenta:", "Yellow:" }, toners.Select(t => $"{t["color"]}:{t["serial_number_toner"]}"));
         Assert.All(toners, t => Assert.Equal((100, 0, "P2"), ((int)t["toner_percentage"], (int)t["remaining_toner"], (string)t["printer_name"])));
+        Assert.DoesNotContain(await Get(c, "svc/Toner"), t => (string)t["kd_kiosk"] == other);
+        await app.Db(db => { db.TONERs.AddRange(new TONER { kd_kiosk = kd, serial_number_toner = "JAN", created_at = new DateTime(2025, 1, 2) }, new TONER { kd_kiosk = kd, serial_number_toner = "FEB", created_at = new DateTime(2025, 2, 1) }); return db.SaveChangesAsync(); });
+        var byDate = await Get(c, $"svc/Toner/GetDataPaging/{kd}?searchValue=null&sortColumn=created_at_formatted&sortDirection=asc&length=10");
+        Assert.Equal(new[] { "JAN", "FEB" }, byDate["data"].Take(2).Select(t => (string)t["serial_number_toner"]));
 
         var replace = new { kd_kiosk = kd, gramation = 80, remaining_paper = 5, amount_added = 100, start_kd_blangko = "A1" + kd, end_kd_blangko = "A100", created_by = "tech" };
         Assert.Equal((200, "Replace Papers success"), await Msg(c, "svc/Papers/Replacement", replace));
