@@ -74,6 +74,7 @@ namespace SignalBroker.Controllers
 
                 _context.BRANCHes.Add(newBranch);
                 await _context.SaveChangesAsync();
+                branch = newBranch;
             }
             else
             {
@@ -93,7 +94,7 @@ namespace SignalBroker.Controllers
             }
 
 
-            return CreatedAtAction("GetBRANCH", new { id = bRANCH.id }, bRANCH);
+            return CreatedAtAction("GetBRANCH", new { id = branch.id }, branch);
         }
 
         // POST: svc/Branches/AutoBranch
@@ -118,9 +119,11 @@ namespace SignalBroker.Controllers
                 newBranch.updated_at = DateTime.Now;
                 newBranch.last_updated_at = DateTime.Now;
                 newBranch.created_by = bRANCH.created_by;
+                newBranch.branch_type = bRANCH.branch_type;
 
                 _context.BRANCHes.Add(newBranch);
                 await _context.SaveChangesAsync();
+                branch = newBranch;
             }
             else
             {
@@ -129,11 +132,11 @@ namespace SignalBroker.Controllers
                 await _context.SaveChangesAsync();
 
 
-                return CreatedAtAction("GetBRANCH", new { id = bRANCH.id }, branch);
+                return CreatedAtAction("GetBRANCH", new { id = branch.id }, branch);
             }
 
 
-            return CreatedAtAction("GetBRANCH", new { id = bRANCH.id }, bRANCH);
+            return CreatedAtAction("GetBRANCH", new { id = branch.id }, branch);
         }
 
         private bool BRANCHExists(int id)

@@ -69,6 +69,7 @@ namespace SignalBroker.Controllers
                 };
                 _context.MSFIELDs.Add(new_build);
                 await _context.SaveChangesAsync();
+                _m = new_build;
             }
             else
             {
@@ -82,7 +83,7 @@ namespace SignalBroker.Controllers
             }
 
 
-            return CreatedAtAction("GetMSFIELD", new { id = mSFIELD.id }, mSFIELD);
+            return CreatedAtAction("GetMSFIELD", new { id = _m.id }, _m);
         }
 
         private bool MSFIELDExists(int id)

@@ -67,8 +67,12 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(HttpStatusCode.Created, added.StatusCode);
         var childId = (int)(await Read(added))["id"];
         // Numbered by the database, so the next ordinary insert does not clash.
-        Assert.Equal(HttpStatusCode.Created, (await c.PostAsync("svc/Branches", Json(new { branch_id = code + "N", branch_name = "Next" }))).StatusCode);
+        var next = await c.PostAsync("svc/Branches", Json(new { branch_id = code + "N", branch_name = "Next" }));
+        Assert.Equal(HttpStatusCode.Created, next.StatusCode);
         Assert.Equal(childId + 1, await app.Db(db => db.BRANCHes.Where(b => b.branch_id == code + "N").Select(b => b.id).SingleAsync()));
+        Assert.Equal((childId + 1, $"/svc/Branches/{childId + 1}"), ((int)(await Read(next))["id"], next.Headers.Location.AbsolutePath));
+        var auto = await Read(await c.PostAsync("svc/Branches/AutoBranch", Json(new { branch_id = code + "A", branch_type = 3 })));
+        Assert.Equal(3, (int)(await Get(c, $"svc/Branches/{auto["id"]}"))["branch_type"]);
         Assert.Equal(code, (string)(await Get(c, $"svc/Branches/GetDataById/{childId}"))["parent_id"]);
         var put = await c.PutAsync("svc/Branches/PutDataBranch", Json(new { id = childId, branch_id = code + "C", branch_name = "Child", branch_type = 3 }));
         Assert.Equal("Child", (string)(await Read(put))["branch_name"]);
@@ -120,8 +124,10 @@ public class KioskMasterDataTests(AppFixture app)
     {
         var c = app.CreateClient();
         var key = Code("F");
-        Assert.Equal(HttpStatusCode.Created, (await c.PostAsync("svc/Msfields", Json(new { field_key = key, field_text = "One", seq = 2, status = 1 }))).StatusCode);
+        var created = await c.PostAsync("svc/Msfields", Json(new { field_key = key, field_text = "One", seq = 2, status = 1 }));
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         var id = (int)Find(await Get(c, "svc/Msfields"), "field_key", key)["id"];
+        Assert.Equal((id, $"/svc/Msfields/{id}"), ((int)(await Read(created))["id"], created.Headers.Location.AbsolutePath));
         await c.PostAsync("svc/Msfields", Json(new { id, field_key = key, field_text = "Two", seq = 3, status = 1 }));
         Assert.Equal(("Two", 3), ((string)(await Get(c, $"svc/Msfields/{id}"))["field_text"], (int)(await Get(c, $"svc/Msfields/{id}"))["seq"]));
         Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/Msfields/0")).StatusCode);
