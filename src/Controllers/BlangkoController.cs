@@ -306,7 +306,7 @@ namespace SignalBroker.Controllers
                 return BadRequest();
             }
 
-            BLANGKO? checkeddata = await _context.BLANGKOs.Where(m => m.kd_kiosk == bLANGKO.kd_kiosk && m.kd_blangko == bLANGKO.kd_blangko ).FirstOrDefaultAsync();
+            BLANGKO? checkeddata = await _context.BLANGKOs.Where(m => m.id == id && m.kd_kiosk == bLANGKO.kd_kiosk && m.kd_blangko == bLANGKO.kd_blangko ).FirstOrDefaultAsync();
             if (checkeddata == null)
             {
                 return NotFound();
@@ -335,7 +335,7 @@ namespace SignalBroker.Controllers
 
                 PRINTER printer = await _context.PRINTERs.Where(m => m.kd_kiosk == bLANGKO.kd_kiosk).FirstOrDefaultAsync();
                 var item_printer = printer;
-                item_printer.papers_qty = printer.papers_qty - 1;
+                if (printer != null) item_printer.papers_qty = printer.papers_qty - 1;
                 await _context.SaveChangesAsync();
             }
             catch (DbUpdateConcurrencyException)

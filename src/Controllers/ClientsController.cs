@@ -101,6 +101,10 @@ namespace SignalBroker.Controllers
             if (id != 0)
             {
                 CLIENT client = await _context.CLIENTs.FirstOrDefaultAsync(m => m.id == id);
+                if (client == null)
+                {
+                    return NotFound();
+                }
                 BRANCH branch = await _context.BRANCHes.FirstOrDefaultAsync(m => m.branch_id == client.branch_id);
                 branch_list = await _context.BRANCHes.Where(m => m.status == 1).ToListAsync();
                 client_mode_list = await _context.MSFIELDs.Where(m => m.field_key == "client_mode" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();

@@ -55,7 +55,13 @@ public class BlangkoTests(AppFixture app)
         Assert.Equal(("Rusak", "op1", "op1", 4), (form.description, form.used_by, form.updated_by, papers));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"svc/Blangko/Edit/{id + 1}", Json(edit))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"svc/Blangko/Edit/{id}", Json(new { id, kd_kiosk = kd, kd_blangko = "Z" }))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"svc/Blangko/Edit/{id}", Json(new { id, kd_kiosk = kd, kd_blangko = "B" + kd }))).StatusCode);
+
+        // A kiosk without a printer row has no sheet count to take from.
+        var bare = await Kiosk(client);
+        await Seed.Forms(client, bare, ("A" + bare, 2));
+        var bareId = await app.Db(db => db.BLANGKOs.Where(b => b.kd_blangko == "A" + bare).Select(b => b.id).SingleAsync());
+        Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsync($"svc/Blangko/Edit/{bareId}", Json(new { id = bareId, kd_kiosk = bare, kd_blangko = "A" + bare }))).StatusCode);
     }
 
     [Fact]

@@ -30,6 +30,7 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(id, (int)(await Get(c, $"svc/Clients/kantorid/{branch}")).Single()["id"]);
         Assert.Equal(id, (int)(await Get(c, $"svc/Clients/BranchId/{branch.ToLower()}")).Single()["id"]);
 
+        Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync($"svc/Clients/Properties/{int.MaxValue}")).StatusCode);
         foreach (var (props, owner) in new[] { (await Get(c, $"svc/Clients/Properties/{id}"), branch), (await Get(c, "svc/Clients/Properties/0"), null) })
         {
             Assert.Equal(owner, (string)(props["branch"] as JObject)?["branch_id"]);
