@@ -30,6 +30,7 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(id, (int)(await Get(c, $"svc/Clients/kantorid/{branch}")).Single()["id"]);
         Assert.Equal(id, (int)(await Get(c, $"svc/Clients/BranchId/{branch.ToLower()}")).Single()["id"]);
 
+        Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync($"svc/Clients/Properties/{int.MaxValue}")).StatusCode);
         foreach (var (props, owner) in new[] { (await Get(c, $"svc/Clients/Properties/{id}"), branch), (await Get(c, "svc/Clients/Properties/0"), null) })
         {
             Assert.Equal(owner, (string)(props["branch"] as JObject)?["branch_id"]);
@@ -67,8 +68,12 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(HttpStatusCode.Created, added.StatusCode);
         var childId = (int)(await Read(added))["id"];
         // Numbered by the database, so the next ordinary insert does not clash.
-        Assert.Equal(HttpStatusCode.Created, (await c.PostAsync("svc/Branches", Json(new { branch_id = code + "N", branch_name = "Next" }))).StatusCode);
+        var next = await c.PostAsync("svc/Branches", Json(new { branch_id = code + "N", branch_name = "Next" }));
+        Assert.Equal(HttpStatusCode.Created, next.StatusCode);
         Assert.Equal(childId + 1, await app.Db(db => db.BRANCHes.Where(b => b.branch_id == code + "N").Select(b => b.id).SingleAsync()));
+        Assert.Equal((childId + 1, $"/svc/Branches/{childId + 1}"), ((int)(await Read(next))["id"], next.Headers.Location.AbsolutePath));
+        var auto = await Read(await c.PostAsync("svc/Branches/AutoBranch", Json(new { branch_id = code + "A", branch_type = 3 })));
+        Assert.Equal(3, (int)(await Get(c, $"svc/Branches/{auto["id"]}"))["branch_type"]);
         Assert.Equal(code, (string)(await Get(c, $"svc/Branches/GetDataById/{childId}"))["parent_id"]);
         var put = await c.PutAsync("svc/Branches/PutDataBranch", Json(new { id = childId, branch_id = code + "C", branch_name = "Child", branch_type = 3 }));
         Assert.Equal("Child", (string)(await Read(put))["branch_name"]);
@@ -89,7 +94,8 @@ public class KioskMasterDataTests(AppFixture app)
         Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/Printers/0")).StatusCode);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id = id + 1, kd_kiosk = kd }))).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = "NOPE" }))).StatusCode);
+        var other = await Kiosk(c, papers: 1);
+        Assert.Equal(HttpStatusCode.NotFound, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = other, printer_name = "P3" }))).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await c.PostAsync($"svc/Printers/Edit/{id}", Json(new { id, kd_kiosk = kd, printer_name = "P2", sn_black = "SB", sn_cyan = "SC", papers_qty = 9 }))).StatusCode);
         Assert.Equal((200, "Update toner success"), await Msg(c, "svc/Printers/UpdateToner", new { kd_kiosk = kd, toner_black = 40, toner_cyan = 30 }));
         Assert.Equal((404, "Kiosk notfound"), await Msg(c, "svc/Printers/UpdateToner", new { kd_kiosk = "NOPE" }));
@@ -100,6 +106,10 @@ public class KioskMasterDataTests(AppFixture app)
         var toners = (await Get(c, "svc/Toner")).Where(t => (string)t["kd_kiosk"] == kd).OrderBy(t => (int)t["id"]).ToList();
         Assert.Equal(new[] { "Black:SB", "Cyan:SC", "Magenta:", "Yellow:" }, toners.Select(t => $"{t["color"]}:{t["serial_number_toner"]}"));
         Assert.All(toners, t => Assert.Equal((100, 0, "P2"), ((int)t["toner_percentage"], (int)t["remaining_toner"], (string)t["printer_name"])));
+        Assert.DoesNotContain(await Get(c, "svc/Toner"), t => (string)t["kd_kiosk"] == other);
+        await app.Db(db => { db.TONERs.AddRange(new TONER { kd_kiosk = kd, serial_number_toner = "JAN", created_at = new DateTime(2025, 1, 2) }, new TONER { kd_kiosk = kd, serial_number_toner = "FEB", created_at = new DateTime(2025, 2, 1) }); return db.SaveChangesAsync(); });
+        var byDate = await Get(c, $"svc/Toner/GetDataPaging/{kd}?searchValue=null&sortColumn=created_at_formatted&sortDirection=asc&length=10");
+        Assert.Equal(new[] { "JAN", "FEB" }, byDate["data"].Take(2).Select(t => (string)t["serial_number_toner"]));
 
         var replace = new { kd_kiosk = kd, gramation = 80, remaining_paper = 5, amount_added = 100, start_kd_blangko = "A1" + kd, end_kd_blangko = "A100", created_by = "tech" };
         Assert.Equal((200, "Replace Papers success"), await Msg(c, "svc/Papers/Replacement", replace));
@@ -115,8 +125,10 @@ public class KioskMasterDataTests(AppFixture app)
     {
         var c = app.CreateClient();
         var key = Code("F");
-        Assert.Equal(HttpStatusCode.Created, (await c.PostAsync("svc/Msfields", Json(new { field_key = key, field_text = "One", seq = 2, status = 1 }))).StatusCode);
+        var created = await c.PostAsync("svc/Msfields", Json(new { field_key = key, field_text = "One", seq = 2, status = 1 }));
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         var id = (int)Find(await Get(c, "svc/Msfields"), "field_key", key)["id"];
+        Assert.Equal((id, $"/svc/Msfields/{id}"), ((int)(await Read(created))["id"], created.Headers.Location.AbsolutePath));
         await c.PostAsync("svc/Msfields", Json(new { id, field_key = key, field_text = "Two", seq = 3, status = 1 }));
         Assert.Equal(("Two", 3), ((string)(await Get(c, $"svc/Msfields/{id}"))["field_text"], (int)(await Get(c, $"svc/Msfields/{id}"))["seq"]));
         Assert.Equal(HttpStatusCode.NotFound, (await c.GetAsync("svc/Msfields/0")).StatusCode);

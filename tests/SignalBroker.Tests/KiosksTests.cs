@@ -260,16 +260,26 @@ public class KiosksTests(AppFixture app)
         Assert.Equal(only1, Codes(await Get(c, $"svc/Kiosks/AccessKiosks?user_id={region}")));
         Assert.Equal(only1, Codes(await Get(c, $"svc/Kiosks/AccessKiosks?user_id={office}")));
 
-        All(await Get(c, $"svc/Maintenance/Kiosks/{admin.user_id}"));
-        Assert.Equal(only2, Codes(await Get(c, $"svc/Maintenance/Kiosks/{engineer.user_id}")));
-        Assert.Empty(await Get(c, $"svc/Maintenance/Kiosks/{user.user_id}"));
+        // The maintenance lists answer a logged-in user for their own user id (or a branch id).
+        async Task<HttpClient> As(USER u) { var a = app.CreateClient(); a.DefaultRequestHeaders.Authorization = new("Bearer", (string)(await Post(a, "api/Auth/login", new { u.email, password = "x" }))["token"]); return a; }
+        var (asAdmin, asUser, asEngineer, asSa) = (await As(admin), await As(user), await As(engineer), await As(sa));
+        All(await Get(asAdmin, $"svc/Maintenance/Kiosks/{admin.user_id}"));
+        Assert.Equal(only2, Codes(await Get(asEngineer, $"svc/Maintenance/Kiosks/{engineer.user_id}")));
+        Assert.Empty(await Get(asUser, $"svc/Maintenance/Kiosks/{user.user_id}"));
         Assert.Equal(only1, Codes(await Get(c, $"svc/Maintenance/Kiosks/{region}")));
+        Assert.Equal(HttpStatusCode.Forbidden, (await c.GetAsync($"svc/Maintenance/Kiosks/{admin.user_id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.CreateClient().GetAsync($"svc/Maintenance/Kiosks/{region}")).StatusCode);
 
         const string q = "?searchValue=null&sortColumn=kd_kiosk&sortDirection=desc&start=0&length=100";
-        All((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}"))["data"]);
-        Assert.Equal(only2, Codes((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}{q}"))["data"]));
-        Assert.Equal(only1, Codes((await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{user.user_id}{q}"))["data"]));
-        var paged = await Get(c, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}?searchValue={k2.ToLower()}&sortColumn=kd_kiosk&sortDirection=asc&length=5");
+        All((await Get(asSa, $"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}"))["data"]);
+        Assert.Equal(only2, Codes((await Get(asEngineer, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}{q}"))["data"]));
+        Assert.Equal(only1, Codes((await Get(asUser, $"svc/Maintenance/Kiosks/GetDataPaging/{user.user_id}{q}"))["data"]));
+        Assert.Equal(HttpStatusCode.Forbidden, (await asEngineer.GetAsync($"svc/Maintenance/Kiosks/GetDataPaging/{sa.user_id}{q}")).StatusCode);
+        // A kiosk stored with its code only is passed over by the search, not a failure.
+        var bare = Code("K");
+        await Post(c, "svc/Kiosks", new { kd_kiosk = bare });
+        await Post(c, "svc/Engineers/AddKiosk", new { kd_kiosk = bare, user_id = engineer.user_id });
+        var paged = await Get(asEngineer, $"svc/Maintenance/Kiosks/GetDataPaging/{engineer.user_id}?searchValue={k2.ToLower()}&sortColumn=kd_kiosk&sortDirection=asc&length=5");
         Assert.Equal(only2, Codes(paged["data"]));
         Assert.Equal(1, (int)paged["recordsFiltered"]);
     }
@@ -301,15 +311,20 @@ public class KiosksTests(AppFixture app)
         var anon = app.CreateClient();
         var add = new { kd_kiosk = kd, user_id = engineer.user_id, created_by = "lead" };
         Assert.Equal((201, "Create access success"), await Msg(anon, "svc/Engineers/AddKiosk", add));
-        Assert.Equal((404, "Kiosk already exist"), await Msg(anon, "svc/Engineers/AddKiosk", add));
+        async Task<string> Refused(string url, object body) { var r = await anon.PostAsync(url, Json(body)); var b = await Read(r); return $"{(int)r.StatusCode} {b["code"]} {b["status"]} {b["message"]}"; }
+        Assert.Equal("404 404 False Kiosk already exist", await Refused("svc/Engineers/AddKiosk", add));
         var access = (await Get(anon, $"svc/Engineers/ByUserId/{engineer.user_id}")).Single();
         Assert.Equal((kd, "Lobby " + kd, "lead"), ((string)access["kd_kiosk"], (string)access["location"], (string)access["created_by"]));
         Assert.Contains(engineer.email, Codes(await Get(anon, "svc/Engineers"), "email"));
         var grid = await Get(anon, $"svc/Engineers/GetDataPaging?searchValue={engineer.username}&sortColumn=email&sortDirection=asc&length=10");
         Assert.Equal((1, "Aktif"), ((int)grid["recordsFiltered"], (string)grid["data"][0]["status_text"]));
+        var (jan, feb) = (await app.AddUser($"jan-{kd}@kiosk.example", "x", "engineer"), await app.AddUser($"feb-{kd}@kiosk.example", "x", "engineer"));
+        await app.Db(db => db.USERs.Where(u => u.id == jan.id || u.id == feb.id).ExecuteUpdateAsync(s => s.SetProperty(u => u.created_at, u => u.id == jan.id ? new DateTime(2025, 1, 2) : new DateTime(2025, 2, 1))));
+        var byDate = await Get(anon, $"svc/Engineers/GetDataPaging?searchValue={kd.ToLower()}&sortColumn=created_at_formatted&sortDirection=asc&length=10");
+        Assert.Equal(new[] { jan.email, feb.email, engineer.email }, byDate["data"].Select(u => (string)u["email"]));
         var remove = new { id = (int)access["id"], user_id = engineer.user_id };
         Assert.Equal((200, "Delete kiosk success"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
-        Assert.Equal((404, "Kiosk not found"), await Msg(anon, "svc/Engineers/DeleteKiosk", remove));
+        Assert.Equal("404 404 False Kiosk not found", await Refused("svc/Engineers/DeleteKiosk", remove));
     }
 
     [Fact]
