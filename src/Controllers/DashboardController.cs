@@ -290,9 +290,9 @@ public class DashboardController : ControllerBase
         DashboardDataViewModel data = new DashboardDataViewModel();
         // The count and the date below both cover only branch_type 3.
         data.total_kantah = _context.BRANCHes.OrderByDescending(x=>x.created_at).Where(x => x.branch_type == 3).Count();
-        // A null created_at on the newest row would fail in Value.ToString. If there are no rows,
-        // the result is null.
-        data.tgl_akhir_dibuat_kantah = _context.BRANCHes.OrderByDescending(x=>x.created_at).Where(x => x.branch_type == 3)?.Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault(); 
+        // Branches without a created_at (PostgreSQL sorts them first) are passed over. If there
+        // are no rows, the result is null.
+        data.tgl_akhir_dibuat_kantah = _context.BRANCHes.OrderByDescending(x=>x.created_at).Where(x => x.branch_type == 3 && x.created_at != null)?.Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault(); 
 
         // Sorting has no effect on the count.
         data.total_kiosk = _context.KIOSKs.OrderByDescending(x=>x.created_at).Count();

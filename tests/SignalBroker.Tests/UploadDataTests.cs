@@ -38,7 +38,7 @@ public class UploadDataTests(AppFixture app)
             ("Print", new { id, kd_kiosk = tag, no_blangko = tag, no_certificate = tag, created_at = at, is_deleted = true }, "1 user berhasil dimasukkan ke print."),
             ("Kiosk", new { id, kd_kiosk = tag, province = "Bali" }, "1 berhasil dimasukkan."),
             ("Branches", new { id, branch_id = tag, branch_name = "Cabang", branch_type = 2 }, "1 berhasil dimasukkan."),
-            ("Downtime", new { id, downtime_id = tag, kd_kiosk = tag, created_date = "2026-03-01", start_time = at }, "1 user berhasil dimasukkan ke print."),
+            ("Downtime", new { id, downtime_id = tag, kd_kiosk = tag, status = "Closed", created_date = "2026-03-01", start_time = at }, "1 user berhasil dimasukkan ke print."),
             ("Verification", new { id, transaction_id = tag, kd_kiosk = tag, client_id = tag, status = 1, created_at = at }, "1 verification berhasil dimasukkan."),
             ("Users", new { id, user_id = tag, username = tag, email = tag + "@kiosk.example", role = "admin", status = 1, cxtid = "CX" + tag, password = BCrypt.Net.BCrypt.HashPassword("rahasia") }, "1 user berhasil dimasukkan."),
         };
