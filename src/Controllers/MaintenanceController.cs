@@ -29,7 +29,7 @@ namespace SignalBroker.Controllers
             List<AccessKiosksVm> data = new List<AccessKiosksVm>();
 
             USER? user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == user_id);
-            if (user != null && user.user_id != (HttpContext.User.Identity as ClaimsIdentity)?.FindFirst("user_id")?.Value)
+            if (user != null && user.user_id != User.FindFirstValue("user_id"))
             {
                 return Forbid();
             }
@@ -187,7 +187,7 @@ namespace SignalBroker.Controllers
             List<AccessKiosksVm> data = new List<AccessKiosksVm>();
 
             USER? user = await _context.USERs.FirstOrDefaultAsync(m => m.user_id == user_id);
-            if (user != null && user.user_id != (HttpContext.User.Identity as ClaimsIdentity)?.FindFirst("user_id")?.Value)
+            if (user != null && user.user_id != User.FindFirstValue("user_id"))
             {
                 return Forbid();
             }

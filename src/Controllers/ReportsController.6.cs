@@ -112,7 +112,8 @@ namespace SignalBroker.Controllers
                 {
                     // Each pass queries from the current StartDate through now and keeps the rows
                     // before the next pass's start, so no row is added twice.
-                    var getVerifDetailById = ReportService.ListData_VerificationDetails(db, StartDate, endDate).Where(x => x.id == id && x.transaction_date < GetNextDateBasedOnParams("monthly", StartDate.Date)).ToList();
+                    var nextStartDate = GetNextDateBasedOnParams("monthly", StartDate.Date);
+                    var getVerifDetailById = ReportService.ListData_VerificationDetails(db, StartDate, endDate).Where(x => x.id == id && x.transaction_date < nextStartDate).ToList();
                     if (getVerifDetailById != null)
                     {
                         var groupedData = getVerifDetailById
@@ -130,7 +131,7 @@ namespace SignalBroker.Controllers
                     }
                     // An unrecognised period name here would return today, which never passes
                     // now, so the loop would not end.
-                    StartDate = GetNextDateBasedOnParams("monthly", StartDate.Date);
+                    StartDate = nextStartDate;
                     result.data = filteredData;
                 }
 
