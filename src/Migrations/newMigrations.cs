@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 #nullable disable
+// ReSharper disable InconsistentNaming
 
 namespace SignalBroker.Migrations
 {
