@@ -45,9 +45,9 @@ namespace SignalBroker.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamReader = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamReader = new StreamWriter(cryptoStream))
                         {
                             streamReader.Write(content.plain_text);
                         }
@@ -104,9 +104,9 @@ namespace SignalBroker.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamReader = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamReader = new StreamWriter(cryptoStream))
                         {
                             streamReader.Write(jsonQR);
                         }
@@ -151,9 +151,9 @@ namespace SignalBroker.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return Ok(streamReader.ReadToEnd());
                         }
@@ -191,9 +191,9 @@ namespace SignalBroker.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             string jsonQR = streamReader.ReadToEnd();
 

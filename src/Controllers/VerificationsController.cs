@@ -58,8 +58,8 @@ namespace SignalBroker.Controllers
                 ICryptoTransform encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
 
                 using MemoryStream memoryStream = new MemoryStream();
-                using CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write);
-                using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                using CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
+                using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                 {
                     streamWriter.Write(_data);
                 }
