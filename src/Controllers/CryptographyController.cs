@@ -47,9 +47,9 @@ namespace SignalBroker.Controllers
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamReader = new StreamWriter(cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
-                            streamReader.Write(content.plain_text);
+                            streamWriter.Write(content.plain_text);
                         }
 
                         array = memoryStream.ToArray();
@@ -68,8 +68,8 @@ namespace SignalBroker.Controllers
         {
             ResponseCrypto res = new ResponseCrypto();
 
-            var sid = await _db.CLIENTs.Where(m => m.client_id == content.client_id && m.status == 1).FirstOrDefaultAsync();
-            if (sid == null)
+            var client = await _db.CLIENTs.Where(m => m.client_id == content.client_id && m.status == 1).FirstOrDefaultAsync();
+            if (client == null)
             {
                 res.code = 401;
                 res.message = "Client Notfound";
@@ -106,9 +106,9 @@ namespace SignalBroker.Controllers
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamReader = new StreamWriter(cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
-                            streamReader.Write(jsonQR);
+                            streamWriter.Write(jsonQR);
                         }
 
                         array = memoryStream.ToArray();
@@ -120,8 +120,8 @@ namespace SignalBroker.Controllers
 
             VERIFICATION verification = new VERIFICATION();
             verification.transaction_id = qr.transaction_id;
-            verification.branch_id = sid.branch_id;
-            verification.client_id = sid.client_id;
+            verification.branch_id = client.branch_id;
+            verification.client_id = client.client_id;
             verification.pic = content.plain_text.nama.Trim();
             verification.cipher_text = cipherText;
             verification.status = 1;
@@ -168,8 +168,8 @@ namespace SignalBroker.Controllers
         {
             ResponseCrypto res = new ResponseCrypto();
             
-            var sid = await _db.CLIENTs.Where(m => m.client_id == content.client_id && m.status == 1).FirstOrDefaultAsync();
-            if (sid == null)
+            var client = await _db.CLIENTs.Where(m => m.client_id == content.client_id && m.status == 1).FirstOrDefaultAsync();
+            if (client == null)
             {
                 res.code = 401;
                 res.message = "Client Notfound";
