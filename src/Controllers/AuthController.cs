@@ -54,7 +54,6 @@ namespace SignalBroker.Controllers
 
             if (isMatch)
             {
-                var secretbyte = _config["Jwt:Key"];
                 var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_config["Jwt:Key"]));
                 var credential = new SigningCredentials(key, SecurityAlgorithms.HmacSha256);
 
@@ -69,16 +68,14 @@ namespace SignalBroker.Controllers
 
                 var _issuer = _config["Jwt:Issuer"];
                 var _audience = _config["Jwt:Audience"];
-                var _claims = claims;
                 var _expires = DateTime.Now.AddMinutes(60);
-                var _signingCredentials = credential;
 
                 var token = new JwtSecurityToken(issuer: _issuer, 
                                                 audience: _audience, 
-                                                claims: _claims, 
+                                                claims: claims, 
                                                 notBefore: null,
                                                 expires: _expires,
-                                                signingCredentials: _signingCredentials);
+                                                signingCredentials: credential);
 
                 var strtoken = new JwtSecurityTokenHandler().WriteToken(token);
 
