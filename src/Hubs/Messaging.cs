@@ -93,9 +93,9 @@ public class Messaging : Hub
     {
         string id = Context.ConnectionId;
         var client = await _db.CLIENTs.Where(m => m.connection_id == id).FirstOrDefaultAsync();
-        var cLIENT = await _db.CLIENTs.Where(m => m.branch_id == client.branch_id && m.group_id == client.group_id && m.client_mode == "WEB" && m.connection_status == "Connected" ).ToListAsync();
+        var clients = await _db.CLIENTs.Where(m => m.branch_id == client.branch_id && m.group_id == client.group_id && m.client_mode == "WEB" && m.connection_status == "Connected" ).ToListAsync();
 
-        foreach (var item in cLIENT)
+        foreach (var item in clients)
         {
             await Clients.Client(item.connection_id).SendAsync("RecievePong", "Connected");
         }
@@ -117,9 +117,9 @@ public class Messaging : Hub
     {
         string id = Context.ConnectionId;
         var client = await _db.CLIENTs.Where(m => m.connection_id == id && m.connection_status=="Connected").FirstOrDefaultAsync();
-        var cLIENT=await _db.CLIENTs.Where(m=> m.branch_id == client.branch_id && m.group_id == client.group_id && m.connection_status == "Connected").ToListAsync();
+        var clients=await _db.CLIENTs.Where(m=> m.branch_id == client.branch_id && m.group_id == client.group_id && m.connection_status == "Connected").ToListAsync();
 
-        foreach ( var item in cLIENT )
+        foreach ( var item in clients )
         {
             if(item.client_type=="EKTP-READER")
                 await Clients.Client(item.connection_id).SendAsync("ScanMode", message);
