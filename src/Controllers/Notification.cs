@@ -52,9 +52,9 @@ namespace SignalBroker.Controllers
             var qrCode = new QRCode(qrCodeData);
 
             var qrCodeImage = qrCode.GetGraphic(60);
-            var qrcode = qrCodeImage.BitmapToByteArray();
+            var qrBytes = qrCodeImage.BitmapToByteArray();
 
-            string imgBase64 = string.Format("data:image/png;base64,{0}", Convert.ToBase64String(qrcode));
+            string imgBase64 = string.Format("data:image/png;base64,{0}", Convert.ToBase64String(qrBytes));
 
             _hubContext.Clients.All.SendAsync("GenerateQR", imgBase64);
 
@@ -73,10 +73,10 @@ namespace SignalBroker.Controllers
                 transaction.closed_at = DateTime.Now;
                 await _db.SaveChangesAsync();
 
-                var user = await _db.CLIENTs.Where(m => m.client_id == transaction.client_id).FirstOrDefaultAsync();
+                var client = await _db.CLIENTs.Where(m => m.client_id == transaction.client_id).FirstOrDefaultAsync();
 
-                var clientList = await _db.CLIENTs.Where(m => m.branch_id == user.branch_id &&
-                                                    m.group_id == user.group_id &&
+                var clientList = await _db.CLIENTs.Where(m => m.branch_id == client.branch_id &&
+                                                    m.group_id == client.group_id &&
                                                     m.client_mode == "WEB" &&
                                                     m.connection_status == "Connected").ToListAsync();
                 foreach (var c in clientList)
