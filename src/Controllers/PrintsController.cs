@@ -266,13 +266,13 @@ namespace SignalBroker.Controllers
                     {
                         g.Key.kd_kiosk,
                         g.Key.no_blangko,
-                        MinCreatedAt = g.Max(x => x.created_at) // Ambil created_at terakhir per kombinasi (kd_kiosk, no_blangko)
+                        LastCreatedAt = g.Max(x => x.created_at) // Ambil created_at terakhir per kombinasi (kd_kiosk, no_blangko)
                     })
                     .Join(
                         _context.PRINTs,
-                        minData => new { minData.kd_kiosk, minData.no_blangko, created_at = minData.MinCreatedAt },
+                        latest => new { latest.kd_kiosk, latest.no_blangko, created_at = latest.LastCreatedAt },
                         p => new { p.kd_kiosk, p.no_blangko, p.created_at },
-                        (minData, p) => new { p, minData }
+                        (latest, p) => new { p, latest }
                     )
                     .Join(
                         _context.KIOSKs,
@@ -445,13 +445,13 @@ namespace SignalBroker.Controllers
                     {
                         g.Key.kd_kiosk,
                         g.Key.no_blangko,
-                        MinCreatedAt = g.Max(x => x.created_at) // Ambil created_at terakhir per kombinasi (kd_kiosk, no_blangko)
+                        LastCreatedAt = g.Max(x => x.created_at) // Ambil created_at terakhir per kombinasi (kd_kiosk, no_blangko)
                     })
                     .Join(
                         _context.PRINTs,
-                        minData => new { minData.kd_kiosk, minData.no_blangko, created_at = minData.MinCreatedAt },
+                        latest => new { latest.kd_kiosk, latest.no_blangko, created_at = latest.LastCreatedAt },
                         p => new { p.kd_kiosk, p.no_blangko, p.created_at },
-                        (minData, p) => new { p, minData }
+                        (latest, p) => new { p, latest }
                     )
                     .Join(
                         _context.KIOSKs,
