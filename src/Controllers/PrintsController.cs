@@ -124,15 +124,15 @@ namespace SignalBroker.Controllers
             }
             //end
 
-            var penceak = new PencetakViewModel();
+            var pencetak = new PencetakViewModel();
 
-            penceak.nik = pRINT.nik;
-            penceak.nama = pRINT.nama.ToUpper();
-            penceak.jenis_kelamin = pRINT.jenis_kelamin.ToUpper(); ;
-            penceak.tempat_lahir = pRINT.tempat_lahir.ToUpper();
-            penceak.tanggal_lahir = pRINT.tanggal_lahir;
+            pencetak.nik = pRINT.nik;
+            pencetak.nama = pRINT.nama.ToUpper();
+            pencetak.jenis_kelamin = pRINT.jenis_kelamin.ToUpper(); ;
+            pencetak.tempat_lahir = pRINT.tempat_lahir.ToUpper();
+            pencetak.tanggal_lahir = pRINT.tanggal_lahir;
 
-            string jsonString = JsonConvert.SerializeObject(penceak);
+            string jsonString = JsonConvert.SerializeObject(pencetak);
 
 
             byte[] cipherText;
