@@ -77,10 +77,10 @@ namespace SignalBroker.Controllers
                            "<p>Dear Teams</p>"+
                            "<p>Kami membutuhkan bantuan Anda untuk menangani tiket pekerjaan berikut:</p>"+
                            "<p>"+
-                           "<strong> ID Tiket:</strong>" + WebUtility.HtmlEncode(Convert.ToString(downtime.downtime_id)) + "<br>"+
+                           "<strong> ID Tiket:</strong>" + WebUtility.HtmlEncode(downtime.downtime_id) + "<br>"+
                            "<strong>Prioritas:</strong> Tinggi <br>"+
-                           "<strong>Kiosk:</strong> "+ WebUtility.HtmlEncode(Convert.ToString(downtime.kd_kiosk)) + " <br>"+
-                           "<strong>Deskripsi Masalah:</strong>" + WebUtility.HtmlEncode(Convert.ToString(downtime.downtime_reason)) + " "+
+                           "<strong>Kiosk:</strong> "+ WebUtility.HtmlEncode(downtime.kd_kiosk) + " <br>"+
+                           "<strong>Deskripsi Masalah:</strong>" + WebUtility.HtmlEncode(downtime.downtime_reason) + " "+
                            "</p>"+
                            "<p>Silahkan lakukan update status tiket melalui aplikasi Dashboard Maintenance.</p>"+
                            "<p>Email ini tidak untuk di balas.</p>"+

@@ -205,8 +205,8 @@ namespace SignalBroker.Controllers
             }
             // Sort and Page the records
             result.data = recordsFiltered.OrderUsingSortExpression(sorting)
-                           .Skip((int)(param.page * param.pageSize))
-                           .Take((int)param.pageSize)
+                           .Skip(param.page * param.pageSize)
+                           .Take(param.pageSize)
                            .ToList();
 
             result.total = recordsTotal.Count();
@@ -374,8 +374,8 @@ namespace SignalBroker.Controllers
             }
             // Sort and Page the records
             result.data = recordsFiltered.OrderUsingSortExpression(sorting)
-                            .Skip((int)(param.page * param.pageSize))
-                            .Take((int)param.pageSize)
+                            .Skip(param.page * param.pageSize)
+                            .Take(param.pageSize)
                             .ToList();
 
             result.total = recordsTotal.Count();
