@@ -530,13 +530,13 @@ namespace SignalBroker.Controllers
               return responseMessage;
             }
 
-                var kioskK = await _context.KIOSKs.Where(m => m.kd_kiosk == dOWNTIME.kd_kiosk).FirstOrDefaultAsync();
+                var kiosk = await _context.KIOSKs.Where(m => m.kd_kiosk == dOWNTIME.kd_kiosk).FirstOrDefaultAsync();
 
-                if (kioskK != null)
+                if (kiosk != null)
                 {
-                    string zdowntimeId = getDowntimeId();
+                    string downtimeId = getDowntimeId();
                     DOWNTIME downtime = new DOWNTIME();
-                    downtime.downtime_id = zdowntimeId;
+                    downtime.downtime_id = downtimeId;
                     downtime.client_id = dOWNTIME.client_id;
                     downtime.kd_kiosk = dOWNTIME.kd_kiosk;
                     downtime.downtime_reason = dOWNTIME.downtime_reason;
@@ -550,7 +550,7 @@ namespace SignalBroker.Controllers
                     await _context.SaveChangesAsync();
 
                     DT_DOWNTIME DTD = new DT_DOWNTIME();
-                    DTD.downtime_id = zdowntimeId;
+                    DTD.downtime_id = downtimeId;
                     DTD.client_id = dOWNTIME.client_id;
                     DTD.kd_kiosk = dOWNTIME.kd_kiosk;
                     DTD.created_at = DateTime.Now;
@@ -574,7 +574,7 @@ namespace SignalBroker.Controllers
 
                     responseMessage.code = 201;
                     responseMessage.status = true;
-                    responseMessage.downtime_id = zdowntimeId;
+                    responseMessage.downtime_id = downtimeId;
                     responseMessage.message = mailError == null ? "Create Downtime success" : "Create Downtime success, mail not sent: " + mailError;
 
 
@@ -910,9 +910,9 @@ namespace SignalBroker.Controllers
             // Milliseconds since 2020 in hex, 10 digits (the length of downtime_id) until 2054; a
             // ticket in the millisecond of the last one takes the next number.
             long baseTicks = new DateTime(2020, 1, 1).Ticks;
-            long ticksSinceBaseTicks = (DateTime.Now.Ticks - baseTicks) / TimeSpan.TicksPerMillisecond;
-            lock (downtimeIdLock) ticksSinceBaseTicks = lastDowntimeId = Math.Max(ticksSinceBaseTicks, lastDowntimeId + 1);
-            string uniqueId = ticksSinceBaseTicks.ToString("x").ToUpper();
+            long millisecondsSinceBase = (DateTime.Now.Ticks - baseTicks) / TimeSpan.TicksPerMillisecond;
+            lock (downtimeIdLock) millisecondsSinceBase = lastDowntimeId = Math.Max(millisecondsSinceBase, lastDowntimeId + 1);
+            string uniqueId = millisecondsSinceBase.ToString("x").ToUpper();
             return uniqueId;
         }
 
