@@ -238,9 +238,9 @@ namespace SignalBroker.Controllers
             // Milliseconds since 2020 in hex; a session in the millisecond of the last one takes the
             // next number.
             var baseTime = new DateTime(2020, 1, 1).Ticks;
-            var currentTime = (DateTime.Now.Ticks - baseTime) / TimeSpan.TicksPerMillisecond;
-            lock (transactionIdLock) currentTime = lastTransactionId = Math.Max(currentTime, lastTransactionId + 1);
-            var transaction_id = currentTime.ToString("x").ToUpper();
+            var millisecondsSinceBase = (DateTime.Now.Ticks - baseTime) / TimeSpan.TicksPerMillisecond;
+            lock (transactionIdLock) millisecondsSinceBase = lastTransactionId = Math.Max(millisecondsSinceBase, lastTransactionId + 1);
+            var transaction_id = millisecondsSinceBase.ToString("x").ToUpper();
             return transaction_id;
         }
     }
