@@ -85,13 +85,13 @@ public partial class DowntimesController : ControllerBase
 
         List<DT_DOWNTIME> result = await ready.ToListAsync();
 
-        var totalRows = await query.CountAsync();
+        var filteredRowCount = await query.CountAsync();
 
         var obj = new
         {
             draw = request.draw,
             recordsTotal = rowCount,
-            recordsFiltered = totalRows,
+            recordsFiltered = filteredRowCount,
             data = result
         };
         return Ok(obj);

@@ -44,12 +44,12 @@ namespace SignalBroker.Controllers
                 }
                 else
                 {
-                    var ids = user?.user_id;
+                    var userId = user?.user_id;
 
                     data = from x in _context.DOWNTIMEs
                            join k in _context.KIOSKs on x.kd_kiosk equals k.kd_kiosk
                            where x.status.ToLower() == "closed" && (from acg in _context.ACCESS_GROUP_KIOSKs
-                                                                    where acg.user_id == ids
+                                                                    where acg.user_id == userId
                                                                     select acg.kd_kiosk).Contains(x.kd_kiosk)
                            select new DowntimeViewModel
                            {

@@ -45,14 +45,14 @@ namespace SignalBroker.Controllers
                 else
                 {
                     //ENGINEER
-                    var ids = user?.user_id;
+                    var userId = user?.user_id;
                     data = _context.DOWNTIMEs
                         .Join(_context.KIOSKs,
                         x => x.kd_kiosk,
                         k => k.kd_kiosk,
                         (x, k) => new { x, k })
                         .Where(h => h.x.status.ToLower() != "closed" && _context.ACCESS_GROUP_KIOSKs
-                        .Where(acg => acg.user_id == ids)
+                        .Where(acg => acg.user_id == userId)
                         .Select(acg => acg.kd_kiosk)
                         .Contains(h.x.kd_kiosk))
                         .Select(d =>
