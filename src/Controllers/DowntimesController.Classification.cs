@@ -184,14 +184,11 @@ namespace SignalBroker.Controllers
 
 				// START_DATE is the only property that the start month filter is applied to.
 				var dateProp = new string[] { "START_DATE" };
-				var tempXpr = xpr;
 				Type tType = typeof(Downtime);
-				PropertyInfo tProp;
 
 				for (int i = 0; i < dateProp.Length; i++)
 				{
 					Expression prop = dateProp.Aggregate((Expression)xEntity, Expression.PropertyOrField);
-					tProp = tType.GetProperty(dateProp[i]);
 
 					if (param.start_date != null)
 					{
@@ -257,7 +254,7 @@ namespace SignalBroker.Controllers
 									// such as a nested path ending in START_DATE.
 									if (column.data.Contains("START_DATE"))
 									{
-										records = query.OrderBy(t => t.START_DATE.Value.Date.Date.Date);
+										records = query.OrderBy(t => t.START_DATE.Value.Date);
 									}
 									else if (column.data.Contains("PARETO"))
 									{
@@ -272,7 +269,7 @@ namespace SignalBroker.Controllers
 								{
 									if (column.data.Contains("START_DATE"))
 									{
-										records = query.OrderByDescending(t => t.START_DATE.Value.Date.Date.Date);
+										records = query.OrderByDescending(t => t.START_DATE.Value.Date);
 									}
 									else if (column.data.Contains("PARETO"))
 									{
@@ -290,7 +287,7 @@ namespace SignalBroker.Controllers
 								{
 									if (column.data.Contains("START_DATE"))
 									{
-										records = records.ThenBy(t => t.START_DATE.Value.Date.Date.Date);
+										records = records.ThenBy(t => t.START_DATE.Value.Date);
 									}
 									else if (column.data.Contains("PARETO"))
 									{
@@ -305,7 +302,7 @@ namespace SignalBroker.Controllers
 								{
 									if (column.data.Contains("START_DATE"))
 									{
-										records = records.ThenByDescending(t => t.START_DATE.Value.Date.Date.Date);
+										records = records.ThenByDescending(t => t.START_DATE.Value.Date);
 									}
 									else if (column.data.Contains("PARETO"))
 									{
@@ -326,11 +323,11 @@ namespace SignalBroker.Controllers
 					// end_date are given, in which case they come oldest first.
 					if (param.start_date == null || param.end_date == null)
 					{
-						records = query.OrderByDescending(t => t.START_DATE.Value.Date.Date.Date);
+						records = query.OrderByDescending(t => t.START_DATE.Value.Date);
 					}
 					else
 					{
-						records = query.OrderBy(t => t.START_DATE.Value.Date.Date.Date);
+						records = query.OrderBy(t => t.START_DATE.Value.Date);
 					}
 				}
 				// records stays null when every order entry points past the columns array. The
