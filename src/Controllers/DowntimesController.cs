@@ -167,7 +167,6 @@ namespace SignalBroker.Controllers
                         {
                             if (param.filterSortDict.ContainsKey("start_date") && param.filterSortDict.ContainsKey("end_date"))
                             {
-                                    string style = "0123456789 -:";
                                     var fromTglStr = param.filterSortDict["start_date"].Trim();
                                     var endTglStr = param.filterSortDict["end_date"].Trim();
                                 try
@@ -336,7 +335,6 @@ namespace SignalBroker.Controllers
                     {
                         if (param.filterSortDict.ContainsKey("start_date") && param.filterSortDict.ContainsKey("end_date"))
                         {
-                                String style = "0123456789 -:";
                                 var fromTglStr = param.filterSortDict["start_date"].Trim();
                                 var endTglStr = param.filterSortDict["end_date"].Trim();
                             try
