@@ -1,5 +1,5 @@
 // Stand-in for the outside Veldavia API used by this project's callers (AppSettings.VeldaviaUrl in
-// BlangkoController, KiosksController.3, UlangCetakController and PermintaanVerifikasiController).
+// BlangkoController, KiosksController.Refill, UlangCetakController and PermintaanVerifikasiController).
 // Written from those callers alone: the four POST paths they call, accounts sharing one password,
 // issued bearer tokens with an expiry, blank-form codes and their availability, and printed
 // code/berkas/year links whose print status a reset clears. State starts from data.json (or the
