@@ -120,14 +120,14 @@ namespace SignalBroker.Controllers
             else
             {
                 branch_list = await _context.BRANCHes.Where(m => m.status == 1).ToListAsync();
-                client_type_list = await _context.MSFIELDs.Where(m => m.field_key == "client_mode" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
-                client_mode_list = await _context.MSFIELDs.Where(m => m.field_key == "client_type" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
+                client_mode_list = await _context.MSFIELDs.Where(m => m.field_key == "client_mode" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
+                client_type_list = await _context.MSFIELDs.Where(m => m.field_key == "client_type" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
                 List<MSFIELD> group_client_list = await _context.MSFIELDs.Where(m => m.field_key == "group_client" && m.status == 1).OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
 
                 cdto.branch = null;
                 cdto.branch_list = branch_list;
-                cdto.client_mode_list = client_type_list;
-                cdto.client_type_list = client_mode_list;
+                cdto.client_mode_list = client_mode_list;
+                cdto.client_type_list = client_type_list;
                 cdto.group_client_list = group_client_list;
             }
             return cdto;
