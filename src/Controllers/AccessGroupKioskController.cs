@@ -35,8 +35,7 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            var here = await _context.ACCESS_GROUP_KIOSKs.OrderBy(x => x.id).ToListAsync();
-            return here;
+            return await _context.ACCESS_GROUP_KIOSKs.OrderBy(x => x.id).ToListAsync();
         }
 
         [HttpGet("GetDataById/{id}")]

@@ -334,8 +334,7 @@ namespace SignalBroker.Controllers
                 }
 
                 PRINTER printer = await _context.PRINTERs.Where(m => m.kd_kiosk == bLANGKO.kd_kiosk).FirstOrDefaultAsync();
-                var item_printer = printer;
-                if (printer != null) item_printer.papers_qty = printer.papers_qty - 1;
+                if (printer != null) printer.papers_qty = printer.papers_qty - 1;
                 await _context.SaveChangesAsync();
             }
             catch (DbUpdateConcurrencyException)

@@ -106,10 +106,9 @@ namespace SignalBroker.Controllers
                 dtk.utilization= u;
             }
 
-            List<PRINT>? pri = (await _context.PRINTs
+            List<PRINT>? pr_print = await _context.PRINTs
                 .Where(m => m.kd_kiosk == kd_kiosk && m.is_deleted == false)
-                .ToListAsync());
-            List<PRINT>? pr_print = pri;
+                .ToListAsync();
             if (pr_print != null)
             {
                 dtk.prints = pr_print;

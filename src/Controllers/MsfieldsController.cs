@@ -29,8 +29,7 @@ namespace SignalBroker.Controllers
             {
                 return NotFound();
             }
-            List<MSFIELD> _MSFIELD = await _context.MSFIELDs.OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
-            return new ActionResult<IEnumerable<MSFIELD>>(_MSFIELD);
+            return await _context.MSFIELDs.OrderBy(m => m.field_key).ThenBy(m => m.seq).ToListAsync();
         }
 
         // GET: svc/Msfields/5

@@ -41,8 +41,7 @@ namespace SignalBroker.Controllers
                 return responseMessage;
             }
             var kiosk = await _context.KIOSKs.Where(m => m.kd_kiosk == pAPER.kd_kiosk).FirstOrDefaultAsync();
-            var temPrinter = await _context.PRINTERs.Where(m => m.kd_kiosk == pAPER.kd_kiosk).FirstOrDefaultAsync();
-            var printer = temPrinter;
+            var printer = await _context.PRINTERs.Where(m => m.kd_kiosk == pAPER.kd_kiosk).FirstOrDefaultAsync();
             if (kiosk == null)
             {
                 responseMessage.code = 404;

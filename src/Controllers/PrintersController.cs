@@ -249,13 +249,10 @@ namespace SignalBroker.Controllers
 
         private static String getNewId()
         {
-            string strId;
-            Guid newGuid = Guid.NewGuid();
-            var data = newGuid.ToString();
+            var data = Guid.NewGuid().ToString();
             data = data.Replace("-", "");
             data = data.ToUpper();
-            strId = data;
-            return strId;
+            return data;
         }
     }
 }

@@ -118,8 +118,7 @@ namespace SignalBroker.Controllers
             {
                 return NotFound();
             }
-            var v_tonerFormatted = await _context.TONERs.ToListAsync();
-            return v_tonerFormatted;
+            return await _context.TONERs.ToListAsync();
         }
 
 
