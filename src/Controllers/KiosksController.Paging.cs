@@ -115,7 +115,7 @@ namespace SignalBroker.Controllers
            
             var dataQForKios =
                      from u in _context.KIOSKs
-                     select u as KIOSK;
+                     select u;
 
             if (dataUser.role == "admin")
             {
@@ -207,7 +207,7 @@ namespace SignalBroker.Controllers
 
             var dataQForKios =
                      from u in _context.KIOSKs
-                     select u as KIOSK;
+                     select u;
 
             if (dataUser.role == "sa")
             {

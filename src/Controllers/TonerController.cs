@@ -68,7 +68,7 @@ namespace SignalBroker.Controllers
             }
             // Counted after the search but before paging, so it is the size of the whole filtered
             // list.
-            var recordsFiltered = (int)v_tonerFormatted.Count();
+            var recordsFiltered = v_tonerFormatted.Count();
 
             if (!String.IsNullOrEmpty(param.sortColumn))
             {
