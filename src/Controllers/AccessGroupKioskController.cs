@@ -46,14 +46,14 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            var here = await _context.ACCESS_GROUP_KIOSKs.FindAsync(id);
+            var accessGroup = await _context.ACCESS_GROUP_KIOSKs.FindAsync(id);
 
-            if (here == null)
+            if (accessGroup == null)
             {
                 return NotFound($"Access group kiosk with ID {id} not found.");
             }
 
-            return Ok(here);
+            return Ok(accessGroup);
         }
 
         [HttpGet("GetDataByKdKiosk/{kd_kiosk}")]
@@ -64,14 +64,14 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            var here = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.kd_kiosk == kd_kiosk).OrderBy(x => x.id).ToListAsync();
+            var accessGroups = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.kd_kiosk == kd_kiosk).OrderBy(x => x.id).ToListAsync();
 
-            if (here == null)
+            if (accessGroups == null)
             {
                 return NotFound("Access group kiosk with Kd Kiosk : " + kd_kiosk + " not found.");
             }
 
-            return Ok(here);
+            return Ok(accessGroups);
         }
 
         [HttpGet("GetDataByUserId/{user_id}")]
@@ -82,14 +82,14 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            var here = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.user_id == user_id).OrderBy(x => x.id).ToListAsync();
+            var accessGroups = await _context.ACCESS_GROUP_KIOSKs.Where(x => x.user_id == user_id).OrderBy(x => x.id).ToListAsync();
 
-            if (here == null)
+            if (accessGroups == null)
             {
                 return NotFound("Access group kiosk with user id : " + user_id + " not found.");
             }
 
-            return Ok(here);
+            return Ok(accessGroups);
         }
 
         [HttpPost("PostData")]
@@ -145,14 +145,14 @@ namespace SignalBroker.Controllers
                 return NotFound();
             }
 
-            var here = await _context.ACCESS_GROUP_KIOSKs.FirstOrDefaultAsync(x => x.id == id);
+            var accessGroup = await _context.ACCESS_GROUP_KIOSKs.FirstOrDefaultAsync(x => x.id == id);
 
-            if (here == null)
+            if (accessGroup == null)
             {
                 return NotFound($"Access group kiosk with ID {id} not found.");
             }
 
-            _context.Remove(here);
+            _context.Remove(accessGroup);
             await _context.SaveChangesAsync();
 
             return Ok($"Access group kiosk with ID {id} has been deleted successfully.");
