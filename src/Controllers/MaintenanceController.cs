@@ -37,8 +37,8 @@ namespace SignalBroker.Controllers
             {
                 if (user.role == "admin")
                 {
-                    List<KIOSK> r = await _context.KIOSKs.ToListAsync();
-                    foreach (KIOSK item in r)
+                    List<KIOSK> kiosks = await _context.KIOSKs.ToListAsync();
+                    foreach (KIOSK item in kiosks)
                     {
                         data.Add(new AccessKiosksVm
                         {
@@ -119,8 +119,8 @@ namespace SignalBroker.Controllers
                 {
                     if (branchData.branch_type == 1)
                     {
-                        List<KIOSK> r = await _context.KIOSKs.ToListAsync();
-                        foreach (KIOSK item in r)
+                        List<KIOSK> kiosks = await _context.KIOSKs.ToListAsync();
+                        foreach (KIOSK item in kiosks)
                         {
                             data.Add(new AccessKiosksVm
                             {
@@ -137,11 +137,11 @@ namespace SignalBroker.Controllers
                     }
                     else if (branchData.branch_type == 2)
                     {
-                        List<BRANCH> r = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == user_id.ToUpper()).ToListAsync();
-                        foreach (BRANCH branchItem in r)
+                        List<BRANCH> branches = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == user_id.ToUpper()).ToListAsync();
+                        foreach (BRANCH branchItem in branches)
                         {
-                            List<KIOSK> rr = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
-                            foreach (KIOSK item in rr)
+                            List<KIOSK> branchKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
+                            foreach (KIOSK item in branchKiosks)
                             {
                                 data.Add(new AccessKiosksVm
                                 {
@@ -159,8 +159,8 @@ namespace SignalBroker.Controllers
                     }
                     else if (branchData.branch_type == 3)
                     {
-                        List<KIOSK> r = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == user_id.ToUpper()).ToListAsync();
-                        foreach (KIOSK item in r)
+                        List<KIOSK> kiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == user_id.ToUpper()).ToListAsync();
+                        foreach (KIOSK item in kiosks)
                         {
                             data.Add(new AccessKiosksVm
                             {
@@ -195,8 +195,8 @@ namespace SignalBroker.Controllers
             {
                 if (user.role.ToLower() == "admin" || user.role.ToLower() == "sa")
                 {
-                    List<KIOSK> r = await _context.KIOSKs.ToListAsync();
-                    foreach (KIOSK item in r)
+                    List<KIOSK> kiosks = await _context.KIOSKs.ToListAsync();
+                    foreach (KIOSK item in kiosks)
                     {
                         data.Add(new AccessKiosksVm
                         {
@@ -247,8 +247,8 @@ namespace SignalBroker.Controllers
                     {
                         if (userBranch.branch_type == 1)
                         {
-                            List<KIOSK> r = await _context.KIOSKs.ToListAsync();
-                            foreach (KIOSK item in r)
+                            List<KIOSK> kiosks = await _context.KIOSKs.ToListAsync();
+                            foreach (KIOSK item in kiosks)
                             {
                                 data.Add(new AccessKiosksVm
                                 {
@@ -265,11 +265,11 @@ namespace SignalBroker.Controllers
                         }
                         else if (userBranch.branch_type == 2)
                         {
-                            List<BRANCH> r = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == user.branch_id.ToUpper()).ToListAsync();
-                            foreach (BRANCH branchItem in r)
+                            List<BRANCH> branches = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == user.branch_id.ToUpper()).ToListAsync();
+                            foreach (BRANCH branchItem in branches)
                             {
-                                List<KIOSK> rr = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
-                                foreach (KIOSK item in rr)
+                                List<KIOSK> branchKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
+                                foreach (KIOSK item in branchKiosks)
                                 {
                                     data.Add(new AccessKiosksVm
                                     {
@@ -287,8 +287,8 @@ namespace SignalBroker.Controllers
                         }
                         else if (userBranch.branch_type == 3)
                         {
-                            List<KIOSK> r = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == user.branch_id.ToUpper()).ToListAsync();
-                            foreach (KIOSK item in r)
+                            List<KIOSK> kiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == user.branch_id.ToUpper()).ToListAsync();
+                            foreach (KIOSK item in kiosks)
                             {
                                 data.Add(new AccessKiosksVm
                                 {
@@ -314,8 +314,8 @@ namespace SignalBroker.Controllers
                 {
                     if (branchData.branch_type == 1)
                     {
-                        List<KIOSK> r = await _context.KIOSKs.ToListAsync();
-                        foreach (KIOSK item in r)
+                        List<KIOSK> kiosks = await _context.KIOSKs.ToListAsync();
+                        foreach (KIOSK item in kiosks)
                         {
                             data.Add(new AccessKiosksVm
                             {
@@ -332,11 +332,11 @@ namespace SignalBroker.Controllers
                     }
                     else if (branchData.branch_type == 2)
                     {
-                        List<BRANCH> r = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == branch_idsso.ToUpper()).ToListAsync();
-                        foreach (BRANCH branchItem in r)
+                        List<BRANCH> branches = await _context.BRANCHes.Where(x => x.parent_id.ToUpper() == branch_idsso.ToUpper()).ToListAsync();
+                        foreach (BRANCH branchItem in branches)
                         {
-                            List<KIOSK> rr = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
-                            foreach (KIOSK item in rr)
+                            List<KIOSK> branchKiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branchItem.branch_id.ToUpper()).ToListAsync();
+                            foreach (KIOSK item in branchKiosks)
                             {
                                 data.Add(new AccessKiosksVm
                                 {
@@ -354,8 +354,8 @@ namespace SignalBroker.Controllers
                     }
                     else if (branchData.branch_type == 3)
                     {
-                        List<KIOSK> r = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branch_idsso.ToUpper()).ToListAsync();
-                        foreach (KIOSK item in r)
+                        List<KIOSK> kiosks = await _context.KIOSKs.Where(x => x.branch_id.ToUpper() == branch_idsso.ToUpper()).ToListAsync();
+                        foreach (KIOSK item in kiosks)
                         {
                             data.Add(new AccessKiosksVm
                             {
