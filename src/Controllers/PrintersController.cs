@@ -57,32 +57,32 @@ namespace SignalBroker.Controllers
                 return BadRequest();
             }
 
-            PRINTER _kiosk = await _context.PRINTERs
+            PRINTER _printer = await _context.PRINTERs
                 .FirstOrDefaultAsync(m => m.id == id && m.kd_kiosk == pRINTER.kd_kiosk);
 
-            if (_kiosk == null)
+            if (_printer == null)
             {
                 return NotFound();
             }
 
             try
             {
-                _kiosk.printer_name = pRINTER.printer_name;
-                _kiosk.printer_version = pRINTER.printer_version;
-                _kiosk.papers_qty = pRINTER.papers_qty;
-                _kiosk.sn_black = pRINTER.sn_black;
-                _kiosk.toner_black = pRINTER.toner_black;
-                _kiosk.sn_cyan = pRINTER.sn_cyan;
-                _kiosk.toner_cyan = pRINTER.toner_cyan;
-                _kiosk.sn_magenta = pRINTER.sn_magenta;
-                _kiosk.toner_magenta = pRINTER.toner_magenta;
-                _kiosk.sn_yellow = pRINTER.sn_yellow;
-                _kiosk.toner_yellow = pRINTER.toner_yellow;
-                _kiosk.status = pRINTER.status;
-                _kiosk.created_at = pRINTER.created_at;
-                _kiosk.last_updated_at = pRINTER.updated_at;
-                _kiosk.updated_at = DateTime.Now;
-                _kiosk.created_by = pRINTER.created_by;
+                _printer.printer_name = pRINTER.printer_name;
+                _printer.printer_version = pRINTER.printer_version;
+                _printer.papers_qty = pRINTER.papers_qty;
+                _printer.sn_black = pRINTER.sn_black;
+                _printer.toner_black = pRINTER.toner_black;
+                _printer.sn_cyan = pRINTER.sn_cyan;
+                _printer.toner_cyan = pRINTER.toner_cyan;
+                _printer.sn_magenta = pRINTER.sn_magenta;
+                _printer.toner_magenta = pRINTER.toner_magenta;
+                _printer.sn_yellow = pRINTER.sn_yellow;
+                _printer.toner_yellow = pRINTER.toner_yellow;
+                _printer.status = pRINTER.status;
+                _printer.created_at = pRINTER.created_at;
+                _printer.last_updated_at = pRINTER.updated_at;
+                _printer.updated_at = DateTime.Now;
+                _printer.created_by = pRINTER.created_by;
                 await _context.SaveChangesAsync();
             }
             catch (DbUpdateConcurrencyException)
@@ -115,10 +115,10 @@ namespace SignalBroker.Controllers
                 return _response;
             }
 
-            PRINTER _kiosk = await _context.PRINTERs.Where(m => m.kd_kiosk == pRINTER.kd_kiosk)
+            PRINTER _printer = await _context.PRINTERs.Where(m => m.kd_kiosk == pRINTER.kd_kiosk)
             .FirstOrDefaultAsync();
 
-            if (_kiosk == null)
+            if (_printer == null)
             {
                 pRINTER.status = 0;
                 pRINTER.created_at = DateTime.Now;
@@ -145,10 +145,10 @@ namespace SignalBroker.Controllers
         public async Task<ActionResult<ResponseMessage>> UpdateToner(PRINTER pRINTER)
         {
             ResponseMessage _response = new ResponseMessage();
-            PRINTER _kiosk = await _context.PRINTERs
+            PRINTER _printer = await _context.PRINTERs
                 .FirstOrDefaultAsync(m => m.kd_kiosk == pRINTER.kd_kiosk);
 
-            if (_kiosk == null)
+            if (_printer == null)
             {
                 _response.code = 404;
                 _response.status = false;
@@ -156,13 +156,13 @@ namespace SignalBroker.Controllers
                 return _response;
             }
 
-            _kiosk.toner_black = pRINTER.toner_black;
-            _kiosk.toner_cyan = pRINTER.toner_cyan;
-            _kiosk.toner_magenta = pRINTER.toner_magenta;
-            _kiosk.toner_yellow = pRINTER.toner_yellow;
-            _kiosk.created_at = pRINTER.created_at;
-            _kiosk.last_updated_at = pRINTER.updated_at;
-            _kiosk.updated_at = DateTime.Now;
+            _printer.toner_black = pRINTER.toner_black;
+            _printer.toner_cyan = pRINTER.toner_cyan;
+            _printer.toner_magenta = pRINTER.toner_magenta;
+            _printer.toner_yellow = pRINTER.toner_yellow;
+            _printer.created_at = pRINTER.created_at;
+            _printer.last_updated_at = pRINTER.updated_at;
+            _printer.updated_at = DateTime.Now;
 
             await _context.SaveChangesAsync();
 
@@ -176,8 +176,8 @@ namespace SignalBroker.Controllers
         [HttpGet("Reset/{id}")]
         public async Task<IActionResult> ResetToner(int id)
         {
-            List<PRINTER> kiosks = await _context.PRINTERs.Where(m => m.id == id).ToListAsync(); 
-            foreach (PRINTER item in kiosks)
+            List<PRINTER> printers = await _context.PRINTERs.Where(m => m.id == id).ToListAsync(); 
+            foreach (PRINTER item in printers)
             { 
                 TONER _toner_black = new TONER();
                 _toner_black.kd_kiosk = item.kd_kiosk;
