@@ -521,14 +521,14 @@ namespace SignalBroker.Controllers
 
         private string getDowntimeId()
         {
-            long firstDayOfYear;
+            long startOfToday;
             DateTime now = DateTime.Now;
             int year = now.Year, month = now.Month;
             now = DateTime.Now;
             now = new DateTime(year, month, now.Day);
-            firstDayOfYear = now.Ticks;
+            startOfToday = now.Ticks;
             now = DateTime.Now;
-            long timeSpan = now.Ticks - firstDayOfYear;
+            long timeSpan = now.Ticks - startOfToday;
             string hex = timeSpan.ToString("x").ToUpper();
             return hex;
         }
