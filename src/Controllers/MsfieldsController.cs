@@ -54,10 +54,10 @@ namespace SignalBroker.Controllers
         [HttpPost]
         public async Task<ActionResult<MSFIELD>> PostMSFIELD(MSFIELD mSFIELD)
         {
-            var _m = await _context.MSFIELDs.Where(m => m.id == mSFIELD.id).FirstOrDefaultAsync();
-            if (_m == null)
+            var msfield = await _context.MSFIELDs.Where(m => m.id == mSFIELD.id).FirstOrDefaultAsync();
+            if (msfield == null)
             {
-                MSFIELD new_build = new MSFIELD()
+                MSFIELD newMsfield = new MSFIELD()
                 {
                     field_key = mSFIELD.field_key,
                     field_text = mSFIELD.field_text,
@@ -66,23 +66,23 @@ namespace SignalBroker.Controllers
                     seq = mSFIELD.seq,
                     status = mSFIELD.status,
                 };
-                _context.MSFIELDs.Add(new_build);
+                _context.MSFIELDs.Add(newMsfield);
                 await _context.SaveChangesAsync();
-                _m = new_build;
+                msfield = newMsfield;
             }
             else
             {
-                _m.field_key = mSFIELD.field_key;
-                _m.field_text = mSFIELD.field_text;
-                _m.field_value = mSFIELD.field_value;
-                _m.description = mSFIELD.description;
-                _m.seq = mSFIELD.seq;
-                _m.status = mSFIELD.status;
+                msfield.field_key = mSFIELD.field_key;
+                msfield.field_text = mSFIELD.field_text;
+                msfield.field_value = mSFIELD.field_value;
+                msfield.description = mSFIELD.description;
+                msfield.seq = mSFIELD.seq;
+                msfield.status = mSFIELD.status;
                 await _context.SaveChangesAsync();
             }
 
 
-            return CreatedAtAction("GetMSFIELD", new { id = _m.id }, _m);
+            return CreatedAtAction("GetMSFIELD", new { id = msfield.id }, msfield);
         }
 
         private bool MSFIELDExists(int id)
