@@ -68,7 +68,7 @@ namespace SignalBroker.Controllers
             }
             // Counted after the search but before paging, so it is the size of the whole filtered
             // list.
-            var recordsFiltered = (int)v_tonerFormatted.Count();
+            var recordsFiltered = v_tonerFormatted.Count();
 
             if (!String.IsNullOrEmpty(param.sortColumn))
             {
@@ -118,8 +118,7 @@ namespace SignalBroker.Controllers
             {
                 return NotFound();
             }
-            var v_tonerFormatted = await _context.TONERs.ToListAsync();
-            return v_tonerFormatted;
+            return await _context.TONERs.ToListAsync();
         }
 
 
