@@ -7,7 +7,7 @@ using SignalBroker.Models;
 namespace SignalBroker.Migrations
 {
     /// <summary>
-    /// The tables of the report requests (DB, read by ReportsController.9); its users are the
+    /// The tables of the report requests (DB, read by ReportsController.ReportRequests); its users are the
     /// project's users.
     /// </summary>
     [DbContext(typeof(SignalDataContext))]

@@ -10,7 +10,7 @@ using Microsoft.EntityFrameworkCore;
 namespace SignalBroker.Models
 {
     /// <summary>
-    /// The report requests of ReportsController.9 on the program's own database (tables by the
+    /// The report requests of ReportsController.ReportRequests on the program's own database (tables by the
     /// migration reportRequests): a request (task) holds call records of phone numbers (its
     /// signals); each record's report is a file, a multi-record request also gets one named file of
     /// all its records. Users are the project's users.
