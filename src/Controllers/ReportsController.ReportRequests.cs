@@ -241,35 +241,35 @@ public partial class ReportsController : ControllerBase
             
             return Ok(JsonSerializer.Serialize(new StatisticsViewModel
             {
-                total_requests = (int)totalRequestsCount,
-                queued = (int)queuedRequestsCount,
-                done = (int)doneRequestsCount,
-                inprogress = (int)inProgressRequestsCount,
-                signalsToBeVerified = (int)noConfirmedAreacode + (int)noUnconfirmedAreacode,
-                noConfirmedAreacode = (int)noConfirmedAreacode,
-                noUnconfirmedAreacode = (int)noUnconfirmedAreacode,
+                total_requests = totalRequestsCount,
+                queued = queuedRequestsCount,
+                done = doneRequestsCount,
+                inprogress = inProgressRequestsCount,
+                signalsToBeVerified = noConfirmedAreacode + noUnconfirmedAreacode,
+                noConfirmedAreacode = noConfirmedAreacode,
+                noUnconfirmedAreacode = noUnconfirmedAreacode,
                 runningNow = totalRequestsThatAreRunningNow,
                 
-                total_requests_all = (int)totalRequestsCountAll,
-                queued_all = (int)queuedRequestsCountAll,
-                done_all = (int)doneRequestsCountAll,
-                inprogress_all = (int)inProgressRequestsCountAll,
-                signalsToBeVerified_all = (int)noConfirmedAreacodeAll + (int)noUnconfirmedAreacodeAll,
-                noConfirmedAreacode_all = (int)noConfirmedAreacodeAll,
-                noUnconfirmedAreacode_all = (int)noUnconfirmedAreacodeAll,
+                total_requests_all = totalRequestsCountAll,
+                queued_all = queuedRequestsCountAll,
+                done_all = doneRequestsCountAll,
+                inprogress_all = inProgressRequestsCountAll,
+                signalsToBeVerified_all = noConfirmedAreacodeAll + noUnconfirmedAreacodeAll,
+                noConfirmedAreacode_all = noConfirmedAreacodeAll,
+                noUnconfirmedAreacode_all = noUnconfirmedAreacodeAll,
                 runningNow_all = totalRequestsThatAreRunningNowAll
             }));
         }
         
         return Ok(JsonSerializer.Serialize(new StatisticsViewModel
         {
-            total_requests = (int)totalRequestsCount,
-            queued = (int)queuedRequestsCount,
-            done = (int)doneRequestsCount,
-            inprogress = (int)inProgressRequestsCount,
-            signalsToBeVerified = (int)noConfirmedAreacode + (int)noUnconfirmedAreacode,
-            noConfirmedAreacode = (int)noConfirmedAreacode,
-            noUnconfirmedAreacode = (int)noUnconfirmedAreacode,
+            total_requests = totalRequestsCount,
+            queued = queuedRequestsCount,
+            done = doneRequestsCount,
+            inprogress = inProgressRequestsCount,
+            signalsToBeVerified = noConfirmedAreacode + noUnconfirmedAreacode,
+            noConfirmedAreacode = noConfirmedAreacode,
+            noUnconfirmedAreacode = noUnconfirmedAreacode,
             runningNow = totalRequestsThatAreRunningNow,
         }));
     }
