@@ -73,8 +73,8 @@ namespace SignalBroker.Controllers
                 // The skip count is page_size * (page - 1), so page 3 at size 15 skips 30 items.
                 // Pages are 1-based. Page 0 gives a negative skip, which LINQ treats as zero.
                 var data = getAllDataReportVerif
-                        .Skip((int)param.page_size * (param.page - 1))
-                        .Take((int)param.page_size).ToList();
+                        .Skip(param.page_size * (param.page - 1))
+                        .Take(param.page_size).ToList();
 
                 result.data = data;
             }
@@ -284,8 +284,8 @@ namespace SignalBroker.Controllers
                 // holds the latest records.
                 filteredItems = filteredItems.OrderByDescending(x => x.created_date).ToList();
                 var data = filteredItems
-                        .Skip((int)param.page_size * (param.page - 1))
-                        .Take((int)param.page_size).ToList();
+                        .Skip(param.page_size * (param.page - 1))
+                        .Take(param.page_size).ToList();
 
                 result.data = data;
             }
@@ -322,8 +322,8 @@ namespace SignalBroker.Controllers
 
                 filteredItems = filteredItems.OrderByDescending(x => x.created_date).ToList();
                 var data = filteredItems
-                        .Skip((int)param.page_size * (param.page - 1))
-                        .Take((int)param.page_size).ToList();
+                        .Skip(param.page_size * (param.page - 1))
+                        .Take(param.page_size).ToList();
 
                 result.data = data;
             }
@@ -360,8 +360,8 @@ namespace SignalBroker.Controllers
 
                 filteredItems = filteredItems.OrderByDescending(x => x.created_date).ToList();
                 var data = filteredItems
-                        .Skip((int)param.page_size * (param.page - 1))
-                        .Take((int)param.page_size).ToList();
+                        .Skip(param.page_size * (param.page - 1))
+                        .Take(param.page_size).ToList();
                 result.data = data;
             }
             result.code = "00";
@@ -636,8 +636,8 @@ namespace SignalBroker.Controllers
 
                 filteredItems = filteredItems.OrderByDescending(x => x.created_date).ToList();
                 var data = filteredItems
-                        .Skip((int)param.page_size * (param.page - 1))
-                        .Take((int)param.page_size).ToList();
+                        .Skip(param.page_size * (param.page - 1))
+                        .Take(param.page_size).ToList();
 
                 result.data = data;
             }
