@@ -136,7 +136,7 @@ namespace SignalBroker.Controllers
             int totRecord = list.Count();
             int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
-            var xxx = new
+            var response = new
             {
                 draw = Convert.ToInt32(draw),
                 recordsTotal = list.Count(),
@@ -144,7 +144,7 @@ namespace SignalBroker.Controllers
                 data = list,
                 kiosk = kiosk,
             };
-            return Ok(xxx);
+            return Ok(response);
         }
 
         [HttpPost]
@@ -257,7 +257,7 @@ namespace SignalBroker.Controllers
             int totRecord = list.Count();
             int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
-            var xxx = new
+            var response = new
             {
                 draw = Convert.ToInt32(draw),
                 recordsTotal = list.Count(),
@@ -265,7 +265,7 @@ namespace SignalBroker.Controllers
                 data = list,
                 kiosk = kiosk,
             };
-            return Ok(xxx);
+            return Ok(response);
         }
     }
 }
