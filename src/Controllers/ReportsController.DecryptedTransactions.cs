@@ -63,8 +63,7 @@ namespace SignalBroker.Controllers
                         using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                         using (var reader = new StreamReader(cs))
                         {
-                            string text = await reader.ReadToEndAsync();
-                            decryptedJson = text;
+                            decryptedJson = await reader.ReadToEndAsync();
                         }
                     }
 
@@ -134,7 +133,6 @@ namespace SignalBroker.Controllers
             }
             string draw = (param?.draw ?? 0).ToString();
             int totRecord = list.Count();
-            int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
             var response = new
             {
@@ -190,8 +188,7 @@ namespace SignalBroker.Controllers
                         using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                         using (var reader = new StreamReader(cs))
                         {
-                            string text = await reader.ReadToEndAsync();
-                            decryptedJson = text;
+                            decryptedJson = await reader.ReadToEndAsync();
                         }
                     }
 
@@ -255,7 +252,6 @@ namespace SignalBroker.Controllers
             }
             string draw = (param?.draw ?? 0).ToString();
             int totRecord = list.Count();
-            int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
             var response = new
             {
