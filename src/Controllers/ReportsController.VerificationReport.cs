@@ -42,8 +42,7 @@ namespace SignalBroker.Controllers
 				var user = await _context.USERs.FirstOrDefaultAsync(x => x.user_id == param.user_id);
 				if (user != null)
 				{
-					var admins = new { ids = user.user_id };
-					query = query.Where(p => _context.ACCESS_GROUP_KIOSKs.Where(agk => agk.user_id == admins.ids).Select(agk => agk.kd_kiosk).Contains(p.kd_kiosk));
+					query = query.Where(p => _context.ACCESS_GROUP_KIOSKs.Where(agk => agk.user_id == user.user_id).Select(agk => agk.kd_kiosk).Contains(p.kd_kiosk));
 				}
 			}
 
