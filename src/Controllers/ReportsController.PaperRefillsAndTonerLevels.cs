@@ -126,10 +126,10 @@ namespace SignalBroker.Controllers
                 // The left join keeps kiosks that have no printer. For those rows every printer
                 // column comes back null. The toner sorts below then place those rows first when
                 // ascending.
-                var reportAdddPaper = await _context.V_PRINTERs.FromSql($"select k.id, k.kd_kiosk,k.client_id,k.province,k.location,k.address,p.papers_qty,p.sn_black ,p.toner_black ,p.sn_cyan ,p.toner_cyan ,p.sn_magenta ,p.toner_magenta ,p.sn_yellow ,p.toner_yellow  from kiosk k left join printer p on k.kd_kiosk =p.kd_kiosk order by k.id").ToListAsync();
+                var printers = await _context.V_PRINTERs.FromSql($"select k.id, k.kd_kiosk,k.client_id,k.province,k.location,k.address,p.papers_qty,p.sn_black ,p.toner_black ,p.sn_cyan ,p.toner_cyan ,p.sn_magenta ,p.toner_magenta ,p.sn_yellow ,p.toner_yellow  from kiosk k left join printer p on k.kd_kiosk =p.kd_kiosk order by k.id").ToListAsync();
 
                 ///Filtering...
-                var data = reportAdddPaper;
+                var data = printers;
                 var recordsTotal = data.Count();
                 // Only kiosk text fields are searched here. Printer serials and toner levels never
                 // match a search term.
