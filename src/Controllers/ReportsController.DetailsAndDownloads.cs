@@ -146,9 +146,9 @@ namespace SignalBroker.Controllers
         /// supported periods, because .Value is read.
         /// </summary>
         [NonAction]
-        public DateTime GetNextDateBasedOnParams(string date, DateTime? startDate)
+        public DateTime GetNextDateBasedOnParams(string period, DateTime? startDate)
         {
-            switch (date)
+            switch (period)
             {
                 case "daily":
                     return startDate.Value.AddDays(1);
