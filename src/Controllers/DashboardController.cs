@@ -170,12 +170,12 @@ public class DashboardController : ControllerBase
                 .Select(x => x.kd_kiosk)
                 .Distinct()
                 .Count();
-            int totalOpen = dataKiosk
+            int totalMaintenance = dataKiosk
                 .Where(x => string.Equals(x.status.ToLower(), "maintenance", StringComparison.OrdinalIgnoreCase))
                 .Select(x => x.kd_kiosk)
                 .Distinct()
                 .Count();
-            int totalClosed = dataKiosk
+            int totalWarning = dataKiosk
                 .Where(x => string.Equals(x.status.ToLower(), "warning", StringComparison.OrdinalIgnoreCase))
                 .Select(x => x.kd_kiosk)
                 .Distinct()
@@ -194,13 +194,13 @@ public class DashboardController : ControllerBase
             {
                 status_kiosk = "Perbaikan",
                 color = "#ffa500",
-                total = totalOpen
+                total = totalMaintenance
             });
         detailKiosk.Add(new DetailKioskViewModel
             {
                 status_kiosk = "Peringatan",
                 color = "#ffff00",
-                total = totalClosed
+                total = totalWarning
             });
 
         // Returns a single row. "cetak" counts distinct (kd_kiosk, no_blangko) pairs among prints
