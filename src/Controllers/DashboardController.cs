@@ -206,7 +206,7 @@ public class DashboardController : ControllerBase
         // Returns a single row. "cetak" counts distinct (kd_kiosk, no_blangko) pairs among prints
         // that are not deleted, so reprinting the same form at one kiosk counts once. "verif"
         // counts every verification row. The constant id 1 only gives the row a key.
-        var totpcetcev = await _context.V_TOT_TRANSACTIONs
+        var totalTransaction = await _context.V_TOT_TRANSACTIONs
 				                            .FromSql($"select 1 as id, cetak + verif as total , cetak,verif from (select count(xx.kd_kiosk) cetak from (select kd_kiosk from print where is_deleted=false group by kd_kiosk,no_blangko)xx) cetak ,\r\n(select count(kd_kiosk) verif from verifications) verif")
 				                            .FirstOrDefaultAsync();
 
@@ -300,10 +300,10 @@ public class DashboardController : ControllerBase
         
         // The cetak total comes from the raw query and leaves out deleted prints. The latest print
         // date below includes deleted rows.
-        data.total_cetak = totpcetcev?.cetak;
+        data.total_cetak = totalTransaction?.cetak;
         data.tanggal_akhir_cetak = _context.PRINTs.OrderByDescending(x=>x.created_at).Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault();
         
-        data.total_verification =  totpcetcev?.verif;
+        data.total_verification =  totalTransaction?.verif;
         data.tanggal_akhir_verifikasi = _context.VERIFICATIONs.OrderByDescending(x=>x.created_at).Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault();
 
         // The distinct kiosk count includes kiosks whose only prints are marked deleted.
