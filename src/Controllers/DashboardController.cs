@@ -82,16 +82,16 @@ public class DashboardController : ControllerBase
             foreach(var v in kiosks)
             {
                 // Any kiosk status other than 0 or 1 gives an empty status string.
-                string bad = "";                    
+                string statusText = "";                    
                 if(v.status == 0)
-                    bad = "Inactive";
+                    statusText = "Inactive";
                 else if(v.status == 1)
-                    bad = "Active";
+                    statusText = "Active";
 
                 // Each kiosk always gets one base marker stamped with the current time.
                 dataKiosk.Add(new MarkerKiosk{id = v.id, kd_kiosk = v.kd_kiosk, client_id = v.client_id,
                 province = v.province, location = v.location, address = v.address, latitude= v.latitude, 
-                longitude = v.longitude, downtime_reason = "", status = bad, created_at = DateTime.Now});
+                longitude = v.longitude, downtime_reason = "", status = statusText, created_at = DateTime.Now});
 
                 // One extra marker is added per open downtime. A kiosk with two open incidents
                 // appears three times, and the client must expect repeated kd_kiosk values.
