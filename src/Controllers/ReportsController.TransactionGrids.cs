@@ -28,14 +28,14 @@ public partial class ReportsController : ControllerBase
             return BadRequest("Invalid request."); // Handle null case
         }
 
-        List<V_LIST_TRANSACTION> prov;
+        List<V_LIST_TRANSACTION> transactions;
         if (!param.start_date.HasValue && !param.end_date.HasValue)
         {
             // Grouping by kd_kiosk, no_blangko and no_certificate counts each blank and
             // certificate pair once per kiosk, however often it was printed. Soft-deleted prints
             // are excluded. The left joins keep kiosks with no activity, and coalesce reports
             // those as 0.
-            prov = await _context.V_LIST_TRANSACTIONs.FromSql($"select k.id,k.kd_kiosk,k.client_id,k.province,k.location,k.address,coalesce(c.cetak,0) as cetak, coalesce(v.verif,0) as verif,\r\ncoalesce(c.cetak,0) + coalesce(v.verif,0) as total, '' as bulan, '' as tahun from kiosk k\r\nleft join(\r\nselect p.kd_kiosk,count(p.kd_kiosk) cetak from(\r\nselect kd_kiosk, no_blangko,no_certificate from print where is_deleted=false \r\ngroup by kd_kiosk, no_blangko,no_certificate\r\n)p inner join kiosk k on p.kd_kiosk = k.kd_kiosk group by p.kd_kiosk\r\n)c on k.kd_kiosk=c.kd_kiosk\r\nleft join (select kd_kiosk, count(kd_kiosk) verif from verifications  group by kd_kiosk)v on k.kd_kiosk = v.kd_kiosk order by c.cetak desc")
+            transactions = await _context.V_LIST_TRANSACTIONs.FromSql($"select k.id,k.kd_kiosk,k.client_id,k.province,k.location,k.address,coalesce(c.cetak,0) as cetak, coalesce(v.verif,0) as verif,\r\ncoalesce(c.cetak,0) + coalesce(v.verif,0) as total, '' as bulan, '' as tahun from kiosk k\r\nleft join(\r\nselect p.kd_kiosk,count(p.kd_kiosk) cetak from(\r\nselect kd_kiosk, no_blangko,no_certificate from print where is_deleted=false \r\ngroup by kd_kiosk, no_blangko,no_certificate\r\n)p inner join kiosk k on p.kd_kiosk = k.kd_kiosk group by p.kd_kiosk\r\n)c on k.kd_kiosk=c.kd_kiosk\r\nleft join (select kd_kiosk, count(kd_kiosk) verif from verifications  group by kd_kiosk)v on k.kd_kiosk = v.kd_kiosk order by c.cetak desc")
                 .OrderByDescending(m => m.cetak)
                 .ToListAsync();
         }
@@ -47,49 +47,49 @@ public partial class ReportsController : ControllerBase
             // The print and verification counts both use the same inclusive yyyy-MM-dd text range;
             // a missing bound leaves that side open (0001-01-01 or 9999-12-31).
             // EF Core turns the interpolated dates into query parameters.
-            prov = await _context.V_LIST_TRANSACTIONs.FromSql($"select k.id,k.kd_kiosk,k.client_id,k.province,k.location,k.address,coalesce(c.cetak,0) as cetak, coalesce(v.verif,0) as verif,\r\ncoalesce(c.cetak,0) + coalesce(v.verif,0) as total, '' as bulan, '' as tahun from kiosk k\r\nleft join(\r\nselect p.kd_kiosk,count(p.kd_kiosk) cetak from(\r\nselect kd_kiosk, no_blangko,no_certificate from print where is_deleted=false and to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date}\r\ngroup by kd_kiosk, no_blangko,no_certificate\r\n)p inner join kiosk k on p.kd_kiosk = k.kd_kiosk group by p.kd_kiosk\r\n)c on k.kd_kiosk=c.kd_kiosk\r\nleft join (select kd_kiosk, count(kd_kiosk) verif from verifications where to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date} group by kd_kiosk)v on k.kd_kiosk = v.kd_kiosk \r\norder by c.cetak desc")
+            transactions = await _context.V_LIST_TRANSACTIONs.FromSql($"select k.id,k.kd_kiosk,k.client_id,k.province,k.location,k.address,coalesce(c.cetak,0) as cetak, coalesce(v.verif,0) as verif,\r\ncoalesce(c.cetak,0) + coalesce(v.verif,0) as total, '' as bulan, '' as tahun from kiosk k\r\nleft join(\r\nselect p.kd_kiosk,count(p.kd_kiosk) cetak from(\r\nselect kd_kiosk, no_blangko,no_certificate from print where is_deleted=false and to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date}\r\ngroup by kd_kiosk, no_blangko,no_certificate\r\n)p inner join kiosk k on p.kd_kiosk = k.kd_kiosk group by p.kd_kiosk\r\n)c on k.kd_kiosk=c.kd_kiosk\r\nleft join (select kd_kiosk, count(kd_kiosk) verif from verifications where to_char(created_at, 'YYYY-mm-dd')>={start_date} and to_char(created_at, 'YYYY-mm-dd')<={end_date} group by kd_kiosk)v on k.kd_kiosk = v.kd_kiosk \r\norder by c.cetak desc")
                 .OrderByDescending(m => m.cetak).ToListAsync();
 
         }
 
         // recordsTotal is taken before searching and recordsFiltered after it, because the data
         // table uses both to show "filtered from" totals.
-        var recordsTotal = prov.Count();
-        var recordsFiltered = prov.Count();
+        var recordsTotal = transactions.Count();
+        var recordsFiltered = transactions.Count();
 
         // The literal text "null" counts as no search, as well as null or empty.
         if (!string.IsNullOrEmpty(param.paging.searchValue) && param.paging.searchValue != "null")
         {
             string search = param.paging.searchValue.ToLower();
             // Numbers are matched as text, so searching "12" also matches a count of 120.
-            prov = prov.OrderByDescending(x => x.cetak).ThenByDescending(x => x.verif)
+            transactions = transactions.OrderByDescending(x => x.cetak).ThenByDescending(x => x.verif)
                 .Where(x => (x.kd_kiosk ?? "").ToLower().Contains(search) ||
                 (x.address ?? "").ToLower().Contains(search) || (x.cetak.ToString()).ToLower().Contains(search)
                 || (x.verif.ToString()).ToLower().Contains(search) || (x.total.ToString()).ToLower().Contains(search) || (x.location ?? "").ToLower().Contains(search)).ToList();
         }
 
-        recordsFiltered = prov.Count();
+        recordsFiltered = transactions.Count();
 
         // Any direction other than "asc", in any letter case, sorts descending.
         bool isAscending = param.paging.sortDirection.ToLower() == "asc";
 
         // An unknown or missing column falls back to prints descending, then verifications
         // descending.
-        prov = param.paging.sortColumn switch
+        transactions = param.paging.sortColumn switch
         {
-            "kd_kiosk" => (isAscending ? prov.OrderBy(d => d.kd_kiosk) : prov.OrderByDescending(d => d.kd_kiosk)).ToList(),
-            "address" => (isAscending ? prov.OrderBy(d => d.address) : prov.OrderByDescending(d => d.address)).ToList(),
-            "cetak" => (isAscending ? prov.OrderBy(d => d.cetak) : prov.OrderByDescending(d => d.cetak)).ToList(),
-            "verif" => (isAscending ? prov.OrderBy(d => d.verif) : prov.OrderByDescending(d => d.verif)).ToList(),
-            "total" => (isAscending ? prov.OrderBy(d => d.total) : prov.OrderByDescending(d => d.total)).ToList(),
-            "location" => (isAscending ? prov.OrderBy(d => d.location) : prov.OrderByDescending(d => d.location)).ToList(),
-            _ => prov.OrderByDescending(d => d.cetak).ThenByDescending(x => x.verif).ToList(),
+            "kd_kiosk" => (isAscending ? transactions.OrderBy(d => d.kd_kiosk) : transactions.OrderByDescending(d => d.kd_kiosk)).ToList(),
+            "address" => (isAscending ? transactions.OrderBy(d => d.address) : transactions.OrderByDescending(d => d.address)).ToList(),
+            "cetak" => (isAscending ? transactions.OrderBy(d => d.cetak) : transactions.OrderByDescending(d => d.cetak)).ToList(),
+            "verif" => (isAscending ? transactions.OrderBy(d => d.verif) : transactions.OrderByDescending(d => d.verif)).ToList(),
+            "total" => (isAscending ? transactions.OrderBy(d => d.total) : transactions.OrderByDescending(d => d.total)).ToList(),
+            "location" => (isAscending ? transactions.OrderBy(d => d.location) : transactions.OrderByDescending(d => d.location)).ToList(),
+            _ => transactions.OrderByDescending(d => d.cetak).ThenByDescending(x => x.verif).ToList(),
         };
 
         // When getAllData is true, the whole filtered and sorted list is returned and start and
         // length are ignored. Otherwise start rows are skipped and at most length rows are
         // returned.
-        prov = param.paging.getAllData == true ? [.. prov] : [.. prov.Skip(param.paging.start).Take(param.paging.length)];
+        transactions = param.paging.getAllData == true ? [.. transactions] : [.. transactions.Skip(param.paging.start).Take(param.paging.length)];
 
 
         var response = new
@@ -97,7 +97,7 @@ public partial class ReportsController : ControllerBase
             draw = param.paging.draw,
             recordsTotal,
             recordsFiltered,
-            data = prov
+            data = transactions
         };
 
         return Ok(response);
