@@ -36,7 +36,7 @@ namespace SignalBroker.Controllers
                     return BadRequest("Param should not be empty");
                 }
 
-                IEnumerable<SignalBroker.ViewModels.UlangCetakViewModel>? kiosks = new List<SignalBroker.ViewModels.UlangCetakViewModel>();
+                IEnumerable<SignalBroker.ViewModels.UlangCetakViewModel>? pageRows = new List<SignalBroker.ViewModels.UlangCetakViewModel>();
                 var userKiosks = new List<SignalBroker.Models.KIOSK>();
                 // CheckAuthSSO
                 if (param.loginType == "sso")
@@ -231,18 +231,18 @@ namespace SignalBroker.Controllers
 
                     if (param.getAllData == true)
                     {
-                        kiosks = data.ToList();
+                        pageRows = data.ToList();
                     }
                     else
                     {
-                        kiosks = data.Skip(param.start).Take(param.length).ToList();
+                        pageRows = data.Skip(param.start).Take(param.length).ToList();
                     }
                     var result = new
                     {
                         draw = param.draw,
                         recordsTotal = recordsTotal,
                         recordsFiltered = recordsFiltered,
-                        data = kiosks
+                        data = pageRows
                     };
                     return Ok(result);
                 }
