@@ -22,7 +22,7 @@ namespace SignalBroker.Controllers
                     return BadRequest("Param should not be empty");
                 }
 
-                var queryable = _context.VERIFICATIONs.Where(x => x.kd_kiosk.ToUpper() == param.kd_kiosk.ToUpper())
+                var results = await _context.VERIFICATIONs.Where(x => x.kd_kiosk.ToUpper() == param.kd_kiosk.ToUpper())
                     .GroupBy(x => new
                 {
                     x.transaction_id,
@@ -42,8 +42,6 @@ namespace SignalBroker.Controllers
                     g.Key.created_at,
                 })
                     .ToListAsync();
-
-                var results = await queryable;
 
                 if (!results.Any())
                 {
