@@ -125,16 +125,16 @@ public partial class ReportsController : ControllerBase
             RequestedByUID = IdentityReverseMap.GetCurrentUser(),
         };
         
-        var newReport = DB.AddRow(reportRequest); //get generated Request ID
+        var taskID = DB.AddRow(reportRequest); //get generated Request ID
 
         if (createMultiApi)
         {
             // multiple requests
-            RunReport(request, newReport);
+            RunReport(request, taskID);
         }
         else if (createSingleAPI)
         {
-            var mkSingleRequestTask = request.singleRecordRequest.MakeSingleRequest(newReport);
+            var mkSingleRequestTask = request.singleRecordRequest.MakeSingleRequest(taskID);
             mkSingleRequestTask.Wait(); //this will let us know if the request could be created
             if (!mkSingleRequestTask.Result)
                 return Problem("Something went wrong while running this request, find a sysadmin.");
@@ -142,7 +142,7 @@ public partial class ReportsController : ControllerBase
             mkSingleRequestTask.Wait();
         }
 
-        return Ok(newReport);
+        return Ok(taskID);
     }
     
     [HttpPost("single-call")]
