@@ -73,9 +73,9 @@ public partial class ReportsController : ControllerBase
                     return PhysicalFile(report.FileName, "application/octet-stream", report.FileName);
             }
 
-            var newReport = await RunReportSingleSignal(reportRequest, request.signalID);
+            var reportReady = await RunReportSingleSignal(reportRequest, request.signalID);
 
-            if (newReport)
+            if (reportReady)
             {
                 report = await db.Reports.FirstOrDefaultAsync(r => r.TaskID == reportRequest.TaskID && r.SignalID == request.signalID);
 
