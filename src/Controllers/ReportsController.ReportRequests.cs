@@ -312,9 +312,9 @@ public partial class ReportsController : ControllerBase
         totalRecordsCount = await toRet.CountAsync();
         
         
-        var idelta = param.pageNo * param.pageSize;
+        var offset = param.pageNo * param.pageSize;
 
-        var records = await toRet.Skip(idelta)
+        var records = await toRet.Skip(offset)
             .Take(param.pageSize)
             .ToListAsync();
         
