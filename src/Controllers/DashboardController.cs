@@ -82,16 +82,16 @@ public class DashboardController : ControllerBase
             foreach(var v in kiosks)
             {
                 // Any kiosk status other than 0 or 1 gives an empty status string.
-                string bad = "";                    
+                string statusText = "";                    
                 if(v.status == 0)
-                    bad = "Inactive";
+                    statusText = "Inactive";
                 else if(v.status == 1)
-                    bad = "Active";
+                    statusText = "Active";
 
                 // Each kiosk always gets one base marker stamped with the current time.
                 dataKiosk.Add(new MarkerKiosk{id = v.id, kd_kiosk = v.kd_kiosk, client_id = v.client_id,
                 province = v.province, location = v.location, address = v.address, latitude= v.latitude, 
-                longitude = v.longitude, downtime_reason = "", status = bad, created_at = DateTime.Now});
+                longitude = v.longitude, downtime_reason = "", status = statusText, created_at = DateTime.Now});
 
                 // One extra marker is added per open downtime. A kiosk with two open incidents
                 // appears three times, and the client must expect repeated kd_kiosk values.
@@ -170,12 +170,12 @@ public class DashboardController : ControllerBase
                 .Select(x => x.kd_kiosk)
                 .Distinct()
                 .Count();
-            int totalOpen = dataKiosk
+            int totalMaintenance = dataKiosk
                 .Where(x => string.Equals(x.status.ToLower(), "maintenance", StringComparison.OrdinalIgnoreCase))
                 .Select(x => x.kd_kiosk)
                 .Distinct()
                 .Count();
-            int totalClosed = dataKiosk
+            int totalWarning = dataKiosk
                 .Where(x => string.Equals(x.status.ToLower(), "warning", StringComparison.OrdinalIgnoreCase))
                 .Select(x => x.kd_kiosk)
                 .Distinct()
@@ -194,19 +194,19 @@ public class DashboardController : ControllerBase
             {
                 status_kiosk = "Perbaikan",
                 color = "#ffa500",
-                total = totalOpen
+                total = totalMaintenance
             });
         detailKiosk.Add(new DetailKioskViewModel
             {
                 status_kiosk = "Peringatan",
                 color = "#ffff00",
-                total = totalClosed
+                total = totalWarning
             });
 
         // Returns a single row. "cetak" counts distinct (kd_kiosk, no_blangko) pairs among prints
         // that are not deleted, so reprinting the same form at one kiosk counts once. "verif"
         // counts every verification row. The constant id 1 only gives the row a key.
-        var totpcetcev = await _context.V_TOT_TRANSACTIONs
+        var totalTransaction = await _context.V_TOT_TRANSACTIONs
 				                            .FromSql($"select 1 as id, cetak + verif as total , cetak,verif from (select count(xx.kd_kiosk) cetak from (select kd_kiosk from print where is_deleted=false group by kd_kiosk,no_blangko)xx) cetak ,\r\n(select count(kd_kiosk) verif from verifications) verif")
 				                            .FirstOrDefaultAsync();
 
@@ -300,10 +300,10 @@ public class DashboardController : ControllerBase
         
         // The cetak total comes from the raw query and leaves out deleted prints. The latest print
         // date below includes deleted rows.
-        data.total_cetak = totpcetcev?.cetak;
+        data.total_cetak = totalTransaction?.cetak;
         data.tanggal_akhir_cetak = _context.PRINTs.OrderByDescending(x=>x.created_at).Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault();
         
-        data.total_verification =  totpcetcev?.verif;
+        data.total_verification =  totalTransaction?.verif;
         data.tanggal_akhir_verifikasi = _context.VERIFICATIONs.OrderByDescending(x=>x.created_at).Select(x => x.created_at.Value.ToString("dd MMM yyyy")).FirstOrDefault();
 
         // The distinct kiosk count includes kiosks whose only prints are marked deleted.

@@ -63,8 +63,7 @@ namespace SignalBroker.Controllers
                         using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                         using (var reader = new StreamReader(cs))
                         {
-                            string text = await reader.ReadToEndAsync();
-                            decryptedJson = text;
+                            decryptedJson = await reader.ReadToEndAsync();
                         }
                     }
 
@@ -134,9 +133,8 @@ namespace SignalBroker.Controllers
             }
             string draw = (param?.draw ?? 0).ToString();
             int totRecord = list.Count();
-            int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
-            var xxx = new
+            var response = new
             {
                 draw = Convert.ToInt32(draw),
                 recordsTotal = list.Count(),
@@ -144,7 +142,7 @@ namespace SignalBroker.Controllers
                 data = list,
                 kiosk = kiosk,
             };
-            return Ok(xxx);
+            return Ok(response);
         }
 
         [HttpPost]
@@ -190,8 +188,7 @@ namespace SignalBroker.Controllers
                         using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                         using (var reader = new StreamReader(cs))
                         {
-                            string text = await reader.ReadToEndAsync();
-                            decryptedJson = text;
+                            decryptedJson = await reader.ReadToEndAsync();
                         }
                     }
 
@@ -255,9 +252,8 @@ namespace SignalBroker.Controllers
             }
             string draw = (param?.draw ?? 0).ToString();
             int totRecord = list.Count();
-            int recordFiltered = totRecord;
             var kiosk = await _unitOfWork.Kiosk.SelectAllAsync();
-            var xxx = new
+            var response = new
             {
                 draw = Convert.ToInt32(draw),
                 recordsTotal = list.Count(),
@@ -265,7 +261,7 @@ namespace SignalBroker.Controllers
                 data = list,
                 kiosk = kiosk,
             };
-            return Ok(xxx);
+            return Ok(response);
         }
     }
 }

@@ -73,9 +73,9 @@ public partial class ReportsController : ControllerBase
                     return PhysicalFile(report.FileName, "application/octet-stream", report.FileName);
             }
 
-            var newReport = await RunReportSingleSignal(reportRequest, request.signalID);
+            var reportReady = await RunReportSingleSignal(reportRequest, request.signalID);
 
-            if (newReport)
+            if (reportReady)
             {
                 report = await db.Reports.FirstOrDefaultAsync(r => r.TaskID == reportRequest.TaskID && r.SignalID == request.signalID);
 
@@ -125,16 +125,16 @@ public partial class ReportsController : ControllerBase
             RequestedByUID = IdentityReverseMap.GetCurrentUser(),
         };
         
-        var newReport = DB.AddRow(reportRequest); //get generated Request ID
+        var taskID = DB.AddRow(reportRequest); //get generated Request ID
 
         if (createMultiApi)
         {
             // multiple requests
-            RunReport(request, newReport);
+            RunReport(request, taskID);
         }
         else if (createSingleAPI)
         {
-            var mkSingleRequestTask = request.singleRecordRequest.MakeSingleRequest(newReport);
+            var mkSingleRequestTask = request.singleRecordRequest.MakeSingleRequest(taskID);
             mkSingleRequestTask.Wait(); //this will let us know if the request could be created
             if (!mkSingleRequestTask.Result)
                 return Problem("Something went wrong while running this request, find a sysadmin.");
@@ -142,7 +142,7 @@ public partial class ReportsController : ControllerBase
             mkSingleRequestTask.Wait();
         }
 
-        return Ok(newReport);
+        return Ok(taskID);
     }
     
     [HttpPost("single-call")]
@@ -241,35 +241,35 @@ public partial class ReportsController : ControllerBase
             
             return Ok(JsonSerializer.Serialize(new StatisticsViewModel
             {
-                total_requests = (int)totalRequestsCount,
-                queued = (int)queuedRequestsCount,
-                done = (int)doneRequestsCount,
-                inprogress = (int)inProgressRequestsCount,
-                signalsToBeVerified = (int)noConfirmedAreacode + (int)noUnconfirmedAreacode,
-                noConfirmedAreacode = (int)noConfirmedAreacode,
-                noUnconfirmedAreacode = (int)noUnconfirmedAreacode,
+                total_requests = totalRequestsCount,
+                queued = queuedRequestsCount,
+                done = doneRequestsCount,
+                inprogress = inProgressRequestsCount,
+                signalsToBeVerified = noConfirmedAreacode + noUnconfirmedAreacode,
+                noConfirmedAreacode = noConfirmedAreacode,
+                noUnconfirmedAreacode = noUnconfirmedAreacode,
                 runningNow = totalRequestsThatAreRunningNow,
                 
-                total_requests_all = (int)totalRequestsCountAll,
-                queued_all = (int)queuedRequestsCountAll,
-                done_all = (int)doneRequestsCountAll,
-                inprogress_all = (int)inProgressRequestsCountAll,
-                signalsToBeVerified_all = (int)noConfirmedAreacodeAll + (int)noUnconfirmedAreacodeAll,
-                noConfirmedAreacode_all = (int)noConfirmedAreacodeAll,
-                noUnconfirmedAreacode_all = (int)noUnconfirmedAreacodeAll,
+                total_requests_all = totalRequestsCountAll,
+                queued_all = queuedRequestsCountAll,
+                done_all = doneRequestsCountAll,
+                inprogress_all = inProgressRequestsCountAll,
+                signalsToBeVerified_all = noConfirmedAreacodeAll + noUnconfirmedAreacodeAll,
+                noConfirmedAreacode_all = noConfirmedAreacodeAll,
+                noUnconfirmedAreacode_all = noUnconfirmedAreacodeAll,
                 runningNow_all = totalRequestsThatAreRunningNowAll
             }));
         }
         
         return Ok(JsonSerializer.Serialize(new StatisticsViewModel
         {
-            total_requests = (int)totalRequestsCount,
-            queued = (int)queuedRequestsCount,
-            done = (int)doneRequestsCount,
-            inprogress = (int)inProgressRequestsCount,
-            signalsToBeVerified = (int)noConfirmedAreacode + (int)noUnconfirmedAreacode,
-            noConfirmedAreacode = (int)noConfirmedAreacode,
-            noUnconfirmedAreacode = (int)noUnconfirmedAreacode,
+            total_requests = totalRequestsCount,
+            queued = queuedRequestsCount,
+            done = doneRequestsCount,
+            inprogress = inProgressRequestsCount,
+            signalsToBeVerified = noConfirmedAreacode + noUnconfirmedAreacode,
+            noConfirmedAreacode = noConfirmedAreacode,
+            noUnconfirmedAreacode = noUnconfirmedAreacode,
             runningNow = totalRequestsThatAreRunningNow,
         }));
     }
@@ -312,9 +312,9 @@ public partial class ReportsController : ControllerBase
         totalRecordsCount = await toRet.CountAsync();
         
         
-        var idelta = param.pageNo * param.pageSize;
+        var offset = param.pageNo * param.pageSize;
 
-        var records = await toRet.Skip(idelta)
+        var records = await toRet.Skip(offset)
             .Take(param.pageSize)
             .ToListAsync();
         
